@@ -1,0 +1,24 @@
+namespace Prinerel.Plugin.Net.Tlv.Binary.Data.WifiFw
+{
+    /// <summary>
+    /// Values are bit positions, not masks: Enable100NsTimeStamp = 2 means mask 1 &lt;&lt; 2 =
+    /// 0x04.
+    /// </summary>
+    internal enum ConfigModeFlagsBits : byte
+    {
+        [EnumName(Name = "MULTICOMM")]
+        Multicomm = 0,
+
+        [EnumName(Name = "PS_IN_MULTICOMM")]
+        EnablePowerSaveInMulticomm = 1,
+
+        [EnumName(Name = "100NS_TIMESTAMP")]
+        Enable100NsTimeStamp = 2,
+
+        EnableDebugAssert = 3,
+
+        EnableDbgiPowerSave = 4,
+
+        EnableMemoryRetention = 5
+    }
+}
