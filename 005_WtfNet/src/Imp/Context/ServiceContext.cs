@@ -22,6 +22,8 @@ namespace Wtf.Net.Imp.Context
 
         public ISubscriber Subscriber { get; internal set; }
 
+        public IServiceContainer ServiceContainer { get; internal set; }
+
     }
 
 }

@@ -82,5 +82,14 @@ namespace Wtf.Net.Imp.Proxy
             return returnData;
         }
 
+        /// <summary>
+        /// Calls CallData's endpoint; the native call has no timeout of its own, so CallTimeOut
+        /// is not passed on.
+        /// </summary>
+        public CallReturnData<TReturnType> Call<TReturnType, TMessageType>(CallData callData, TMessageType message)
+        {
+            return Call<TReturnType, TMessageType>(callData.EndPointUrl, message);
+        }
+
     }
 }
