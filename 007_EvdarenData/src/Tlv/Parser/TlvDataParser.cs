@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Evdaren.Data.Tlv.Attributes;
+using Evdaren.Data.Tlv.Parser.Collection;
 using Evdaren.Data.Tlv.Types;
 using Evdaren.Data.Tlv.Types.Enum;
 
@@ -115,5 +116,7 @@ namespace Evdaren.Data.Tlv.Parser
 
             return tlvStructureList;
         }
+
+        public IFwTlvStructsCollection GetAllTlvStructs(IEnumerable<byte> tlvData) => FwTlvStructsCollection.CreateNew(GetAllTlvData(tlvData));
     }
 }

@@ -10,7 +10,7 @@ namespace Evdaren.Data.Tlv.Types
     /// </summary>
     [FwTlvType(FwTlvTypes.FwTlvTypeDbgBufferAllocation)]
     [FwTlvStructName("FW_TLV_DEBUG_BUFFER_ALLOCATION_API_S_VER_1")]
-    public class FwTlvTypeDbgBufferAllocation : FwTlvTypeBase
+    public class FwTlvTypeDbgBufferAllocation : FwTlvTypeBase, IFwTlvTypeDebugStruct
     {
         internal FwTlvTypeDbgBufferAllocation(byte[] byteArray)
         {

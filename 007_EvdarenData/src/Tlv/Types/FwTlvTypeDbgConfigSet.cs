@@ -10,7 +10,7 @@ namespace Evdaren.Data.Tlv.Types
     /// </summary>
     [FwTlvType(FwTlvTypes.FwTlvTypeDbgConfigSet)]
     [FwTlvStructName("FW_TLV_DEBUG_CONFIG_SET_API_S_VER_1")]
-    public class FwTlvTypeDbgConfigSet : FwTlvTypeBase
+    public class FwTlvTypeDbgConfigSet : FwTlvTypeBase, IFwTlvTypeDebugStruct
     {
         internal FwTlvTypeDbgConfigSet(byte[] byteArray)
         {

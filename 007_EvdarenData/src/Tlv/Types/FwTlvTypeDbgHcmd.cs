@@ -12,7 +12,7 @@ namespace Evdaren.Data.Tlv.Types
     /// </summary>
     [FwTlvType(FwTlvTypes.FwTlvTypeDbgHcmd)]
     [FwTlvStructName("FW_TLV_DEBUG_HCMD_API_S_VER_1")]
-    public class FwTlvTypeDbgHcmd : FwTlvTypeBase
+    public class FwTlvTypeDbgHcmd : FwTlvTypeBase, IFwTlvTypeDebugStruct
     {
         internal FwTlvTypeDbgHcmd(byte[] byteArray)
         {

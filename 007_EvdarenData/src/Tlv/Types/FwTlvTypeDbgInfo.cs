@@ -10,7 +10,7 @@ namespace Evdaren.Data.Tlv.Types
     /// </summary>
     [FwTlvType(FwTlvTypes.FwTlvTypeDbgInfo)]
     [FwTlvStructName("FW_TLV_DEBUG_INFO_API_S_VER_1")]
-    public class FwTlvTypeDbgInfo : FwTlvTypeBase
+    public class FwTlvTypeDbgInfo : FwTlvTypeBase, IFwTlvTypeDebugStruct
     {
         internal FwTlvTypeDbgInfo(byte[] byteArray)
         {

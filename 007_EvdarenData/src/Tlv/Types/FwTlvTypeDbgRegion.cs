@@ -12,7 +12,7 @@ namespace Evdaren.Data.Tlv.Types
     /// </summary>
     [FwTlvType(FwTlvTypes.FwTlvTypeDbgRegion)]
     [FwTlvStructName("FW_TLV_DEBUG_REGION_API_S_VER_1")]
-    public class FwTlvTypeDbgRegion : FwTlvTypeBase
+    public class FwTlvTypeDbgRegion : FwTlvTypeBase, IFwTlvTypeDebugStruct
     {
         /// <summary>
         /// Always allocated. Only the member that matches RegionType is filled, and the rest stay

@@ -12,7 +12,7 @@ namespace Evdaren.Data.Tlv.Types
     /// </summary>
     [FwTlvType(FwTlvTypes.FwTlvTypeDbgTrigger)]
     [FwTlvStructName("FW_TLV_DEBUG_TRIGGER_API_S_VER_1")]
-    public class FwTlvTypeDbgTrigger : FwTlvTypeBase
+    public class FwTlvTypeDbgTrigger : FwTlvTypeBase, IFwTlvTypeDebugStruct
     {
         internal FwTlvTypeDbgTrigger(byte[] byteArray)
         {
