@@ -35,7 +35,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenDb
         /// Relative to the directory of the executing assembly; read only when the driver cannot
         /// supply the regions.
         /// </summary>
-        private static readonly string DefaultRegionsFilePath = @"Regions\DefaultRegions.json";
+        private static readonly string DefaultRegionsFilePath = "Regions/DefaultRegions.json";
 
 	    /// <summary>
 	    /// Flattens the regions of every cached preset into one sequence, dropping duplicates by

@@ -99,7 +99,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenDb
 		    // Uses the root of the drive that holds the assembly. For an assembly on D:, this
 		    // gives D:\OSData\SystemData\Temp\PRINEREL2G.
 		    DebugFoldersBaseDirectory = Path.Combine(Path.GetPathRoot(Assembly.GetExecutingAssembly().Location),
-			    @"OSData\SystemData\Temp\PRINEREL2G");
+			    "OSData/SystemData/Temp/PRINEREL2G");
 	    }
 
         internal EvdarenDataBaseService()

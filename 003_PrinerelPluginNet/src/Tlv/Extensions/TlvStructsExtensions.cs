@@ -22,10 +22,10 @@ using static System.Reflection.CustomAttributeExtensions;
 
 namespace Prinerel.Plugin.Net.Tlv.Extensions
 {
-    internal static class TlvStructsExtensions
+    internal static partial class TlvStructsExtensions
     {
-        private static readonly uint KiloBytes = 1024;
-        private static readonly uint MegaBytes = KiloBytes * KiloBytes;
+        internal static readonly uint KiloBytes = 1024;
+        internal static readonly uint MegaBytes = KiloBytes * KiloBytes;
         internal static readonly string WifiFwDebugCommandId = "f6";
         internal static readonly int WifiFwDebugDbCommandId = -2;
         private static readonly System.Random IdRandom = new System.Random();

@@ -6,7 +6,6 @@ using Prinerel.Plugin.Net.Tlv.Data.EvdarenDb;
 using Evdaren.Data.Tlv.Parser;
 using Evdaren.Data.Tlv.Types;
 using Evdaren.Data.Tlv.Types.Extensions;
-using Logger.Core;
 
 namespace Prinerel.Plugin.Net.Tlv.EvdarenDb.TlvToDbConverter
 {

@@ -223,9 +223,8 @@ namespace Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Extensions
                     dataLst.AddRange(BitConverter.GetBytes(sizeInBytes));
                     var addressOffset = deviceAddr["addressOffset"].Value<string>().ToUint();
                     dataLst.AddRange(BitConverter.GetBytes(addressOffset));
-                    // Size (4), offset (4) and 8 zero bytes fill the 16-byte union. After it, each
-                    // address from the array adds 4 bytes, so this record has variable length.
-                    AddZeroPadding(dataLst, 8);
+                    // Size (4) and offset (4) are followed by the addresses, 4 bytes each, where
+                    // the reader takes them, so this record has variable length.
                     var addresses = deviceAddr["address"].Value<JArray>();
                     dataLst.AddRange(addresses.SelectMany(address =>
                     {
