@@ -20,6 +20,7 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
         }
         public void StartCollecting()
         {
+            m_StopManualResetEventSlim.Reset();
             Start();
         }
         /// <summary>
@@ -29,8 +30,8 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
         public IEnumerable<string> StopCollecting()
         {
             Stop();
-            // Leaves the stop event unsignalled so the next start's ProcessData blocks again.
-            m_StopManualResetEventSlim.Reset();
+            // Releases ProcessData, so the collector task ends; the next start resets the event.
+            m_StopManualResetEventSlim.Set();
             var directoryPath = Path.GetDirectoryName(m_FileDataConfiguration.FilePath);
             if (!Directory.Exists(directoryPath))
             {
@@ -74,7 +75,7 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
             {
                 CpuSampleIntervalMSec = 0.125F,
                 CircularBufferMB = GenericDataConfiguration.SessionConfiguration.CircularBufferMB,
-                BufferQuantumKB = GenericDataConfiguration.SessionConfiguration.FlushBufferMB,
+                BufferQuantumKB = (int)(GenericDataConfiguration.SessionConfiguration.FlushBufferMB * SessionConfiguration.MegaBytes),
                 BufferSizeMB = GenericDataConfiguration.SessionConfiguration.SessionBufferMB, EnableProviderTimeoutMSec = 0,
                 MultiFileMB = m_FileDataConfiguration.FileMaxSizeMegaBytes
             };

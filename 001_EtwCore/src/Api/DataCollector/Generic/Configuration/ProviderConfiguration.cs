@@ -23,7 +23,7 @@ namespace Etw.Core.Api.DataCollector.Generic.Configuration
         /// <summary>
         /// Gets or sets an <see cref="IEnumerable{int}"/> of event identifiers to ignore for this provider.
         /// </summary>
-        public IEnumerable<int> EventsToIgnore { get; set; }
+        public IEnumerable<int> EventsToIgnore { get; set; } = Array.Empty<int>();
 
         /// <summary>
         /// All 64 keyword bits are set by default, so every event keyword is enabled unless the

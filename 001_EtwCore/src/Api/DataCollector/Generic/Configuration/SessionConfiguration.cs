@@ -49,18 +49,18 @@ namespace Etw.Core.Api.DataCollector.Generic.Configuration
         /// <summary>
         /// Gets or sets the amount of flushing in mb.
         /// </summary>
-        public int FlushBufferMB
+        public double FlushBufferMB
         {
             get;
-            // Defaults to 4 * 1024 = 4096.
+            // Defaults to 4; the session takes it in KB (* MegaBytes).
             set;
-        } = SessionConfiguration.BufferQuantumKB * SessionConfiguration.MegaBytes;
+        } = SessionConfiguration.BufferQuantumKB;
 
         /// <summary>
         /// Static fields initialize in textual order, and instance defaults read them afterwards.
         /// BufferSizeMB must stay below BufferQuantumKB, or it would read 0.
         /// </summary>
-        private static readonly int MegaBytes = 1024;
+        internal static readonly int MegaBytes = 1024;
         private static readonly int BufferQuantumKB = 4;
         private static readonly int BufferSizeMB = 64 * SessionConfiguration.BufferQuantumKB;
     }

@@ -10,7 +10,7 @@ namespace Etw.Core.Api.DataCollector.RealTime.Consumer
         /// <summary>
         /// Consumes collected data.
         /// </summary>
-        /// <param name="data">Collected data.<see cref="RealTimeData"/>.</param>
-        void ConsumeData(RealTimeData data);
+        /// <param name="data">Collected data.<see cref="IRealTimeData"/>.</param>
+        void ConsumeData(IRealTimeData data);
     }
 }

@@ -6,7 +6,7 @@ namespace Etw.Core.Api.DataCollector.RealTime.Data
 {
     /// <inheritdoc />
     [Serializable]
-    public class RealTimeData : IEquatable<RealTimeData>
+    public class RealTimeData : IRealTimeData, IEquatable<RealTimeData>
     {
         private const int MessageHeaderSize = sizeof(UInt16);
         private byte[] m_InternalData;

@@ -86,7 +86,7 @@ namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Proxy.Collector
                 // Circular means when is the buffer full will overwrite the last part
                 CircularBufferMB = GenericDataConfiguration.SessionConfiguration.CircularBufferMB,
 
-                BufferQuantumKB = GenericDataConfiguration.SessionConfiguration.FlushBufferMB,
+                BufferQuantumKB = (int)(GenericDataConfiguration.SessionConfiguration.FlushBufferMB * SessionConfiguration.MegaBytes),
 
                 // Buffer in RAM until be sent to disk
                 BufferSizeMB = GenericDataConfiguration.SessionConfiguration.SessionBufferMB,
