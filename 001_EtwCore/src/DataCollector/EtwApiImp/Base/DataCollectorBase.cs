@@ -92,19 +92,19 @@ namespace Etw.Core.DataCollector.EtwApiImp.Base
                     CreateTraceEventSession();
                     foreach (var providerConfiguration in GenericDataConfiguration.ProvidersConfiguration.Distinct())
                     {
-                        if (!IsManifestBasedConfig(providerConfiguration))
+                        TraceEventSession.EnableProvider(providerConfiguration.ProviderId, TraceEventLevel.Verbose,
+                            providerConfiguration.ProviderKeyWords, new TraceEventProviderOptions()
+                            {
+                                EventIDsToDisable = providerConfiguration.EventsToIgnore.ToList()
+                            });
+                        // Manifest events are decoded only where a source reads the session (not in
+                        // file sessions).
+                        if (!IsManifestBasedConfig(providerConfiguration) || EtwTraceEventSource == null)
                         {
-                            TraceEventSession.EnableProvider(providerConfiguration.ProviderId, TraceEventLevel.Verbose,
-                                providerConfiguration.ProviderKeyWords, new TraceEventProviderOptions()
-                                {
-                                    EventIDsToDisable = providerConfiguration.EventsToIgnore.ToList()
-                                });
                             continue;
                         }
                         if (DynamicTraceEventParser == null)
                         {
-                            // The parser binds to EtwTraceEventSource, which the shown code never
-                            // assigns, so it may be null here.
                             DynamicTraceEventParser = new DynamicTraceEventParser(EtwTraceEventSource);
                         }
                         var providerManifest = new ProviderManifest(providerConfiguration.ManifestFilePath);

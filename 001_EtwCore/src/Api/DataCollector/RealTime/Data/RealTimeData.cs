@@ -127,8 +127,9 @@ namespace Etw.Core.Api.DataCollector.RealTime.Data
                 return m_InternalData;
             }
 
-            // The first two bytes are read in machine byte order as a candidate payload length.
-            var dataAboutDataSize = BitConverter.ToUInt16(m_InternalData, 0);
+            // The first two bytes are read in machine byte order as a candidate payload length; a
+            // shorter payload has none.
+            var dataAboutDataSize = m_InternalData.Length >= MessageHeaderSize ? BitConverter.ToUInt16(m_InternalData, 0) : (int?)null;
 
             var actualDataSize = m_InternalData.Length - MessageHeaderSize;
 
