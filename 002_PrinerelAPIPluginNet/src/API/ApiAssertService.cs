@@ -117,6 +117,8 @@ namespace Prinerel.API.Plugin.Net.API
 
                     res.Result = false;
                     res.Message = "wificore service is offline";
+                    // No debug folder will come for an assert that was never sent.
+                    this.m_AssertCompletedEvent.Set();
                     return res;
                 }
 
@@ -135,11 +137,12 @@ namespace Prinerel.API.Plugin.Net.API
 
                     res.Result = false;
                     res.Message = endPointReturnData.ErrorMessage;
+                    this.m_AssertCompletedEvent.Set();
                     return res;
                 }
 
                 res.Result = true;
-                res.Message = "Successfully executed TriggerDriverAssert.";
+                res.Message = $"Successfully executed {endPointUrl}.";
                 return res;
             });
         }

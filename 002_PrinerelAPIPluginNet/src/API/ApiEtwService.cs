@@ -91,7 +91,8 @@ namespace Prinerel.API.Plugin.Net.API
                 //check for existing session
                 if (m_currentSessions.ContainsKey(fileDataConf.SessionName))
                 {
-                    while (!m_currentSessions.TryRemove(fileDataConf.SessionName, out IFileDataCollector currentFileDataCollector)) ;
+                    IFileDataCollector currentFileDataCollector;
+                    while (!m_currentSessions.TryRemove(fileDataConf.SessionName, out currentFileDataCollector)) ;
                     currentFileDataCollector.StopCollecting();
                 }
                 //setup file session. 
@@ -135,7 +136,8 @@ namespace Prinerel.API.Plugin.Net.API
                 //check for existing session
                 if (m_currentSessions.ContainsKey(session.SessionName))
                 {
-                    while (!m_currentSessions.TryRemove(session.SessionName, out IFileDataCollector fileDataCollector)) ;
+                    IFileDataCollector fileDataCollector;
+                    while (!m_currentSessions.TryRemove(session.SessionName, out fileDataCollector)) ;
                     var gatherResults = fileDataCollector.StopCollecting();
                     result.Result = true;
                     result.Message =

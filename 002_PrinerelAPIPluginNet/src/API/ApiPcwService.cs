@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PRINEREL.PcwData.Net.Configuration;
 using PRINEREL.PcwData.Net.Data;
-using PRINEREL.PcwService.Net.Service;
 using WtfPlugin.Net.Api.Service;
 using WtfPlugin.Net.Api.Service.Attributes;
 using WtfPlugin.Net.Api.Service.Context;
