@@ -47,10 +47,9 @@ namespace Wtf.Net.Imp.Loader
 
         private WtfPluginLoader()
         {
-            // Built from every assembly already in the domain, keyed by simple name. ToDictionary
-            // throws if two loaded assemblies share a simple name, so construction can fail in
-            // such a domain.
-            m_AssemblyNameToAssembliesMap = AppDomain.CurrentDomain.GetAssemblies().ToDictionary(asm => asm.GetName().Name);
+            // Built from every assembly already in the domain, keyed by simple name. Two load
+            // contexts may hold assemblies of the same simple name: the first one is kept.
+            m_AssemblyNameToAssembliesMap = AppDomain.CurrentDomain.GetAssemblies().GroupBy(asm => asm.GetName().Name).ToDictionary(group => group.Key, group => group.First());
         }
 
         #endregion
