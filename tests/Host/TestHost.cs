@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Wtf.Net.Api.Configuration.Loader;
+using Wtf.Net.Api.Configuration.Plugin;
+using Wtf.Net.Api.Configuration.Wtf;
+using Wtf.Net.Api.Host;
+using Xunit;
+
+namespace WtfBox.Net.Tests.Host
+{
+
+    /// <summary>
+    /// Tests that start a host run one at a time: the native runtime is one per process.
+    /// </summary>
+    [CollectionDefinition("Host", DisableParallelization = true)]
+    public class HostCollection
+    {
+    }
+
+    /// <summary>
+    /// The real WtfHost on the runtime stand-in, started with a configuration written to a temporary
+    /// folder: the gateway on a free port, html_root and upload_folder in that folder, and the given
+    /// plug-ins. Dispose stops the host and removes the folder.
+    /// </summary>
+    internal sealed class TestHost : IDisposable
+    {
+
+        private readonly string m_Folder;
+        private readonly HttpClient m_HttpClient;
+
+        internal IWtfHost Host { get; }
+
+        internal int Port { get; }
+
+        internal string HtmlRoot => Path.Combine(m_Folder, "html");
+
+        internal string UploadFolder => Path.Combine(m_Folder, "upload");
+
+        /// <summary>
+        /// Each plug-in is a dll path with the full names of the service types to deploy from it.
+        /// The host is started here, not in the constructor: the native logger tags the frame two
+        /// above its caller and fails on a constructor's name.
+        /// </summary>
+        internal static TestHost Start(params (string PluginPath, string[] PluginTypes)[] plugins)
+        {
+            var testHost = new TestHost(plugins);
+            testHost.Host.Start();
+            return testHost;
+        }
+
+        private TestHost((string PluginPath, string[] PluginTypes)[] plugins)
+        {
+            m_Folder = Directory.CreateTempSubdirectory("wtfhost").FullName;
+            Port = GetFreePort();
+
+            var wtfConfigPath = WriteJson("wtf.json", new
+            {
+                gtw = new { port = Port.ToString(), prefix_api = "api", html_root = HtmlRoot, upload_folder = UploadFolder }
+            });
+            var pluginsConfigPath = WriteJson("plugins.json", new
+            {
+                plugins_entries = plugins.Select(plugin => new { plugin_path = plugin.PluginPath, plugin_types = plugin.PluginTypes })
+            });
+
+            Host = WtfHost.CreateNew(
+                new WtfFileConfiguration
+                {
+                    ConfigFilePath = wtfConfigPath,
+                    WtfConfiguration = WtfConfigurationLoader<WtfConfiguration>.CreateNew().GetConfigurationFromJson(wtfConfigPath)
+                },
+                WtfConfigurationLoader<WtfPluginConfiguration>.CreateNew().GetConfigurationFromJson(pluginsConfigPath));
+            m_HttpClient = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{Port}/api/") };
+        }
+
+        /// <summary>
+        /// POSTs the body to /api/&lt;service&gt;/&lt;endPointUrl&gt; (service "publish" publishes on the
+        /// channel endPointUrl) and returns the status and the answer's text.
+        /// </summary>
+        internal async Task<(HttpStatusCode Status, string Text)> PostAsync(string service, string endPointUrl, string body)
+        {
+            using var response = await m_HttpClient.PostAsync($"{service}/{endPointUrl}", new StringContent(body, Encoding.UTF8));
+            return (response.StatusCode, await response.Content.ReadAsStringAsync());
+        }
+
+        public void Dispose()
+        {
+            Host.Stop();
+            m_HttpClient.Dispose();
+            Directory.Delete(m_Folder, true);
+        }
+
+        private string WriteJson(string fileName, object content)
+        {
+            var path = Path.Combine(m_Folder, fileName);
+            File.WriteAllText(path, JsonConvert.SerializeObject(content));
+            return path;
+        }
+
+        private static int GetFreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+    }
+
+}
