@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace WtfBox.Net.Tests.Host
@@ -24,7 +25,7 @@ namespace WtfBox.Net.Tests.Host
 
             var (status, text) = await host.PostAsync("gtw", "html_root", "");
             Assert.Equal(HttpStatusCode.OK, status);
-            Assert.Equal(host.HtmlRoot, Newtonsoft.Json.Linq.JObject.Parse(text)["html_root"].ToString());
+            Assert.Equal(host.HtmlRoot, JObject.Parse(text)["html_root"].ToString());
 
             host.Host.Stop();
             using var client = new TcpClient();
