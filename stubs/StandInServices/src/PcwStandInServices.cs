@@ -102,7 +102,7 @@ namespace StandIn.Services
                     throw new KeyNotFoundException($"No session {sessionId}.");
                 }
 
-                return new JArray(session.Sample());
+                return new JArray { session.Sample() };
             }
         }
     }

@@ -114,8 +114,9 @@ namespace Wtf.Net.Imp.Native.Logger.Message
 
         private static bool IsAnonymous(MethodBase method)
         {
-            // Any method name that is not a valid identifier is treated as anonymous.
-            return !CodeGenerator.IsValidLanguageIndependentIdentifier(method.Name);
+            // Any method name that is not a valid identifier is treated as anonymous, except a
+            // constructor's (.ctor, .cctor), which has no <name> part to recover.
+            return !method.IsConstructor && !CodeGenerator.IsValidLanguageIndependentIdentifier(method.Name);
         }
 
         private static string GetMessageFormatted(
