@@ -26,8 +26,9 @@ namespace WtfBox.Net.Tests.Host
 
     /// <summary>
     /// The real WtfHost on the runtime stand-in, started with a configuration written to a temporary
-    /// folder: the gateway on a free port, html_root and upload_folder in that folder, and the given
-    /// plug-ins. Dispose stops the host and removes the folder.
+    /// folder: the gateway on a free port (or the one given), html_root, upload_folder and the
+    /// stand-ins' WTF_STANDIN_DIR in that folder, and the given plug-ins. Dispose stops the host and
+    /// removes the folder.
     /// </summary>
     internal sealed class TestHost : IDisposable
     {
@@ -43,28 +44,47 @@ namespace WtfBox.Net.Tests.Host
 
         internal string UploadFolder => Path.Combine(m_Folder, "upload");
 
+        internal string StandInFolder => Path.Combine(m_Folder, "standin");
+
         /// <summary>
         /// Each plug-in is a dll path with the full names of the service types to deploy from it.
         /// </summary>
         internal static TestHost Start(params (string PluginPath, string[] PluginTypes)[] plugins)
         {
-            var testHost = new TestHost(plugins);
+            return Start(new WtfPluginConfiguration
+            {
+                PluginEntries = plugins.Select(plugin => new WtfPluginEntry { PluginPath = plugin.PluginPath, PluginTypes = plugin.PluginTypes }).ToList()
+            });
+        }
+
+        /// <summary>
+        /// The program's shipped plug-in configuration; prepare writes the stand-ins' data into
+        /// the stand-in folder before the services start.
+        /// </summary>
+        internal static TestHost StartShipped(Action<string> prepare = null, int port = 0)
+        {
+            return Start(WtfConfigurationLoader<WtfPluginConfiguration>.CreateNew()
+                .GetConfigurationFromJson(Path.Combine(AppContext.BaseDirectory, "config", "plugins.json")), prepare, port);
+        }
+
+        private static TestHost Start(WtfPluginConfiguration plugins, Action<string> prepare = null, int port = 0)
+        {
+            var testHost = new TestHost(plugins, port);
+            prepare?.Invoke(testHost.StandInFolder);
             testHost.Host.Start();
             return testHost;
         }
 
-        private TestHost((string PluginPath, string[] PluginTypes)[] plugins)
+        private TestHost(WtfPluginConfiguration plugins, int port)
         {
             m_Folder = Directory.CreateTempSubdirectory("wtfhost").FullName;
-            Port = GetFreePort();
+            Port = port == 0 ? GetFreePort() : port;
+            Directory.CreateDirectory(StandInFolder);
+            Environment.SetEnvironmentVariable("WTF_STANDIN_DIR", StandInFolder);
 
             var wtfConfigPath = WriteJson("wtf.json", new
             {
                 gtw = new { port = Port.ToString(), prefix_api = "api", html_root = HtmlRoot, upload_folder = UploadFolder }
-            });
-            var pluginsConfigPath = WriteJson("plugins.json", new
-            {
-                plugins_entries = plugins.Select(plugin => new { plugin_path = plugin.PluginPath, plugin_types = plugin.PluginTypes })
             });
 
             Host = WtfHost.CreateNew(
@@ -73,7 +93,7 @@ namespace WtfBox.Net.Tests.Host
                     ConfigFilePath = wtfConfigPath,
                     WtfConfiguration = WtfConfigurationLoader<WtfConfiguration>.CreateNew().GetConfigurationFromJson(wtfConfigPath)
                 },
-                WtfConfigurationLoader<WtfPluginConfiguration>.CreateNew().GetConfigurationFromJson(pluginsConfigPath));
+                plugins);
             m_HttpClient = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{Port}/api/") };
         }
 
@@ -91,6 +111,7 @@ namespace WtfBox.Net.Tests.Host
         {
             Host.Stop();
             m_HttpClient.Dispose();
+            Environment.SetEnvironmentVariable("WTF_STANDIN_DIR", null);
             Directory.Delete(m_Folder, true);
         }
 

@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using WtfBox.Net.Tests.Host;
+using Xunit;
+
+namespace WtfBox.Net.Tests.ApiPlugin
+{
+    /// <summary>
+    /// The jobs of the API plug-in (002), called through the gateway of the host started with the
+    /// program's shipped plug-in configuration.
+    /// </summary>
+    [Collection("Host")]
+    public class ApiPluginJobTests
+    {
+        private const string Provider = "0f8fad53-d9cb-469f-a165-01467728950e";
+
+        private static async Task<JObject> CallAsync(TestHost host, string service, string endPointUrl, string body = "")
+        {
+            var (status, text) = await host.PostAsync(service, endPointUrl, body);
+            Assert.True(status == HttpStatusCode.OK, text);
+            return JObject.Parse(text);
+        }
+
+        [Fact]
+        public async Task EtwSessionCollectsEventsToAnEtlFileThatParsesBack()
+        {
+            using var host = TestHost.StartShipped();
+            var etlFile = Path.Combine(host.UploadFolder, "trace.etl");
+
+            var started = await CallAsync(host, "ApiEtwService", "StartETWSession",
+                $"{{\"SessionName\":\"s1\",\"FilePath\":\"{etlFile}\",\"Providers\":[{{\"ProviderId\":\"{Provider}\",\"EventsToIgnore\":[4]}}]}}");
+            Assert.Equal("s1", started["Data"]);
+            File.AppendAllLines(Path.Combine(host.StandInFolder, "live.events"),
+                new[] { $"{Provider} 3 1 2024-01-01T00:00:01Z 0a0b", $"{Provider} 4 0 2024-01-01T00:00:02Z 00" });
+            var stopped = await CallAsync(host, "ApiEtwService", "StopETWSession", "{\"SessionName\":\"s1\"}");
+            Assert.Equal(new[] { etlFile }, stopped["Data"].ToObject<string[]>());
+
+            var parsed = await CallAsync(host, "ApiEtwService", "ParseEtlFiles",
+                $"{{\"ParseData\":[{{\"EtlFilePath\":\"{etlFile}\",\"Providers\":[\"{Provider}\"]}}]}}");
+            var parsedEvent = Assert.Single(parsed["Data"]["Events"]);
+            Assert.Equal((3, 1), ((int)parsedEvent["EventId"], (int)parsedEvent["EventVersion"]));
+            Assert.Equal(new byte[] { 10, 11 }, parsedEvent["EventData"].ToObject<byte[]>());
+            Assert.False((bool)(await CallAsync(host, "ApiEtwService", "StopETWSession", "{\"SessionName\":\"s1\"}"))["Result"]);
+        }
+
+        [Fact]
+        public async Task LiveCounterSessionsAreStartedSampledCountedAndStopped()
+        {
+            using var host = TestHost.StartShipped();
+
+            var sessionId = (string)(await CallAsync(host, "ApiPcwService", "StartRTSession", "[{\"Name\":\"cpu\"},{\"Name\":\"disk\"}]"))["Data"];
+            Assert.Equal("1", (await CallAsync(host, "ApiPcwService", "CountRTSessions"))["Data"]);
+            var session = $"{{\"SessionId\":\"{sessionId}\"}}";
+            await CallAsync(host, "ApiPcwService", "GetRTSamples", session);
+            var samples = (await CallAsync(host, "ApiPcwService", "GetRTSamples", session))["Data"];
+            Assert.Equal(new[] { "cpu", "disk" }, samples.Single().Select(value => (string)value["Counter"]["Name"]));
+            Assert.Equal(new[] { 2, 2 }, samples.Single().Select(value => (int)value["Value"]));
+
+            Assert.True((bool)(await CallAsync(host, "ApiPcwService", "StopRTSession", session))["Result"]);
+            Assert.False((bool)(await CallAsync(host, "ApiPcwService", "StopRTSession", session))["Result"]);
+            await CallAsync(host, "ApiPcwService", "StartRTSession", "[]");
+            Assert.Equal("1 sessions stopped.", (await CallAsync(host, "ApiPcwService", "StopAllRTSessions"))["Data"]);
+            Assert.False((bool)(await CallAsync(host, "ApiPcwService", "GetRTSamples", session))["Result"]);
+        }
+
+        [Fact]
+        public async Task RecordedCounterSessionIsSampledUntilStopped()
+        {
+            using var host = TestHost.StartShipped();
+
+            Assert.True((bool)(await CallAsync(host, "ApiPcwService", "StartSession", "{\"Counters\":[\"cpu\"]}"))["Result"]);
+            var sample = Assert.Single((await CallAsync(host, "ApiPcwService", "Sample"))["Data"]);
+            Assert.Equal("cpu", (string)sample["Counter"]["Counters"][0]);
+            Assert.True((bool)(await CallAsync(host, "ApiPcwService", "StopSession"))["Result"]);
+            Assert.False((bool)(await CallAsync(host, "ApiPcwService", "Sample"))["Result"]);
+        }
+
+        [Fact]
+        public async Task SensingCommandsReachTheSensingService()
+        {
+            using var host = TestHost.StartShipped();
+
+            Assert.Equal("Wi-Fi sensing is not active.", (await CallAsync(host, "ApiSensingService", "IsWifiSensingActive"))["Data"]);
+            await CallAsync(host, "ApiSensingService", "StartRecording");
+            Assert.True((bool)(await CallAsync(host, "ApiSensingService", "IsWifiSensingActive"))["Result"]);
+            await CallAsync(host, "ApiSensingService", "StopRecording");
+            Assert.False((bool)(await CallAsync(host, "ApiSensingService", "IsWifiSensingActive"))["Result"]);
+
+            Assert.Equal("Auto recovery mode is on.", (await CallAsync(host, "ApiSensingService", "EnableAutoRecoveryMode"))["Data"]);
+            Assert.Equal("Auto recovery mode is off.", (await CallAsync(host, "ApiSensingService", "DisableAutoRecoveryMode"))["Data"]);
+            Assert.Equal("Log prefix is run7_.", (await CallAsync(host, "ApiSensingService", "SetLogPrefix", "run7_"))["Data"]);
+            Assert.Equal("Test tag {\"Tag\":\"t1\"} written to run7_sensing.log.",
+                (await CallAsync(host, "ApiSensingService", "SetTestTagToSensingLog", "{\"Tag\":\"t1\"}"))["Data"]);
+            await CallAsync(host, "ApiSensingService", "SendDhcOpenSensor");
+            await CallAsync(host, "ApiSensingService", "SendDhcByID", "42");
+            Assert.Equal("DHC 0102 sent (3 so far).", (await CallAsync(host, "ApiSensingService", "SendDhc", "0102"))["Data"]);
+            Assert.False((bool)(await CallAsync(host, "ApiSensingService", "IsRealsenseExist"))["Result"]);
+        }
+
+        [Fact]
+        public async Task AssertsCollectADebugFolderWhoseAnnouncementReleasesTheNextAssert()
+        {
+            using var host = TestHost.StartShipped();
+
+            var fwAssert = await CallAsync(host, "ApiAssertService", "TriggerFwAssert");
+            Assert.Equal("Successfully executed trigger_nmi.", fwAssert["Message"]);
+            var driverAssert = await CallAsync(host, "ApiAssertService", "TriggerDriverAssert");
+            Assert.True((bool)driverAssert["Result"], (string)driverAssert["Message"]);
+            Assert.Equal(new[] { "5002", "5010" }, Directory.GetDirectories(host.UploadFolder)
+                .Select(folder => Path.GetFileName(folder).Split('_')[5]).OrderBy(code => code));
+            Assert.Equal(HttpStatusCode.OK, (await host.PostAsync("publish", "another_day", "{}")).Status);
+        }
+
+        [Fact]
+        public async Task ClientDumpCollectsADebugFolder()
+        {
+            using var host = TestHost.StartShipped();
+
+            var dump = await CallAsync(host, "ApiClientService", "Dump");
+
+            Assert.True((bool)dump["Result"]);
+            Assert.True(Directory.Exists((string)dump["Data"]));
+            Assert.StartsWith(host.UploadFolder, (string)dump["Data"]);
+        }
+    }
+}
