@@ -31,8 +31,8 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
         /// </summary>
         public ChannelConfiguration? GetChannelConfiguration(HostCommandUiTypes.Api.EvdarenWizard.Channels.IEvdarenChannel channel, string hwName, string rfName, IEnumerable<string>? commands)
         {
-            HostCommand? hwHostCommand = _hostCommandUiDataProvider.GetHostCommand(hwName);
-            HostCommand? rfHostCommand = _hostCommandUiDataProvider.GetHostCommand(rfName);
+            HostCommand? hwHostCommand = _hostCommandUiDataProvider.GetHostCommand(hwName, 1u, 246u);
+            HostCommand? rfHostCommand = _hostCommandUiDataProvider.GetHostCommand(rfName, 1u, 246u);
 
             ChannelConfiguration channelConfiguration = new()
             {

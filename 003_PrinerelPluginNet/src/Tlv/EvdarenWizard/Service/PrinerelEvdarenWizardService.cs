@@ -128,17 +128,22 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Service
                     return res;
                 }
 
-                // The preset commands are fetched inside the Task.Run lambda, so the blocking
-                // proxy call runs on a pool thread. It may yield null when the builder service
-                // fails, and that null is passed on to the data provider.
+                // The preset commands are fetched on a pool thread (blocking proxy call). Null
+                // means the builder service failed or does not know the preset.
+                var commands = await Task.Run(() => GetEvdarenDbCommandsFromPreset(presetName));
+                if (commands == null)
+                {
+                    res.Result = false;
+                    res.Message = "Error getting the commands of preset " + presetName + ".";
+                    return res;
+                }
+
                 var data =
                     await Task.Run(() => _dataProvider.GetPresetChannelData(presetName,
                         _wifiDeviceInfoData.MacName.ToLower(),
                         _wifiDeviceInfoData.PhyName.ToLower(),
-                        GetEvdarenDbCommandsFromPreset(presetName)));
+                        commands));
 
-                // Result is true even when the provider returns null data. Only an exception marks
-                // failure here.
                 res.Result = true;
                 res.Data = data;
             }

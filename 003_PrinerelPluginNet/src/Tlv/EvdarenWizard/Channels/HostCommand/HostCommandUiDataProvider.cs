@@ -86,7 +86,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
         /// <summary>
         /// Returns null when the group or command is absent.
         /// </summary>
-        public HostCommand GetHostCommand(string hwName, uint grpId, uint cmdId)
+        public Prinerel.EvdarenHostCommands.Data.Command.HostCommand GetHostCommand(string hwName, uint grpId, uint cmdId)
         {
             var group = this.GetGroups(hwName).FirstOrDefault(grp => grp.GroupId != null && ((JToken)grp.GroupId).ToObject<uint>() == grpId);
             var cmd = group?.CommandsInternal.FirstOrDefault(cmd => cmd.CmdId != null && ((JToken)cmd.CmdId).ToObject<uint>() == cmdId);

@@ -7,6 +7,6 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
         /// <summary>
         /// Looks up a host command by hardware name, group id and command id.
         /// </summary>
-        HostCommand GetHostCommand(string hwName, uint grpId, uint cmdId);
+        Prinerel.EvdarenHostCommands.Data.Command.HostCommand GetHostCommand(string hwName, uint grpId, uint cmdId);
     }
 }
