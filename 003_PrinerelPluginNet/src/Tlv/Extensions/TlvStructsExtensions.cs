@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prinerel.Plugin.Net.Tlv.Binary.Data.WifiFw;
 using Prinerel.Plugin.Net.Tlv.Binary.Data.EvdarenDb;
+using Prinerel.Plugin.Net.Tlv.Binary.Data.EvdarenDb.Address;
 using Prinerel.Plugin.Net.Tlv.Binary.Data.EvdarenDb.Buffers;
 using Prinerel.Plugin.Net.Tlv.Binary.Data.EvdarenDb.Commands;
 using Prinerel.Plugin.Net.Tlv.Binary.Data.EvdarenDb.ConfigSets;
@@ -274,6 +275,7 @@ namespace Prinerel.Plugin.Net.Tlv.Extensions
                 {
                     // Set before parsing so that a command that fails to parse still leaves this
                     // marker id. A later matching command overwrites the result of an earlier one.
+                    evdarenDbData.InfoData ??= new InfoData();
                     evdarenDbData.InfoData.TokenFlags.TokenId = WifiFwDebugDbCommandId;
                     var rawData = command.Data.FromHexString().ToArray();
                     try
@@ -287,10 +289,10 @@ namespace Prinerel.Plugin.Net.Tlv.Extensions
                         evdarenDbData.InfoData.TokenFlags.Config.Clear();
                         evdarenDbData.InfoData.TokenFlags.Dynamic.Clear();
 
-                        var bits = new System.Collections.BitArray((int)debugTokenConfigCommand.PresetConfigFlags);
+                        var bits = new System.Collections.BitArray(new[] { debugTokenConfigCommand.PresetConfigFlags });
                         evdarenDbData.InfoData.TokenFlags.Config.AddRange(GetNamesOfSetBits<ConfigModeFlagsBits>(bits));
 
-                        var dynamicBits = new BitArray((int)debugTokenConfigCommand.DynamicPresetBitmask);
+                        var dynamicBits = new BitArray(new[] { debugTokenConfigCommand.DynamicPresetBitmask });
                         evdarenDbData.InfoData.TokenFlags.Dynamic.AddRange(GetNamesOfSetBits<DynamicPresetBits>(dynamicBits));
 
                         evdarenDbData.InfoData.HostCommandId = command.CommandId;
@@ -314,7 +316,7 @@ namespace Prinerel.Plugin.Net.Tlv.Extensions
         {
             for (var i = 0; i < bitArray.Length; ++i)
             {
-                if (bitArray[i] && IsDefined(typeof(TEnumType), i))
+                if (bitArray[i] && IsDefined(typeof(TEnumType), ToObject(typeof(TEnumType), i)))
                 {
                     var enumVal = GetName(typeof(TEnumType), i);
                     var memInfo = typeof(TEnumType).GetField(enumVal);
@@ -465,6 +467,8 @@ namespace Prinerel.Plugin.Net.Tlv.Extensions
                 TimePoint = fwTlvTypeDbgConfigSet.TimePoint,
                 ConfigSetType = fwTlvTypeDbgConfigSet.ConfigSetType,
                 ConfigSetId = NextId(),
+                Addresses = Enumerable.Range(0, fwTlvTypeDbgConfigSet.Addresses.Length / 2).Select(i => new AddressMap
+                    { Address = fwTlvTypeDbgConfigSet.Addresses[2 * i], Value = fwTlvTypeDbgConfigSet.Addresses[2 * i + 1] }).ToList()
             };
             evdarenDbData.ConfigSets.Add(configSet);
         }

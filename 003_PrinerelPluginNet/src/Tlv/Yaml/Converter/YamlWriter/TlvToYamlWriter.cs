@@ -39,7 +39,7 @@ namespace Prinerel.Plugin.Net.Tlv.Yaml.Converter.YamlWriter
 
         private void HandleString(IEmitter emitter, Object obj)
         {
-            emitter.Emit(new Scalar(null, null, obj.ToString()));
+            emitter.Emit(new Scalar(null, null, obj?.ToString() ?? string.Empty));
         }
 
         private void HandlePrimitive(IEmitter emitter, Object obj)
