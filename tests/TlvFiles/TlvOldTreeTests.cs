@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Evdaren.Data.Tlv.Parser;
+using Evdaren.Data.Tlv.Types.Enum;
+using Prinerel.Plugin.Net.Tlv.Extensions;
+using Prinerel.Plugin.Net.Tlv.Yaml;
+using Prinerel.Plugin.Net.Tlv.Yaml.Data;
+using Xunit;
+
+namespace WtfBox.Net.Tests.TlvFiles
+{
+    public class TlvOldTreeTests
+    {
+        internal static byte[] Words(params uint[] words) => words.SelectMany(BitConverter.GetBytes).ToArray();
+
+        internal static byte[] Text(string text, int size) => Encoding.UTF8.GetBytes(text.PadRight(size, '\0'));
+
+        /// <summary>[int32 type][int32 length][value], little-endian.</summary>
+        internal static byte[] Tlv(FwTlvTypes type, params byte[][] parts)
+        {
+            var value = parts.SelectMany(p => p).ToArray();
+            return BitConverter.GetBytes((int)type).Concat(BitConverter.GetBytes(value.Length)).Concat(value).ToArray();
+        }
+
+        /// <summary>F6 host command: token 5, config flags bits 0 and 2, dynamic bit 1.</summary>
+        internal static byte[] F6Command() =>
+            Tlv(FwTlvTypes.FwTlvTypeDbgHcmd, Words(1, 0, 20, 0), new byte[] { 0xF6, 1, 3, 0 }, Words(0x2B), new byte[] { 5, 0b101, 0b10, 0 });
+
+        /// <summary>Debug info, a DRAM region (TLV id 2, allocation 7), its buffer, a trigger
+        /// selecting region 2, a config set with two address/value pairs and an F6 command.</summary>
+        internal static byte[] DebugTlvs() => new[]
+        {
+            Tlv(FwTlvTypes.FwTlvTypeDbgInfo, Words(1, 0x10000, 2), Text("cfg", 64)),
+            Tlv(FwTlvTypes.FwTlvTypeDbgRegion, Words(1, 0, 2, 3), Text("dram", 32), Words(7, 0, 0, 0)),
+            Tlv(FwTlvTypes.FwTlvTypeDbgBufferAllocation, Words(1, 0, 7, 1, 2 * 1024 * 1024, 4, 8 * 1024)),
+            Tlv(FwTlvTypes.FwTlvTypeDbgTrigger, Words(1, 0, 100, 5, 0x101, 0, 0, 0, 0, 0, 0, 1 << 2, 0)),
+            Tlv(FwTlvTypes.FwTlvTypeDbgConfigSet, Words(1, 0, 10, 1, 0, 0xA0, 1, 0xB0, 2)),
+            F6Command()
+        }.SelectMany(t => t).ToArray();
+
+        [Fact]
+        public void DatabaseBindsBuffersAndTriggersToRegionsAndReadsTheTokenFlags()
+        {
+            var db = TlvDataParser.CreateNew().GetAllTlvData(DebugTlvs()).ToEvdarenDbData();
+
+            var region = Assert.Single(db.Regions);
+            var buffer = Assert.Single(db.Buffers);
+            Assert.Equal((2u, 8u), (buffer.RequestedBufferSize, buffer.MinBufferSize));
+            var usniffer = Assert.Single(db.Usniffers);
+            Assert.Equal((region.RegionId, buffer.BufferId), (usniffer.RegionId, usniffer.BufferId));
+            var regionTrigger = Assert.Single(db.RegionTriggers);
+            Assert.Equal((region.RegionId, 100u), (regionTrigger.RegionId, regionTrigger.TriggerId));
+            var trigger = Assert.Single(db.Triggers);
+            Assert.True(trigger.MatchPolicy.IsTimePoint && trigger.OverridePolicy.IsRegions && !trigger.OverridePolicy.IsData);
+            Assert.Equal(new[] { (0xA0u, 1u), (0xB0u, 2u) }, Assert.Single(db.ConfigSets).Addresses.Select(a => (a.Address, a.Value)));
+
+            var command = Assert.Single(db.Commands);
+            Assert.Equal(("f6", "1"), (command.Id, command.GroupId));
+            Assert.Equal(("cfg", 0x10000u, command.CommandId), (db.InfoData.Name, db.InfoData.Domain, db.InfoData.HostCommandId));
+            Assert.Equal(5, db.InfoData.TokenFlags.TokenId);
+            Assert.Equal(new[] { "MULTICOMM", "100NS_TIMESTAMP" }, db.InfoData.TokenFlags.Config);
+            Assert.Equal(new[] { "PERIPH" }, db.InfoData.TokenFlags.Dynamic);
+        }
+
+        [Fact]
+        public void F6CommandWithoutDebugInfoStillGivesTheTokenFlags()
+        {
+            var db = TlvDataParser.CreateNew().GetAllTlvData(F6Command()).ToEvdarenDbData();
+
+            Assert.Equal(5, db.InfoData.TokenFlags.TokenId);
+            Assert.Equal(new[] { "PERIPH" }, db.InfoData.TokenFlags.Dynamic);
+        }
+
+        [Fact]
+        public void YamlListsEveryRecordInHexNextToTheTlvFileWhichItDeletes()
+        {
+            var tlvFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "records.bin");
+            File.WriteAllBytes(tlvFile, new[]
+            {
+                Tlv(FwTlvTypes.FwTlvTypeSwVersion, Words(71, 2, 3)),
+                // Too short for the 64-byte name, which stays null.
+                Tlv(FwTlvTypes.FwTlvTypeDbgInfo, Words(1, 0, 2)),
+                Tlv(FwTlvTypes.FwTlvTypeDbgRegion, Words(1, 0, 2, 1), Text("tlv", 32), Words(5, 0, 0, 0))
+            }.SelectMany(t => t).ToArray());
+
+            var reply = new TlvYamlService().ConvertTlvFileToYaml(new TlvToYamlReceiveData { TlvFilePath = tlvFile, DeleteTlvFile = true });
+
+            Assert.True(reply.CallResult.Result);
+            Assert.Equal(Path.ChangeExtension(tlvFile, ".yaml"), reply.YamlFilePath);
+            Assert.False(File.Exists(tlvFile));
+            var yaml = File.ReadAllText(reply.YamlFilePath);
+            Assert.Contains("- VersionMajor: 0x47\n  VersionMinor: 0x2\n", yaml);
+            Assert.Contains("  ImageType: 0x2\n  DebugConfigName: ''\n", yaml);
+            // Of the region's parameter union only the member that is set is written.
+            Assert.Contains("- RegionConfParams:\n    TlvOutputBitMask: 0x5\n  DbgHeader:", yaml);
+            Assert.Contains("  RegionType: 0x00000001\n  RegionName: tlv\n", yaml);
+        }
+
+        [Fact]
+        public void YamlFailsForAMissingFileAndForAFileWithoutRecords()
+        {
+            var empty = Path.Combine(Directory.CreateTempSubdirectory().FullName, "empty.bin");
+            File.WriteAllBytes(empty, new byte[6]);
+            var service = new TlvYamlService();
+
+            Assert.False(service.ConvertTlvFileToYaml(new TlvToYamlReceiveData { TlvFilePath = empty + ".none" }).CallResult.Result);
+            var reply = service.ConvertTlvFileToYaml(new TlvToYamlReceiveData { TlvFilePath = empty });
+            Assert.Equal((false, empty + " does not contain any tlv data."), (reply.CallResult.Result, reply.CallResult.Message));
+        }
+    }
+}
