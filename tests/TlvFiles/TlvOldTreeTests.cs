@@ -2,11 +2,16 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Evdaren.Data.Tlv.Parser;
 using Evdaren.Data.Tlv.Types.Enum;
+using Prinerel.Plugin.Net.Tlv.CheckExternalFile;
+using Prinerel.Plugin.Net.Tlv.Data.Json;
 using Prinerel.Plugin.Net.Tlv.Extensions;
 using Prinerel.Plugin.Net.Tlv.Yaml;
 using Prinerel.Plugin.Net.Tlv.Yaml.Data;
+using Wtf.Net.Imp.Context;
+using WtfPlugin.Net.Api.Service.Logger;
 using Xunit;
 
 namespace WtfBox.Net.Tests.TlvFiles
@@ -108,6 +113,45 @@ namespace WtfBox.Net.Tests.TlvFiles
             Assert.False(service.ConvertTlvFileToYaml(new TlvToYamlReceiveData { TlvFilePath = empty + ".none" }).CallResult.Result);
             var reply = service.ConvertTlvFileToYaml(new TlvToYamlReceiveData { TlvFilePath = empty });
             Assert.Equal((false, empty + " does not contain any tlv data."), (reply.CallResult.Result, reply.CallResult.Message));
+        }
+
+        private class Log : ILogger
+        {
+            public void Debug(string message, int callStackDepth = 2) { }
+            public void Info(string message, int callStackDepth = 2) { }
+            public void Error(string message, int callStackDepth = 2) { }
+            public void Error(Exception exception) { }
+        }
+
+        private record UploadDir(string Dir) : IUploadDirNameGetter
+        {
+            public Task<string> GetExternalImgUploadDir() => Task.FromResult(Dir);
+        }
+
+        [Fact]
+        public async Task ExternalFilesAreRenamedByTheirExtensionAndPrefixOrByTheManifestImageId()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "Umac_strings.hex"), "");
+            File.WriteAllText(Path.Combine(dir, "trace.lis"), "");
+            var manifest = new byte[81];
+            manifest[80] = 4;
+            File.WriteAllBytes(Path.Combine(dir, "vm.img"), manifest);
+            var service = new ExternalImgCheckService(TlvDataParser.CreateNew(), new UploadDir(dir));
+            service.OnServiceBind(new ServiceContext { Logger = new Log() });
+
+            async Task<(bool, string)> Check(string name)
+            {
+                var reply = await service.CheckExternalImage(new ImgTlvCheckReceivedData { externalImage = name });
+                return (reply.CallResult.Result, reply.CallResult.Result ? reply.FileName : reply.CallResult.Message);
+            }
+
+            Assert.Equal((true, "umac_dbg_string.hex"), await Check("Umac_strings.hex"));
+            Assert.Equal((true, "trm_dbg_string.list"), await Check("trace.lis"));
+            Assert.Equal((true, "umac_out_d0_vm.bin"), await Check("vm.img"));
+            Assert.True(File.Exists(Path.Combine(dir, "umac_out_d0_vm.bin")) && !File.Exists(Path.Combine(dir, "vm.img")));
+            Assert.Equal((false, "External file does not exist"), await Check("vm.img"));
+            Assert.Equal((false, "External image is invalid"), await Check("../vm.img"));
         }
     }
 }
