@@ -6,6 +6,7 @@ using Evdaren.Data.Tlv.Types.Enum;
 using Newtonsoft.Json.Linq;
 using WtfBox.Net.Tests.Host;
 using Xunit;
+using static WtfBox.Net.Tests.EvdarenDb.DebugTlvs;
 using static WtfBox.Net.Tests.TlvFiles.TlvOldTreeTests;
 
 namespace WtfBox.Net.Tests.TlvFiles
@@ -27,7 +28,7 @@ namespace WtfBox.Net.Tests.TlvFiles
         private static string WriteTlvFile(TestHost host)
         {
             var path = Path.Combine(Directory.CreateDirectory(host.UploadFolder).FullName, "debug.tlv");
-            File.WriteAllBytes(path, Tlv(FwTlvTypes.FwTlvTypeSwVersion, Words(71, 2, 3)).Concat(DebugTlvs()).ToArray());
+            File.WriteAllBytes(path, Concat(Tlv(FwTlvTypes.FwTlvTypeSwVersion, Words(71, 2, 3)), DebugRecords()));
             return path;
         }
 
@@ -58,7 +59,7 @@ namespace WtfBox.Net.Tests.TlvFiles
             Assert.True((bool)reply["CallResult"]["Result"]);
             var db = reply["DbData"];
             Assert.Equal(("3.0", "cfg", 5), ((string)db["version"], (string)db["info"]["name"], (int)db["info"]["tokenFlags"]["id"]));
-            Assert.Equal(100, (int)Assert.Single(db["regions"])["triggers"].Single());
+            Assert.Equal(7, (int)Assert.Single(db["regions"])["triggers"].Single());
             Assert.Equal((string)db["commands"][0]["commandId"], (string)db["info"]["hcmdId"]);
             var missing = await CallAsync(host, "EvdarenDataBaseBuilder", "BuildEvdarenDataBaseFormFile", new { TlvFilePath = "none.tlv" });
             Assert.Equal((false, JTokenType.Null), ((bool)missing["CallResult"]["Result"], missing["DbData"].Type));
@@ -81,13 +82,13 @@ namespace WtfBox.Net.Tests.TlvFiles
         {
             // ExternalImgCheckService asks http://localhost:8082 for the upload folder.
             using var host = TestHost.StartShipped(port: 8082);
-            var image = "*WESTOPFORNOONE*"u8.ToArray().Concat(Tlv(FwTlvTypes.FwTlvTypeDbgInfo, Words(1, 0, 3), Text("lmac", 64))).ToArray();
+            var image = Concat("*WESTOPFORNOONE*"u8.ToArray(), Info(0, "image"));
             File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(host.UploadFolder).FullName, "my_image.bin"), image);
 
             var reply = await CallAsync(host, "ExternalImgCheckService", "CheckExternalImage", new { externalImage = "my_image.bin" });
 
-            Assert.Equal((true, "lmac_out_d0.bin"), ((bool)reply["CallResult"]["Result"], (string)reply["FileName"]));
-            Assert.Equal(image, File.ReadAllBytes(Path.Combine(host.UploadFolder, "lmac_out_d0.bin")));
+            Assert.Equal((true, "umac_out_d0.bin"), ((bool)reply["CallResult"]["Result"], (string)reply["FileName"]));
+            Assert.Equal(image, File.ReadAllBytes(Path.Combine(host.UploadFolder, "umac_out_d0.bin")));
         }
     }
 }

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
+using Evdaren.Data.Defs;
 using Evdaren.Data.Tlv.Parser;
 using Evdaren.Data.Tlv.Types.Enum;
 using Prinerel.Plugin.Net.Tlv.CheckExternalFile;
@@ -13,50 +13,33 @@ using Prinerel.Plugin.Net.Tlv.Yaml.Data;
 using Wtf.Net.Imp.Context;
 using WtfPlugin.Net.Api.Service.Logger;
 using Xunit;
+using static WtfBox.Net.Tests.EvdarenDb.DebugTlvs;
 
 namespace WtfBox.Net.Tests.TlvFiles
 {
     public class TlvOldTreeTests
     {
-        internal static byte[] Words(params uint[] words) => words.SelectMany(BitConverter.GetBytes).ToArray();
-
-        internal static byte[] Text(string text, int size) => Encoding.UTF8.GetBytes(text.PadRight(size, '\0'));
-
-        /// <summary>[int32 type][int32 length][value], little-endian.</summary>
-        internal static byte[] Tlv(FwTlvTypes type, params byte[][] parts)
-        {
-            var value = parts.SelectMany(p => p).ToArray();
-            return BitConverter.GetBytes((int)type).Concat(BitConverter.GetBytes(value.Length)).Concat(value).ToArray();
-        }
-
         /// <summary>F6 host command: token 5, config flags bits 0 and 2, dynamic bit 1.</summary>
-        internal static byte[] F6Command() =>
-            Tlv(FwTlvTypes.FwTlvTypeDbgHcmd, Words(1, 0, 20, 0), new byte[] { 0xF6, 1, 3, 0 }, Words(0x2B), new byte[] { 5, 0b101, 0b10, 0 });
+        internal static byte[] F6Command() => Command(0, 0xF6, Words(0x2B).Concat(new byte[] { 5, 0b101, 0b10, 0 }).ToArray());
 
         /// <summary>Debug info, a DRAM region (TLV id 2, allocation 7), its buffer, a trigger
-        /// selecting region 2, a config set with two address/value pairs and an F6 command.</summary>
-        internal static byte[] DebugTlvs() => new[]
-        {
-            Tlv(FwTlvTypes.FwTlvTypeDbgInfo, Words(1, 0x10000, 2), Text("cfg", 64)),
-            Tlv(FwTlvTypes.FwTlvTypeDbgRegion, Words(1, 0, 2, 3), Text("dram", 32), Words(7, 0, 0, 0)),
-            Tlv(FwTlvTypes.FwTlvTypeDbgBufferAllocation, Words(1, 0, 7, 1, 2 * 1024 * 1024, 4, 8 * 1024)),
-            Tlv(FwTlvTypes.FwTlvTypeDbgTrigger, Words(1, 0, 100, 5, 0x101, 0, 0, 0, 0, 0, 0, 1 << 2, 0)),
-            Tlv(FwTlvTypes.FwTlvTypeDbgConfigSet, Words(1, 0, 10, 1, 0, 0xA0, 1, 0xB0, 2)),
-            F6Command()
-        }.SelectMany(t => t).ToArray();
+        /// (time point 7) selecting region 2, a config set with two address/value pairs and an F6
+        /// command.</summary>
+        internal static byte[] DebugRecords() => Concat(Info(0x10000, "cfg"), Region(0, 2, FwEvdarenDbgRegionTypes.FwTlvDebugRegionTypeDramBuffer, "dram", 7, 0, 0, 0),
+            Buffer(0, 7), Trigger(0, 0x101, 1 << 2), ConfigSet(0, 0xA0, 1, 0xB0, 2), F6Command());
 
         [Fact]
         public void DatabaseBindsBuffersAndTriggersToRegionsAndReadsTheTokenFlags()
         {
-            var db = TlvDataParser.CreateNew().GetAllTlvData(DebugTlvs()).ToEvdarenDbData();
+            var db = TlvDataParser.CreateNew().GetAllTlvData(DebugRecords()).ToEvdarenDbData();
 
             var region = Assert.Single(db.Regions);
             var buffer = Assert.Single(db.Buffers);
-            Assert.Equal((2u, 8u), (buffer.RequestedBufferSize, buffer.MinBufferSize));
+            Assert.Equal((4u, 64u), (buffer.RequestedBufferSize, buffer.MinBufferSize));
             var usniffer = Assert.Single(db.Usniffers);
             Assert.Equal((region.RegionId, buffer.BufferId), (usniffer.RegionId, usniffer.BufferId));
             var regionTrigger = Assert.Single(db.RegionTriggers);
-            Assert.Equal((region.RegionId, 100u), (regionTrigger.RegionId, regionTrigger.TriggerId));
+            Assert.Equal((region.RegionId, 7u), (regionTrigger.RegionId, regionTrigger.TriggerId));
             var trigger = Assert.Single(db.Triggers);
             Assert.True(trigger.MatchPolicy.IsTimePoint && trigger.OverridePolicy.IsRegions && !trigger.OverridePolicy.IsData);
             Assert.Equal(new[] { (0xA0u, 1u), (0xB0u, 2u) }, Assert.Single(db.ConfigSets).Addresses.Select(a => (a.Address, a.Value)));
@@ -82,13 +65,10 @@ namespace WtfBox.Net.Tests.TlvFiles
         public void YamlListsEveryRecordInHexNextToTheTlvFileWhichItDeletes()
         {
             var tlvFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "records.bin");
-            File.WriteAllBytes(tlvFile, new[]
-            {
-                Tlv(FwTlvTypes.FwTlvTypeSwVersion, Words(71, 2, 3)),
+            File.WriteAllBytes(tlvFile, Concat(Tlv(FwTlvTypes.FwTlvTypeSwVersion, Words(71, 2, 3)),
                 // Too short for the 64-byte name, which stays null.
                 Tlv(FwTlvTypes.FwTlvTypeDbgInfo, Words(1, 0, 2)),
-                Tlv(FwTlvTypes.FwTlvTypeDbgRegion, Words(1, 0, 2, 1), Text("tlv", 32), Words(5, 0, 0, 0))
-            }.SelectMany(t => t).ToArray());
+                Region(0, 2, FwEvdarenDbgRegionTypes.FwTlvDebugRegionTypeTlv, "tlv", 5, 0, 0, 0)));
 
             var reply = new TlvYamlService().ConvertTlvFileToYaml(new TlvToYamlReceiveData { TlvFilePath = tlvFile, DeleteTlvFile = true });
 
