@@ -55,9 +55,9 @@ namespace Prinerel.API.Plugin.Net.API
                 return returnData;
             }
 
-            // The request body is an empty string; the reply is expected to be a list in the
-            // service's own preset format.
-            var receivedData = serviceProxy.Call<List<InternalPresetData>, string>("get_presets", string.Empty);
+            // The request body is an empty string; the reply is the service's envelope around a list
+            // in the service's own preset format.
+            var receivedData = serviceProxy.Call<OperationReturnDataGeneric<List<InternalPresetData>>, string>("get_presets_internal", string.Empty);
             if (receivedData.HasError)
             {
                 this.m_ServiceContext.Logger.Error(receivedData.ErrorMessage);
@@ -71,7 +71,7 @@ namespace Prinerel.API.Plugin.Net.API
             returnData.Message = "Successfully executed GetAllPresets";
             // Maps each service preset to the public shape so the "preset_id" JSON name stays
             // internal; a null list would throw here.
-            returnData.Data = receivedData.Data.Select(internalPreset => new ApiPresetData { Name = internalPreset.Name, PresetId = internalPreset.PresetId });
+            returnData.Data = receivedData.Data.Data.Select(internalPreset => new ApiPresetData { Name = internalPreset.Name, PresetId = internalPreset.PresetId });
             return returnData;
         }
 

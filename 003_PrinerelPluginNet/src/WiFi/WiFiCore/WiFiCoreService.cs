@@ -44,6 +44,12 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
         private const string CHROME_LOG_DIR = "/var/log";
 
         /// <summary>
+        /// Route to log hold files: the environment variable CHROME_LOG_DIR when set (e.g. a folder
+        /// of the program's own), else the constant.
+        /// </summary>
+        private readonly string m_LogDir = Environment.GetEnvironmentVariable(nameof(CHROME_LOG_DIR)) ?? CHROME_LOG_DIR;
+
+        /// <summary>
         /// Object used when interacting with the whifidriver for dump related operations.
         /// </summary>
         private readonly ILinuxWiFiDriverService m_LinuxWiFiDriverService;
@@ -162,7 +168,8 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
 
                 m_ServiceContext?.Logger.Info($"resp.Data: {resp.Data}");
 
-                state               = resp.Data;
+                // A db without the state answers null; the caller's object is then kept.
+                state               = resp.Data ?? state;
                 // A missing key makes the indexer return null, and the Value call then throws. The
                 // catch reports that as false.
                 star_name           = resp.Data["preset"].Value<string>();
@@ -458,8 +465,9 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
                 // The Wi-Fi result is always reported as success. Only the Bluetooth step can make
                 // the overall result false.
                 bool wifi = true;
-                // This writes into m_PresetData, not presetData. It throws (and is caught below)
-                // if m_PresetData is null.
+                // This writes into m_PresetData, not presetData; it is made when no preset was
+                // resolved before (no presets.json, or no preset of the stored name).
+                m_PresetData ??= new PresetData();
                 m_PresetData.preset_id = presetData.preset_id;
 
                 m_ServiceContext?.Logger.Debug("call SetBTPreset " + presetData.bt_host + ", " + presetData.bt_fw);
@@ -574,13 +582,13 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
 
                         NotifyUser("Error: Dump Failed", "ERROR");
                     }
-                    // Set the dump as finished.
-                    m_DumpFinishedEvent.Set();
                 }
                 catch (Exception ex)
                 {
                     m_ServiceContext?.Logger.Error("Dump exception: " + ex.Message);
                 }
+                // Set the dump as finished.
+                m_DumpFinishedEvent.Set();
 
                 // Runs after every dump task, so a no_collect request affects only the dump it
                 // started. The next dump collects again unless DumpNoCollect clears the flag
@@ -617,14 +625,37 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
             OperationMessage om = new OperationMessage();
             // Runs through bash, so the glob expands and only the folder contents are deleted, not
             // the folders themselves.
-            ExecCmd("rm -rf /var/log/prinerel2g/log/*");
-            ExecCmd("rm -rf /var/log/prinerel2g/dump/*");
+            ExecCmd("rm -rf " + m_LogDir + "/prinerel2g/log/*");
+            ExecCmd("rm -rf " + m_LogDir + "/prinerel2g/dump/*");
 
             om.Result = true;
             om.Message = "done";
 
             m_ServiceContext?.Logger.Debug("done");
             return om;
+        }
+
+        /// <summary>
+        /// Lists the collected debug data folders (log/) as PathData: {"Path", "path_content":
+        /// [{"Name", "is_folder"}], "Machine"}.
+        /// </summary>
+        [ServiceEndPointUrl("commands/get_output_folder")]
+        internal JObject GetOutputFolder()
+        {
+            m_ServiceContext?.Logger.Debug("");
+            string logDir = m_LogDir + "/prinerel2g/log";
+
+            JArray pathContent = new JArray();
+            foreach (string entry in Directory.Exists(logDir) ? Directory.GetFileSystemEntries(logDir) : new string[0])
+            {
+                pathContent.Add(new JObject { ["Name"] = Path.GetFileName(entry), ["is_folder"] = Directory.Exists(entry) ? 1 : 0 });
+            }
+
+            JObject jo = new JObject();
+            jo["Path"] = logDir;
+            jo["path_content"] = pathContent;
+            jo["Machine"] = Environment.MachineName;
+            return jo;
         }
 
         private List<Preset> GetPresets()
@@ -787,11 +818,10 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
             // returned after all retries.
             IWtfServiceProxy proxy = m_ServiceContext?.ServiceProvider.GetService(ref configuration);
 
-            // One lookup is made before the loop, but the loop still sleeps and looks up again
-            // even if that first lookup succeeded. Each call therefore waits at least miliTimeout.
-            // With 30 retries and 1000 ms, the worst case is about 30 seconds plus the resolve
-            // timeouts.
-            while ((retries--) > 0) {
+            // One lookup is made before the loop; the loop sleeps and looks up again only while
+            // no proxy was found. With 30 retries and 1000 ms, the worst case is about 30 seconds
+            // plus the resolve timeouts.
+            while (proxy == null && (retries--) > 0) {
 
                 Thread.Sleep(miliTimeout);
 
@@ -863,7 +893,7 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
             // empties both folders.
             string tp_dir = (collectBT == true ? "log/" : "dump/");
 
-            string dt_name = "/var/log/prinerel2g/" + tp_dir + dt;
+            string dt_name = m_LogDir + "/prinerel2g/" + tp_dir + dt;
             // Removes the trailing newline from the echo output so the path can be used as a
             // single shell argument.
             string dt_name_rplc = dt_name.Replace("\n", "").Replace("\r", "");
@@ -887,7 +917,7 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
             }
 
             // The driver log is copied, not moved, so the service keeps writing to it.
-            string mv_drv_log_cmd = "cp /var/log/prinerel2g/prinerel2g.log " + dt_name_rplc;
+            string mv_drv_log_cmd = "cp " + m_LogDir + "/prinerel2g/prinerel2g.log " + dt_name_rplc;
             m_ServiceContext?.Logger.Debug(mv_drv_log_cmd);
             ret = ExecCmd(mv_drv_log_cmd);
 
