@@ -26,8 +26,8 @@ namespace WtfBox.Net.Tests.Host
 
     /// <summary>
     /// The real WtfHost on the runtime stand-in, started with a configuration written to a temporary
-    /// folder: the gateway on a free port (or the one given), html_root, upload_folder and the
-    /// stand-ins' WTF_STANDIN_DIR in that folder, and the given plug-ins. Dispose stops the host and
+    /// folder: the gateway on a free port (or the one given), html_root, upload_folder, the
+    /// stand-ins' WTF_STANDIN_DIR and CHROME_LOG_DIR in that folder, and the given plug-ins. Dispose stops the host and
     /// removes the folder.
     /// </summary>
     internal sealed class TestHost : IDisposable
@@ -45,6 +45,11 @@ namespace WtfBox.Net.Tests.Host
         internal string UploadFolder => Path.Combine(m_Folder, "upload");
 
         internal string StandInFolder => Path.Combine(m_Folder, "standin");
+
+        /// <summary>
+        /// CHROME_LOG_DIR: where WiFiCoreService keeps prinerel2g/ (else /var/log).
+        /// </summary>
+        internal string LogFolder => Path.Combine(m_Folder, "log");
 
         /// <summary>
         /// Each plug-in is a dll path with the full names of the service types to deploy from it.
@@ -81,6 +86,7 @@ namespace WtfBox.Net.Tests.Host
             Port = port == 0 ? GetFreePort() : port;
             Directory.CreateDirectory(StandInFolder);
             Environment.SetEnvironmentVariable("WTF_STANDIN_DIR", StandInFolder);
+            Environment.SetEnvironmentVariable("CHROME_LOG_DIR", LogFolder);
 
             var wtfConfigPath = WriteJson("wtf.json", new
             {
@@ -112,6 +118,7 @@ namespace WtfBox.Net.Tests.Host
             Host.Stop();
             m_HttpClient.Dispose();
             Environment.SetEnvironmentVariable("WTF_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CHROME_LOG_DIR", null);
             Directory.Delete(m_Folder, true);
         }
 
