@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -9,7 +11,9 @@ namespace WtfBox.Net.Tests.EvdarenWizard
 {
     /// <summary>
     /// The Evdaren wizard's jobs through the gateway of the host started with the shipped plug-in
-    /// configuration; the channels and host-command definitions are the shipped HostCommands files.
+    /// configuration; the channels and host-command definitions are the shipped HostCommands files,
+    /// the device (Blazar, Quasar) and its TLV blob (presets Enif, with an F6 command, and Vega) the
+    /// default stand-in data.
     /// </summary>
     [Collection("Host")]
     public class EvdarenWizardJobTests
@@ -27,6 +31,32 @@ namespace WtfBox.Net.Tests.EvdarenWizard
 
         private static string Request(string channel, string f6Command) =>
             $"{{\"channelInfo\":{{\"name\":\"{channel}\",\"groupName\":\"Tokens\"}},\"f6Commands\":[\"{f6Command}\"],\"hwName\":\"blazar\",\"rfName\":\"quasar\"}}";
+
+        private static TestHost StartWithDevice() => TestHost.StartShipped(standInFolder =>
+        {
+            foreach (var file in new[] { "FF400225.bin", "hwinfo.json", "nic_names.json" })
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "standin", file), Path.Combine(standInFolder, file));
+        });
+
+        [Fact]
+        public async Task ChannelInfosAreTheVisibleChannelsOfTheDevicesHardware()
+        {
+            using var host = StartWithDevice();
+
+            Assert.Equal(new[] { "Mac", "Phy", "Signals" }, (await CallAsync(host, "GetChannelInfos")).Select(channel => (string)channel["name"]));
+        }
+
+        [Fact]
+        public async Task ChannelsOfAPresetAreDecodedFromItsF6Commands()
+        {
+            using var host = StartWithDevice();
+
+            var enif = await CallAsync(host, "GetChannelsFromPreset", "Enif");
+            Assert.Equal(("blazar", "quasar", "2b00000001050100"), ((string)enif["hwName"], (string)enif["rfName"], (string)enif["f6Commands"].Single()));
+            Assert.Equal(("Mac", 1, "Tokens"), ((string)enif["channelInfos"].Single()["name"], (int)enif["channelInfos"][0]["value"], (string)enif["channelInfos"][0]["groupName"]));
+            var (_, rigel) = await host.PostAsync(Service, "GetChannelsFromPreset", "Rigel");
+            Assert.Equal("Error getting the commands of preset Rigel.", (string)JObject.Parse(rigel)["Message"]);
+        }
 
         [Fact]
         public async Task GroupInfosComeFromTheChannelsFile()
