@@ -30,12 +30,7 @@ namespace WtfBox.Net.Tests.Diagnostics
         private static void WriteSensor(string standInFolder, uint type, uint bandA5_8) =>
             WriteOid(standInFolder, "FF400227.bin", type, 2, 10, 11, 12, 13, bandA5_8, 20, Bad, 22, 23, 24, 3, 4);
 
-        private static async Task<JObject> CallAsync(TestHost host, string endPointUrl)
-        {
-            var (status, text) = await host.PostAsync(Service, endPointUrl, "");
-            Assert.True(status == HttpStatusCode.OK, text);
-            return JObject.Parse(text);
-        }
+        private static async Task<JObject> CallAsync(TestHost host, string endPointUrl) => (JObject)await host.CallAsync(Service, endPointUrl);
 
         [Fact]
         public async Task SarDataHasBothChainsWithoutBadBandsAndSetIndexesOnlyForAGenericSensor()

@@ -30,13 +30,6 @@ namespace WtfBox.Net.Tests.EvdarenDb
             Trigger(0, 1, 1UL << 1 | 1UL << 2),
             Command(0x00010000, 0x10), Command(0x00020000, 0x20));
 
-        private static async Task<JToken> CallAsync(TestHost host, string service, string endPointUrl, string body = "")
-        {
-            var (status, text) = await host.PostAsync(service, endPointUrl, body);
-            Assert.True(status == HttpStatusCode.OK, text);
-            return JToken.Parse(text);
-        }
-
         private static TestHost StartWithImage() =>
             TestHost.StartShipped(standInFolder => File.WriteAllBytes(Path.Combine(standInFolder, "FF400225.bin"), Image));
 
@@ -45,17 +38,17 @@ namespace WtfBox.Net.Tests.EvdarenDb
         {
             using var host = StartWithImage();
 
-            Assert.Equal(new[] { "Enif", "Vega" }, (await CallAsync(host, ImageService, "GetAllPresetNamesFromRunningImage"))["Data"].ToObject<string[]>());
-            var vega = (await CallAsync(host, ImageService, "GetEvdarenDbByPresetImage", "\"Vega\""))["DbData"];
+            Assert.Equal(new[] { "Enif", "Vega" }, (await host.CallAsync(ImageService, "GetAllPresetNamesFromRunningImage"))["Data"].ToObject<string[]>());
+            var vega = (await host.CallAsync(ImageService, "GetEvdarenDbByPresetImage", "\"Vega\""))["DbData"];
             Assert.Equal(new[] { 1, 2 }, vega["regions"].Select(region => (int)region["regionId"]));
             Assert.Equal(new[] { 1, 2 }, vega["regionTriggers"].Select(map => (int)map["regionId"]));
-            var commands = (await CallAsync(host, ImageService, "GetEvdarenDbCommandsByPresetImage", "Enif"))["Commands"];
+            var commands = (await host.CallAsync(ImageService, "GetEvdarenDbCommandsByPresetImage", "Enif"))["Commands"];
             Assert.Equal(("10", 0), ((string)commands.Single()["id"], (int)commands.Single()["domain"]));
 
             File.WriteAllBytes(Path.Combine(host.StandInFolder, "FF400225.bin"), Concat(new byte[88], Info(0x00040000, "Rigel")));
-            Assert.Equal("Enif", (string)(await CallAsync(host, ImageService, "GetAllPresetNamesFromRunningImage"))["Data"][0]);
-            await CallAsync(host, "publish", "/device/init", "{}");
-            Assert.Equal("Rigel", (string)(await CallAsync(host, ImageService, "GetAllPresetNamesFromRunningImage"))["Data"].Single());
+            Assert.Equal("Enif", (string)(await host.CallAsync(ImageService, "GetAllPresetNamesFromRunningImage"))["Data"][0]);
+            await host.CallAsync("publish", "/device/init", "{}");
+            Assert.Equal("Rigel", (string)(await host.CallAsync(ImageService, "GetAllPresetNamesFromRunningImage"))["Data"].Single());
         }
 
         [Fact]
@@ -63,13 +56,13 @@ namespace WtfBox.Net.Tests.EvdarenDb
         {
             using var host = StartWithImage();
 
-            Assert.Equal(new[] { "fw tlv", "dram" }, (await CallAsync(host, ImageService, "GetAllDefaultRegions")).Select(region => (string)region["name"]));
+            Assert.Equal(new[] { "fw tlv", "dram" }, (await host.CallAsync(ImageService, "GetAllDefaultRegions")).Select(region => (string)region["name"]));
 
             File.Delete(Path.Combine(host.StandInFolder, "FF400225.bin"));
-            await CallAsync(host, "publish", "/device/init", "{}");
+            await host.CallAsync("publish", "/device/init", "{}");
             var shipped = JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Regions", "DefaultRegions.json")));
-            Assert.True(JToken.DeepEquals(shipped, await CallAsync(host, ImageService, "GetAllDefaultRegions")));
-            var names = await CallAsync(host, ImageService, "GetAllPresetNamesFromRunningImage");
+            Assert.True(JToken.DeepEquals(shipped, await host.CallAsync(ImageService, "GetAllDefaultRegions")));
+            var names = await host.CallAsync(ImageService, "GetAllPresetNamesFromRunningImage");
             Assert.Equal((false, "Failed to send TlvSizeOid, result = 2, Result = 0."), ((bool)names["Result"], (string)names["Message"]));
         }
 
@@ -83,21 +76,21 @@ namespace WtfBox.Net.Tests.EvdarenDb
                 Region(0, 52, FwEvdarenDbgRegionTypes.FwTlvDebugRegionTypeDeviceMemory, "periphery", 0x100, 0, 0xA0000000, 0xA0001000),
                 Trigger(0, 1, 1UL << 1 | 1UL << 52)));
 
-            var built = await CallAsync(host, "EvdarenDataBaseService", "BuildEvdarenDataBaseFromFile", $"{{\"TlvFileName\":\"{Path.GetFileName(tlvFile)}\"}}");
+            var built = await host.CallAsync("EvdarenDataBaseService", "BuildEvdarenDataBaseFromFile", $"{{\"TlvFileName\":\"{Path.GetFileName(tlvFile)}\"}}");
             File.Delete(tlvFile);
             Assert.Equal(new[] { 52, 1, 2 }, built["DbData"]["regions"].Select(region => (int)region["regionId"]));
             Assert.Equal(new[] { 52, 1 }, built["DbData"]["regionTriggers"].Select(map => (int)map["regionId"]));
-            var missing = await CallAsync(host, "EvdarenDataBaseService", "BuildEvdarenDataBaseFromFile", $"{{\"TlvFileName\":\"{Path.GetFileName(tlvFile)}\"}}");
+            var missing = await host.CallAsync("EvdarenDataBaseService", "BuildEvdarenDataBaseFromFile", $"{{\"TlvFileName\":\"{Path.GetFileName(tlvFile)}\"}}");
             Assert.False((bool)missing["CallResult"]["Result"]);
 
-            var saved = await CallAsync(host, "EvdarenDataBaseService", "SaveEvdarenDataBaseToFile",
+            var saved = await host.CallAsync("EvdarenDataBaseService", "SaveEvdarenDataBaseToFile",
                 new JObject { ["FileName"] = "mine", ["FileExtension"] = "bin", ["EvdarenDb"] = built["DbData"] }.ToString());
             Assert.Equal(Path.Combine(host.HtmlRoot, "evdaren", "mine.bin"), (string)saved["FilePath"]);
             var records = TlvDataParser.CreateNew().GetAllTlvStructs(File.ReadAllBytes((string)saved["FilePath"])).ToList();
             Assert.Equal(("mine", 1u), (records.OfType<FwTlvTypeDbgInfo>().Single().DebugConfigName, records.OfType<FwTlvTypeDbgInfo>().Single().ImageType));
             Assert.Equal((52u, 1u << 1), (records.OfType<FwTlvTypeDbgRegion>().Single().RegionId, records.OfType<FwTlvTypeDbgTrigger>().Single().RegionsListMask1));
             Assert.Equal(1u << 20, records.OfType<FwTlvTypeDbgTrigger>().Single().RegionsListMask2);
-            Assert.Equal(2, (int)(await CallAsync(host, "publish", "another_day", "{}"))["subscribers"]);
+            Assert.Equal(2, (int)(await host.CallAsync("publish", "another_day", "{}"))["subscribers"]);
         }
     }
 }

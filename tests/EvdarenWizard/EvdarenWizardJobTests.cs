@@ -22,10 +22,8 @@ namespace WtfBox.Net.Tests.EvdarenWizard
 
         private static async Task<JToken> CallAsync(TestHost host, string endPointUrl, string body = "")
         {
-            var (status, text) = await host.PostAsync(Service, endPointUrl, body);
-            Assert.True(status == HttpStatusCode.OK, text);
-            var reply = JObject.Parse(text);
-            Assert.True((bool)reply["Result"], text);
+            var reply = await host.CallAsync(Service, endPointUrl, body);
+            Assert.True((bool)reply["Result"], reply.ToString());
             return reply["Data"];
         }
 

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Wtf.Net.Api.Configuration.Loader;
 using Wtf.Net.Api.Configuration.Plugin;
 using Wtf.Net.Api.Configuration.Wtf;
@@ -111,6 +112,16 @@ namespace WtfBox.Net.Tests.Host
         {
             using var response = await m_HttpClient.PostAsync($"{service}/{endPointUrl}", new StringContent(body, Encoding.UTF8));
             return (response.StatusCode, await response.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>
+        /// POSTs as PostAsync does, asserts that the endpoint passed and returns its answer as JSON.
+        /// </summary>
+        internal async Task<JToken> CallAsync(string service, string endPointUrl, string body = "")
+        {
+            var (status, text) = await PostAsync(service, endPointUrl, body);
+            Assert.True(status == HttpStatusCode.OK, text);
+            return JToken.Parse(text);
         }
 
         public void Dispose()

@@ -18,12 +18,8 @@ namespace WtfBox.Net.Tests.TlvFiles
     [Collection("Host")]
     public class TlvJobTests
     {
-        private static async Task<JObject> CallAsync(TestHost host, string service, string endPointUrl, object body)
-        {
-            var (status, text) = await host.PostAsync(service, endPointUrl, JObject.FromObject(body).ToString());
-            Assert.True(status == HttpStatusCode.OK, text);
-            return JObject.Parse(text);
-        }
+        private static async Task<JObject> CallAsync(TestHost host, string service, string endPointUrl, object body) =>
+            (JObject)await host.CallAsync(service, endPointUrl, JObject.FromObject(body).ToString());
 
         private static string WriteTlvFile(TestHost host)
         {

@@ -19,13 +19,6 @@ namespace WtfBox.Net.Tests.WiFi
     [Collection("Host")]
     public class WiFiJobTests
     {
-        private static async Task<JToken> CallAsync(TestHost host, string service, string endPointUrl, string body = "")
-        {
-            var (status, text) = await host.PostAsync(service, endPointUrl, body);
-            Assert.True(status == HttpStatusCode.OK, text);
-            return JToken.Parse(text);
-        }
-
         private static TestHost StartWithTlvs(string dbJson = null) => TestHost.StartShipped(standInFolder =>
         {
             File.Copy(Path.Combine(AppContext.BaseDirectory, "standin", "FF400225.bin"), Path.Combine(standInFolder, "FF400225.bin"));
@@ -38,17 +31,17 @@ namespace WtfBox.Net.Tests.WiFi
         {
             using var host = StartWithTlvs();
 
-            Assert.Equal("P001", (string)(await CallAsync(host, "prinerel", "get_config"))["Message"]);
-            var presets = (await CallAsync(host, "prinerel", "get_presets_internal"))["Data"];
+            Assert.Equal("P001", (string)(await host.CallAsync("prinerel", "get_config"))["Message"]);
+            var presets = (await host.CallAsync("prinerel", "get_presets_internal"))["Data"];
             Assert.Equal(new[] { "Enif:0", "Vega:1" }, presets.Select(preset => $"{preset["name"]}:{preset["wifi_src"]}"));
-            var apiPresets = (await CallAsync(host, "ApiConfigService", "GetAllPresets"))["Data"];
+            var apiPresets = (await host.CallAsync("ApiConfigService", "GetAllPresets"))["Data"];
             Assert.Equal(new[] { "Enif:P001", "Vega:P002" }, apiPresets.Select(preset => $"{preset["Name"]}:{preset["PresetId"]}"));
 
-            Assert.True((bool)(await CallAsync(host, "ApiConfigService", "SetPreset", "{\"Name\":\"Vega\",\"PresetId\":\"P002\"}"))["Result"]);
-            var status = await CallAsync(host, "prinerel", "commands/run_status");
+            Assert.True((bool)(await host.CallAsync("ApiConfigService", "SetPreset", "{\"Name\":\"Vega\",\"PresetId\":\"P002\"}"))["Result"]);
+            var status = await host.CallAsync("prinerel", "commands/run_status");
             Assert.Equal((true, "Default"), ((bool)status["isOnline"], (string)status["bt_host_preset"]));
-            Assert.Equal("P002", (string)(await CallAsync(host, "prinerel", "get_config"))["Message"]);
-            Assert.True((bool)(await CallAsync(host, "prinerel", "isOnline"))["isOnline"]);
+            Assert.Equal("P002", (string)(await host.CallAsync("prinerel", "get_config"))["Message"]);
+            Assert.True((bool)(await host.CallAsync("prinerel", "isOnline"))["isOnline"]);
         }
 
         [Fact]
@@ -56,15 +49,15 @@ namespace WtfBox.Net.Tests.WiFi
         {
             using var host = StartWithTlvs("{\"state\":{\"preset\":\"Rigel\",\"bt_host_preset\":\"H1\",\"bt_fw_preset\":\"F1\"}}");
 
-            Assert.False((bool)(await CallAsync(host, "prinerel", "get_config"))["Result"]);
-            Assert.Equal("Error set preset, preset_id cannot be empty", (string)(await CallAsync(host, "prinerel", "set_preset", "{\"preset_id\":\"\"}"))["Message"]);
-            Assert.Equal("Error set bt preset, cannot find prst by id", (string)(await CallAsync(host, "prinerel", "set_preset", "{\"preset_id\":\"P009\"}"))["Message"]);
+            Assert.False((bool)(await host.CallAsync("prinerel", "get_config"))["Result"]);
+            Assert.Equal("Error set preset, preset_id cannot be empty", (string)(await host.CallAsync("prinerel", "set_preset", "{\"preset_id\":\"\"}"))["Message"]);
+            Assert.Equal("Error set bt preset, cannot find prst by id", (string)(await host.CallAsync("prinerel", "set_preset", "{\"preset_id\":\"P009\"}"))["Message"]);
             Assert.Equal("Error set preset, wifi_src is invalid",
-                (string)(await CallAsync(host, "prinerel", "set_preset", "{\"preset_id\":\"P002\",\"wifi_src\":\"1;reboot\"}"))["Message"]);
+                (string)(await host.CallAsync("prinerel", "set_preset", "{\"preset_id\":\"P002\",\"wifi_src\":\"1;reboot\"}"))["Message"]);
 
-            Assert.True((bool)(await CallAsync(host, "prinerel", "set_preset", "{\"preset_id\":\"P002\"}"))["Result"]);
-            Assert.Equal("H1", (string)(await CallAsync(host, "prinerel", "commands/run_status"))["bt_host_preset"]);
-            Assert.Equal("P002", (string)(await CallAsync(host, "prinerel", "get_config"))["Message"]);
+            Assert.True((bool)(await host.CallAsync("prinerel", "set_preset", "{\"preset_id\":\"P002\"}"))["Result"]);
+            Assert.Equal("H1", (string)(await host.CallAsync("prinerel", "commands/run_status"))["bt_host_preset"]);
+            Assert.Equal("P002", (string)(await host.CallAsync("prinerel", "get_config"))["Message"]);
         }
 
         [Fact]
@@ -74,20 +67,20 @@ namespace WtfBox.Net.Tests.WiFi
             var prinerel2g = Directory.CreateDirectory(Path.Combine(host.LogFolder, "prinerel2g")).FullName;
             File.WriteAllText(Path.Combine(prinerel2g, "prinerel2g.log"), "driver log");
 
-            Assert.True((bool)(await CallAsync(host, "prinerel", "commands/dump"))["Result"]);
+            Assert.True((bool)(await host.CallAsync("prinerel", "commands/dump"))["Result"]);
             var collected = WaitForFile(Path.Combine(prinerel2g, "log"), "bt_trace.log");
             Assert.Equal("driver log", File.ReadAllText(Path.Combine(collected, "prinerel2g.log")));
             Assert.Equal("memory", File.ReadAllText(Directory.GetFiles(collected, "fw_dump_*").Single()));
-            var listed = await CallAsync(host, "ApiClientService", "GetCollectedDebugDataDirectories");
+            var listed = await host.CallAsync("ApiClientService", "GetCollectedDebugDataDirectories");
             Assert.Equal(Path.GetFileName(collected), (string)listed["Data"].Single());
 
-            Assert.True((bool)(await CallAsync(host, "prinerel", "commands/dump_no_collect"))["Result"]);
+            Assert.True((bool)(await host.CallAsync("prinerel", "commands/dump_no_collect"))["Result"]);
             var dumped = WaitForFile(Path.Combine(prinerel2g, "dump"), "fw_dump_*");
             Assert.Equal("memory", File.ReadAllText(Directory.GetFiles(dumped).Single()));
 
-            Assert.Equal("done", (string)(await CallAsync(host, "ApiClientService", "ClearCollectedDebugDataDirectories"))["Data"]);
+            Assert.Equal("done", (string)(await host.CallAsync("ApiClientService", "ClearCollectedDebugDataDirectories"))["Data"]);
             Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(prinerel2g, "dump")));
-            Assert.Empty((await CallAsync(host, "ApiClientService", "GetCollectedDebugDataDirectories"))["Data"]);
+            Assert.Empty((await host.CallAsync("ApiClientService", "GetCollectedDebugDataDirectories"))["Data"]);
         }
 
         [Fact]
@@ -101,13 +94,13 @@ namespace WtfBox.Net.Tests.WiFi
                     "[{\"Name\":\"Wi-Fi\",\"Status\":\"OK\"},{\"Name\":\"Camera\",\"Status\":\"Error\"},{\"Name\":\"Hub\"}]");
             });
 
-            var info = await CallAsync(host, "DeviceInfoService", "GetWiFiDeviceInfoData");
+            var info = await host.CallAsync("DeviceInfoService", "GetWiFiDeviceInfoData");
             Assert.Equal(("Blazar", "Quasar"), ((string)info["Data"]["MacName"], (string)info["Data"]["PhyName"]));
             File.WriteAllText(Path.Combine(host.StandInFolder, "hwinfo.json"), "{\"mac\":{\"id\":\"0x2F0\",\"step\":\"0x1\"},\"phy\":{\"id\":\"0x99\",\"step\":\"0x0\"}}");
-            var unknown = await CallAsync(host, "DeviceInfoService", "GetWiFiDeviceInfoData");
+            var unknown = await host.CallAsync("DeviceInfoService", "GetWiFiDeviceInfoData");
             Assert.Equal((false, "Could not locate Phy type for 0x99."), ((bool)unknown["Result"], (string)unknown["Message"]));
 
-            Assert.Equal(new[] { "Camera" }, (await CallAsync(host, "DeviceInfoService", "GetDevicesWithYB")).ToObject<string[]>());
+            Assert.Equal(new[] { "Camera" }, (await host.CallAsync("DeviceInfoService", "GetDevicesWithYB")).ToObject<string[]>());
         }
 
         /// <summary>
