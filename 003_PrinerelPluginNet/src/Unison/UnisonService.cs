@@ -277,13 +277,13 @@ namespace Prinerel.Plugin.Net.Unison
         {
             m_FileName = "prinerel-unison-telemetry_" + $"{DateTime.Now:MM_dd_yyyy_HH_mm_ss_fff}";
             m_ServiceContext?.Logger.Info(m_FileName);
-            // If the temp path lookup fails, the path is empty and Path.Combine yields just the
-            // file name, which is relative to the working directory.
+            // If the temp path lookup fails, the path is empty and the file is made in the
+            // working directory (a full path: the collector makes the file's folder first).
             m_PrinerelTempPath = GetTempDir();
             var unisonProductConfiguration = new FileDataConfiguration()
             {
                 SessionConfiguration = { BufferFlushTime = TimeSpan.FromMilliseconds(10), SessionName = m_FileName, FlushBufferMB = 0.5, SessionBufferMB = 1 },
-                FilePath = Path.Combine(m_PrinerelTempPath, m_FileName + ".etl"),
+                FilePath = Path.GetFullPath(Path.Combine(m_PrinerelTempPath, m_FileName + ".etl")),
                 ProvidersConfiguration = new[]
                 {
                     new ManifestProviderConfiguration

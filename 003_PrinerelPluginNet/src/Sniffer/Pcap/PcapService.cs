@@ -33,7 +33,7 @@ namespace Prinerel.Plugin.Net.Sniffer.Pcap
         /// The collector is created with a null argument; bind must still run before the endpoint,
         /// since it uses the context logger.
         /// </summary>
-        internal PcapService() : this(PcapVersionParserFactory.CreateNew(), DataCollectorFactory.CreateNew().GetEtlFileCollector(null))
+        internal PcapService() : this(PcapVersionParserFactory.CreateNew(), DataCollectorFactory.CreateNew().GetEtlFileCollector())
         {
         }
 
