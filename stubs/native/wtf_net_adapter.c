@@ -99,7 +99,16 @@ static void wlog(int level, const char *who, const char *fmt, ...) {
 }
 
 EXPORT logger *GetNativeLoggerFromWtf(void *wtf) { return wtf && R.running ? &R.log : NULL; }
-EXPORT logger *GetNativeLoggerFromNativeActor(actor *a) { return a ? &a->log : NULL; }
+
+/* NULL for a handle that is no actor of the running runtime (actors are freed when it stops). */
+EXPORT logger *GetNativeLoggerFromNativeActor(actor *a) {
+    actor *found = NULL;
+    pthread_mutex_lock(&R.mu);
+    for (actor *list = R.actors; list && !found; list = list->next) found = list == a ? a : NULL;
+    for (actor *list = R.disposed; list && !found; list = list->next) found = list == a ? a : NULL;
+    pthread_mutex_unlock(&R.mu);
+    return found ? &found->log : NULL;
+}
 EXPORT void DebugMessage(logger *l, const char *m) { wlog(L_DEBUG, l->name, "%s", m); }
 EXPORT void InfoMessage(logger *l, const char *m) { wlog(L_INFO, l->name, "%s", m); }
 EXPORT void ErrorMessage(logger *l, const char *m) { wlog(L_ERROR, l->name, "%s", m); }
