@@ -14,6 +14,7 @@ namespace WtfBox.Net.Tests.Unison
     [Collection("Host")]
     public class UnisonJobTests
     {
+        private const string UnisonProvider = "0f8fad53-d9cb-469f-a165-01467728950e";
         private const string TelemetryProvider = "11efbc79-6274-4ad0-a9e7-0a8f243c4ee6";
 
         private static async Task<(bool Result, string Message)> CallAsync(TestHost host, string endPointUrl)
@@ -22,6 +23,20 @@ namespace WtfBox.Net.Tests.Unison
             Assert.True(status == HttpStatusCode.OK, text);
             var answer = JObject.Parse(text);
             return ((bool)answer["Result"], (string)answer["Message"]);
+        }
+
+        [Fact]
+        public async Task TheMonitorTurnsAnEventWithId3IntoADumpByPrinerel()
+        {
+            using var host = TestHost.StartShipped(standIn => File.WriteAllText(Path.Combine(standIn, "fw_dump.bin"), "memory"));
+            var collected = Path.Combine(host.LogFolder, "prinerel2g", "log");
+
+            Assert.True((await CallAsync(host, "UnisonStartMonitor")).Result);
+            File.AppendAllLines(Path.Combine(host.StandInFolder, "live.events"), new[] { $"{UnisonProvider} 3 0 2024-01-01T00:00:01Z 00" });
+            for (int tries = 0; tries < 100 && !(Directory.Exists(collected) && Directory.GetFiles(collected, "fw_dump_*", SearchOption.AllDirectories).Length > 0); tries++)
+                await Task.Delay(100);
+            Assert.Equal("memory", File.ReadAllText(Assert.Single(Directory.GetFiles(collected, "fw_dump_*", SearchOption.AllDirectories))));
+            Assert.True((await CallAsync(host, "UnisonStopMonitor")).Result);
         }
 
         [Fact]
