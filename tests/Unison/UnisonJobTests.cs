@@ -19,9 +19,7 @@ namespace WtfBox.Net.Tests.Unison
 
         private static async Task<(bool Result, string Message)> CallAsync(TestHost host, string endPointUrl)
         {
-            var (status, text) = await host.PostAsync("UnisonService", endPointUrl, "");
-            Assert.True(status == HttpStatusCode.OK, text);
-            var answer = JObject.Parse(text);
+            var answer = await host.CallAsync("UnisonService", endPointUrl);
             return ((bool)answer["Result"], (string)answer["Message"]);
         }
 
