@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
+using WiFi.Core.StandIn;
 
 namespace System.Management
 {
@@ -26,8 +27,7 @@ namespace System.Management
 
         internal IEnumerable<ManagementBaseObject> Get()
         {
-            string folder = Environment.GetEnvironmentVariable("WTF_STANDIN_DIR") ?? Path.Combine(AppContext.BaseDirectory, "standin");
-            return JArray.Parse(File.ReadAllText(Path.Combine(folder, m_ClassName + ".json")))
+            return JArray.Parse(File.ReadAllText(StandInFiles.GetPath(m_ClassName + ".json")))
                 .Select(instance => new ManagementBaseObject((JObject)instance)).ToList();
         }
     }

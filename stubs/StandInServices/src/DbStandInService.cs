@@ -1,10 +1,10 @@
 // Stand-in for the device's settings store ("db"), another program's actor: a real in-memory
 // key/value store. Its first contents come from db.json (an object of keys and values) in the
 // folder named by WTF_STANDIN_DIR, when that file exists.
-using System;
 using System.Collections.Concurrent;
 using System.IO;
 using Newtonsoft.Json.Linq;
+using WiFi.Core.StandIn;
 using WtfPlugin.Net.Api.Service;
 using WtfPlugin.Net.Api.Service.Attributes;
 using WtfPlugin.Net.Api.Service.Context;
@@ -16,11 +16,9 @@ namespace StandIn.Services
     {
         private readonly ConcurrentDictionary<string, JToken> m_Values = new();
 
-        internal static string StandInFolder => Environment.GetEnvironmentVariable("WTF_STANDIN_DIR") ?? Path.Combine(AppContext.BaseDirectory, "standin");
-
         public void OnServiceBind(IServiceContext serviceContext)
         {
-            var initialValues = Path.Combine(StandInFolder, "db.json");
+            var initialValues = StandInFiles.GetPath("db.json");
             if (File.Exists(initialValues))
             {
                 foreach (var value in JObject.Parse(File.ReadAllText(initialValues)))

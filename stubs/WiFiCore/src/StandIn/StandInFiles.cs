@@ -1,4 +1,5 @@
-// Stand-in helper: where the stand-ins of the Wi-Fi driver access layer find the device's data.
+// Stand-in helper: where the stand-ins (of the Wi-Fi driver access layer, WMI and the outside
+// services) find the device's data.
 using System;
 using System.IO;
 
@@ -8,11 +9,11 @@ namespace WiFi.Core.StandIn
     /// The device's data are files in one folder: $WTF_STANDIN_DIR, else "standin" beside the
     /// program (filled from stubs/data). The variable is read on every call.
     /// </summary>
-    internal static class StandInFiles
+    public static class StandInFiles
     {
         internal const string DirectoryVariable = "WTF_STANDIN_DIR";
 
-        internal static string GetPath(string fileName)
+        public static string GetPath(string fileName)
         {
             string directory = Environment.GetEnvironmentVariable(DirectoryVariable);
             return Path.Combine(
