@@ -55,11 +55,11 @@ typedef struct { const char *name; } logger;
 typedef struct { int kind; char *name; void *fn; } callback;
 typedef struct actor {
     logger log; /* its name is the actor's name */
-    int deployed, inflight, ncb;
+    int deployed, inflight, ncb, retired;
     callback *cbs;
     struct actor *next;
 } actor;
-typedef struct proxy { char *service; struct proxy *next; } proxy;
+typedef struct proxy { char *service; int retired; struct proxy *next; } proxy;
 typedef struct { char *p; size_t n, cap; } sbuf;
 
 /* The one runtime. mu guards everything below it; cv signals ended calls and requests. */
@@ -67,7 +67,7 @@ static struct {
     logger log;
     int running, listen_fd, requests;
     char *prefix, *html_root, *upload_folder;
-    actor *actors, *disposed; /* disposed actors stay readable (loggers) until the runtime stops */
+    actor *actors, *disposed; /* disposed actors stay readable (loggers); stopping retires both lists */
     proxy *proxies;
     pthread_t accept_thread;
     pthread_mutex_t mu;
@@ -100,7 +100,7 @@ static void wlog(int level, const char *who, const char *fmt, ...) {
 
 EXPORT logger *GetNativeLoggerFromWtf(void *wtf) { return wtf && R.running ? &R.log : NULL; }
 
-/* NULL for a handle that is no actor of the running runtime (actors are freed when it stops). */
+/* NULL for a handle that is no actor of the running runtime (actors are retired when it stops). */
 EXPORT logger *GetNativeLoggerFromNativeActor(actor *a) {
     actor *found = NULL;
     pthread_mutex_lock(&R.mu);
@@ -324,7 +324,20 @@ static int publish(const char *from, const char *channel, const char *msg) {
     return n;
 }
 
-EXPORT void PublishEvent(actor *a, const char *channel, const char *msg) { publish(a->log.name, channel, msg); }
+/* A handle of a stopped runtime (retired): its calls end with an error. */
+static int retired(const int *flag) {
+    pthread_mutex_lock(&R.mu);
+    int r = *flag;
+    pthread_mutex_unlock(&R.mu);
+    return r;
+}
+
+EXPORT void PublishEvent(actor *a, const char *channel, const char *msg) {
+    if (retired(&a->retired))
+        wlog(L_ERROR, a->log.name, "Runtime stopped: nothing published on %s.", channel);
+    else
+        publish(a->log.name, channel, msg);
+}
 
 /* ---- Service proxies ---- */
 
@@ -355,13 +368,18 @@ EXPORT proxy *GetServiceProxy(actor *caller, const char *svc, double timeoutMs) 
 }
 
 EXPORT void CallServiceProxyReturnData(proxy *p, cb_data *ret, const char *url, const char *msg) {
+    if (retired(&p->retired)) {
+        ret->passed = 0;
+        ret->data = strdup("Runtime stopped.");
+        return;
+    }
     ret->passed = invoke(p->service, url, msg, &ret->data) == 200;
 }
 
 EXPORT void CallServiceProxyNoReturnData(proxy *p, const char *url, const char *msg) {
-    char *text;
-    if (invoke(p->service, url, msg, &text) != 200)
-        wlog(L_ERROR, R.log.name, "%s/%s: %s", p->service, url, text ? text : "");
+    char *text = NULL;
+    if (retired(&p->retired) || invoke(p->service, url, msg, &text) != 200)
+        wlog(L_ERROR, R.log.name, "%s/%s: %s", p->service, url, text ? text : "Runtime stopped.");
     free(text);
 }
 
@@ -532,22 +550,12 @@ static void *accept_loop(void *arg) {
 
 /* ---- Runtime ---- */
 
+/* Actors and proxies are retired, not freed: threads of a stopped host's services may still hold
+ * their handles (a dump task that logs, publishes or calls a proxy). */
 static void free_all(void) {
     for (actor **list = &R.actors; list; list = list == &R.actors ? &R.disposed : NULL)
-        while (*list) {
-            actor *a = *list;
-            *list = a->next;
-            for (int i = 0; i < a->ncb; i++) free(a->cbs[i].name);
-            free(a->cbs);
-            free((char *)a->log.name);
-            free(a);
-        }
-    while (R.proxies) {
-        proxy *p = R.proxies;
-        R.proxies = p->next;
-        free(p->service);
-        free(p);
-    }
+        for (; *list; *list = (*list)->next) (*list)->retired = 1, (*list)->deployed = 0;
+    for (; R.proxies; R.proxies = R.proxies->next) R.proxies->retired = 1;
     free(R.prefix);
     free(R.html_root);
     free(R.upload_folder);

@@ -124,6 +124,12 @@ namespace Wtf.Net.Imp.Native.Actor
 
         public void PublishEvent<TEventDataType>(PublishEventData<TEventDataType> publishEventData)
         {
+            // A task of the service may outlive its disposed actor: it has nothing to publish on.
+            if (m_ActorHandle == IntPtr.Zero)
+            {
+                return;
+            }
+
             PublishEvent(m_ActorHandle, publishEventData.EventChannelName, JsonConvert.SerializeObject(publishEventData.Data));
         }
 
