@@ -490,9 +490,12 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
                     PutStatePreset(presetData);
                 }
 
-                // The success notice is sent even when om.Result is false because the Bluetooth
-                // step failed.
-                NotifyUser("Preset " + presetData.name + " applied.", "SUCCESS");
+                // The success notice is sent only when om.Result is true; a failed Bluetooth step
+                // gets the error notice.
+                if (om.Result == true)
+                    NotifyUser("Preset " + presetData.name + " applied.", "SUCCESS");
+                else
+                    NotifyUser("Error apply preset " + presetData.name + ". ", "ERROR");
 
             }
             catch (Exception ex)
@@ -549,6 +552,11 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
                 om.Message = "m_DumpFinishedEvent error: " + ex.Message + ".";
                 return om;
             }
+
+            // The flag is taken for this dump once it has its turn, and reset at once, so a
+            // no_collect request affects only the dump it started and no earlier task can undo it.
+            bool dumpAndCollect = m_DumpAndCollect;
+            m_DumpAndCollect = true;
             
             // Attempt the dump.
             Task.Run(() =>
@@ -574,7 +582,7 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
 
                         msg.Data = "Collected data folder: " +  dumpRes;
 
-                        OnWiFiFWDumpReady(dumpRes, m_DumpAndCollect);
+                        OnWiFiFWDumpReady(dumpRes, dumpAndCollect);
                     }
                     else
                     {
@@ -589,11 +597,6 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
                 }
                 // Set the dump as finished.
                 m_DumpFinishedEvent.Set();
-
-                // Runs after every dump task, so a no_collect request affects only the dump it
-                // started. The next dump collects again unless DumpNoCollect clears the flag
-                // first.
-                m_DumpAndCollect = true;
             });
 
             om.Result = true;
@@ -607,12 +610,14 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
         {
             m_ServiceContext?.Logger.Debug("");
 
-            // This flag is read later by the background task started in Dump, not during this
-            // call. A plain Dump issued before that task reads the flag will also skip the
-            // Bluetooth collection.
+            // Dump takes this flag once an earlier dump has finished. A plain Dump that gets its
+            // turn first takes the cleared flag instead and skips the Bluetooth collection.
             m_DumpAndCollect = false;
 
             OperationMessage om = this.Dump();
+            // A refused dump did not take the flag, so it is set back for the next dump.
+            if (om.Result == false)
+                m_DumpAndCollect = true;
 
             m_ServiceContext?.Logger.Debug("done");
             return om;
@@ -931,7 +936,7 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
             string cmd_replaced = cmd.Replace("\"", "\\\"");
             m_ServiceContext?.Logger.Debug("cmd : " + cmd_replaced);
 
-            var process = new Process()
+            using var process = new Process()
             {
                 StartInfo = new ProcessStartInfo
                 {
