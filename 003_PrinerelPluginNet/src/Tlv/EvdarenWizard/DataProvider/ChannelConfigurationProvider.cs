@@ -135,17 +135,18 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                         var lt2 = (StructFieldLayout?)lt1?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is StructFieldLayout)?.LayoutInstance;
-                        // This branch returns even when no nested struct is found, so the first
-                        // radio match ends the search with a null result instead of trying later
-                        // commands.
-                        return lt2?.FieldsInternal;
+                        if (lt2 == null)
+                        {
+                            continue;
+                        }
+                        return lt2.FieldsInternal;
                     }
                 }
                 catch
                 {
-                    // Any exception while parsing one command ends the whole search with null,
-                    // without trying the remaining commands.
-                    return null;
+                    // A command that fails to parse is skipped, and the remaining commands are
+                    // still tried.
+                    continue;
                 }
             }
 
@@ -236,7 +237,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                 }
                 catch
                 {
-                    return null;
+                    continue;
                 }
             }
 
