@@ -404,8 +404,9 @@ namespace Prinerel.Plugin.Net.Tlv.CheckExternalFile
                 }
             }
 
-            // This returns "" if every attempt fails. Combined with the file name, that resolves
-            // against the current directory.
+            // This throws if every attempt fails, so no file is looked for in the current directory.
+            if (uploadDir == "")
+                throw new DirectoryNotFoundException("Cannot get the upload directory from " + GET_UPLOAD_DIR_URL);
             return uploadDir;
         }
         
