@@ -180,13 +180,13 @@ namespace Prinerel.Plugin.Net.Unison
             var dumpCallReturnData = serviceProxy
                 .Call<OperationMessage, DumpData>(callData, dumpData);
 
-            // Message is set to the proxy's error text, which is null when no return data came
-            // back.
-            if (dumpCallReturnData == null || dumpCallReturnData.HasError)
+            // Message is set to the proxy's error text, or else to the failed dump's own message;
+            // it is null when no return data came back.
+            if (dumpCallReturnData == null || dumpCallReturnData.HasError || dumpCallReturnData.Data?.Result == false)
             {
-                m_ServiceContext?.Logger.Error(dumpCallReturnData?.ErrorMessage);
+                m_ServiceContext?.Logger.Error(dumpCallReturnData?.ErrorMessage ?? dumpCallReturnData?.Data?.Message);
                 retMessage.Result = false;
-                retMessage.Message = dumpCallReturnData?.ErrorMessage;
+                retMessage.Message = dumpCallReturnData?.ErrorMessage ?? dumpCallReturnData?.Data?.Message;
                 return retMessage;
             }
             retMessage.Result = true;
