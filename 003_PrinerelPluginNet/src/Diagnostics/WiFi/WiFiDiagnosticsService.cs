@@ -84,8 +84,7 @@ namespace Prinerel.Plugin.Net.Diagnostics.WiFi
                 };
             }
 
-            // A formatting failure still reports Result true, with the exception text as the
-            // message.
+            // A formatting failure reports Result false, with the exception text as the message.
             try
             {
                 return new OperationMessage
@@ -99,7 +98,7 @@ namespace Prinerel.Plugin.Net.Diagnostics.WiFi
                 m_ServiceContext?.Logger.Error(e);
                 return new OperationMessage
                 {
-                    Result = true,
+                    Result = false,
                     Message = e.Message
                 };
             }
