@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Etw.Core.Api.DataCollector.EtlFile;
 using Etw.Core.Api.DataCollector.Factory;
 using Etw.Core.Api.DataCollector.Generic.Configuration;
 using Etw.Core.Api.DataCollector.RealTime.Consumer;
@@ -47,6 +48,7 @@ namespace WtfBox.Net.Tests.EtwCore
         [Theory]
         [InlineData(0, "trace.etl")]
         [InlineData(1, "trace(1).etl")]
+        [InlineData(1, "trace/trace(1).etl")]
         public void FileSessionWritesWhatItCollectedToEtlFilesThatParseBackPerProvider(int fileMaxSizeMegaBytes, string expectedFile)
         {
             var manifest = Path.Combine(m_Folder, "b.man");
@@ -54,7 +56,7 @@ namespace WtfBox.Net.Tests.EtwCore
             AppendLive($"{ProviderA} 9 0 2024-01-01T00:00:00Z 00");
             var collector = m_Factory.GetEtlFileCollector(new FileDataConfiguration
             {
-                FilePath = Path.Combine(m_Folder, "trace.etl"),
+                FilePath = Path.Combine(m_Folder, Path.GetDirectoryName(expectedFile), "trace.etl"),
                 FileMaxSizeMegaBytes = fileMaxSizeMegaBytes,
                 ProvidersConfiguration = new[] { new ProviderConfiguration { ProviderId = ProviderA, EventsToIgnore = new[] { 2 } }, new ManifestProviderConfiguration { ProviderId = ProviderB, ManifestFilePath = manifest } },
             });
@@ -71,6 +73,26 @@ namespace WtfBox.Net.Tests.EtwCore
             Assert.Equal((5, 1, new DateTime(2024, 1, 1, 0, 0, 2, DateTimeKind.Utc)), (buffer.Id, buffer.Version, buffer.SysDateTime));
             Assert.Equal(new byte[] { 1, 2 }, buffer.Data);
             Assert.Empty(reader.GatherBuffer(files[0], ProviderC));
+        }
+
+        [Fact]
+        public void ReaderWithAManifestKeepsTheEventsWhoseNameHoldsAFilter()
+        {
+            // The reader looks for the manifest by its name under the assembly's folder.
+            var manifestFolder = Path.Combine(AppContext.BaseDirectory, Guid.NewGuid().ToString());
+            Directory.CreateDirectory(manifestFolder);
+            File.WriteAllText(Path.Combine(manifestFolder, "a.man"), $"<instrumentationManifest><provider name=\"A\" guid=\"{{{ProviderA}}}\"/></instrumentationManifest>");
+            var etlFile = Path.Combine(m_Folder, "a.etl");
+            File.WriteAllLines(etlFile, new[] { "# etw-standin", $"{ProviderA} 5 0 2024-01-01T00:00:01Z 00", $"{ProviderA} 7 0 2024-01-01T00:00:02Z 00" });
+            try
+            {
+                var reader = m_Factory.GetEtlFileCollector(new EtlFileData { ManifestFilePath = Path.Combine(manifestFolder, "a.man"), Filters = { "ID(5)" } });
+                Assert.Equal(5, reader.GatherBuffer(etlFile, ProviderA).Single().Id);
+            }
+            finally
+            {
+                Directory.Delete(manifestFolder, true);
+            }
         }
 
         [Fact]

@@ -76,15 +76,14 @@ namespace Etw.Core.DataCollector.EtlFile.Dynamic
 
         }
         
-        private EventFilterResponse EventsToObserve(string s, string s1)
+        private EventFilterResponse EventsToObserve(string providerName, string s)
         {
             if (s.ToLower() == UnKnown)
             {
                 return EventFilterResponse.RejectEvent;
             }
-            // Accepts the event when its name is a case-insensitive substring of any filter, not
-            // the other way round.
-            if (m_Filters.Any((filter) => filter.IndexOf(s,0,StringComparison.InvariantCultureIgnoreCase) > -1))
+            // Accepts the event when any filter is a case-insensitive substring of its name.
+            if (m_Filters.Any((filter) => s.IndexOf(filter,0,StringComparison.InvariantCultureIgnoreCase) > -1))
             {
                 return EventFilterResponse.AcceptEvent;
             }

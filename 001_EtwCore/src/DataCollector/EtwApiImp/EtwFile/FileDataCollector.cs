@@ -101,9 +101,9 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
             try
             {
                 var fileNameWithOutExt = Path.GetFileNameWithoutExtension(m_FileDataConfiguration.FilePath);
-                // IndexOf searches the full path, so a directory containing the base name would
-                // shift the start index.
-                var indexStart = capturesFile.IndexOf(fileNameWithOutExt, System.StringComparison.InvariantCultureIgnoreCase) + fileNameWithOutExt.Length;
+                // IndexOf searches from the file name on, so a directory containing the base name
+                // does not shift the start index.
+                var indexStart = capturesFile.IndexOf(fileNameWithOutExt, capturesFile.Length - Path.GetFileName(capturesFile).Length, System.StringComparison.InvariantCultureIgnoreCase) + fileNameWithOutExt.Length;
                 var indexEnd = capturesFile.LastIndexOf(".etl", System.StringComparison.InvariantCultureIgnoreCase);
                 var renameVal = capturesFile.Substring(indexStart, indexEnd - indexStart);
                 var file = Path.Combine(Path.GetDirectoryName(m_FileDataConfiguration.FilePath),
