@@ -114,12 +114,14 @@ namespace Etw.Core.DataCollector.EtwApiImp.Base
                     m_StartManualResetEventSlim.Set();
                     exceptions.Clear();
                     // A true result means start another session: the start signal is reset and
-                    // resources are released before the loop continues.
+                    // resources are released before the loop continues; the parser is made anew on
+                    // the next source.
                     if (ProcessData())
                     {
                         m_StartManualResetEventSlim.Reset();
                         DisposeTraceEventSession();
                         DisposeEtwTraceEventSource();
+                        DynamicTraceEventParser = null;
                         continue;
                     }
                     break;

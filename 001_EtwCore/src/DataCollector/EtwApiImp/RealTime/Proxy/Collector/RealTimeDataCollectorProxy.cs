@@ -65,13 +65,13 @@ namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Proxy.Collector
                 }
             }
 
-            // Disposes the queue before the session stops; remaining items are drained only if the
-            // configuration requests it.
+            Stop();
+
+            // Disposes the queue after the session stops, so no event reaches it disposed;
+            // remaining items are drained only if the configuration requests it.
             using (m_MessageQueue)
             {
             }
-
-            Stop();
         }
 
         protected override void CreateTraceEventSession()
