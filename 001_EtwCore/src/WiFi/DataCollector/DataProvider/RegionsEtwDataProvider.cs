@@ -145,8 +145,8 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                             { sharedMemConfig, new List<GenericInfo>() }
                         };
 
-                        // The TLV that opens the event uses up one source slot.
-                        m_TlvSourcesCount--;
+                        // The TLV that opens the event uses up one source slot of a fresh count.
+                        m_TlvSourcesCount = TlvSourcesCount - 1;
                     }
                 }
                 else if (etwBuffer.Id == regionHeaderId)

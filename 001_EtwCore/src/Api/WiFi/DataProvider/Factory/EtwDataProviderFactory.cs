@@ -46,7 +46,7 @@ namespace Etw.Core.Api.WiFi.DataProvider.Factory
             paths.Add(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location));
             // The named mutex serialises the file copy across processes; a process that did not
             // create it waits until the owner releases it.
-            var mutex = new Mutex(true, EtwDataProviderFactoryLock, out var firstProcess);
+            using var mutex = new Mutex(true, EtwDataProviderFactoryLock, out var firstProcess);
             if (!firstProcess)
             {
                 mutex.WaitOne();

@@ -56,9 +56,17 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
         public static IEnumerable<FwTlvDataEntry> ToTlvDataEntries(this IEnumerable<FwTlvData> tlvDatas)
         {
             List<FwTlvDataEntry> entries = new List<FwTlvDataEntry>();
-            List<FwTlvData> tlvDatasList = tlvDatas.ToList();
+            List<FwTlvData> tlvDatasList = new List<FwTlvData>();
 
-            tlvDatasList.Aggregate(MergeTlv);
+            // Consecutive records of the same source are merged into one, so a TLV split between
+            // them is parsed whole.
+            foreach (var tlvData in tlvDatas)
+            {
+                if (tlvDatasList.Count > 0 && tlvDatasList[tlvDatasList.Count - 1].TlvSource == tlvData.TlvSource)
+                    tlvDatasList[tlvDatasList.Count - 1] = MergeTlv(tlvDatasList[tlvDatasList.Count - 1], tlvData);
+                else
+                    tlvDatasList.Add(tlvData);
+            }
 
             foreach (var fwTlvData in tlvDatasList)
             {
