@@ -85,6 +85,11 @@ namespace WtfBox.Net.Tests.EvdarenData
             var debugStructs = records.Cast<IFwTlvTypeDebugStruct>().ToList();
             debugStructs.ForEach(debugStruct => debugStruct.ResetDomainToDefault());
             Assert.Equal(new uint[] { 1, 0, 0, 0, 0 }, debugStructs.Select(debugStruct => debugStruct.DbgHeader.Domain));
+
+            // A config set that ends after its time point keeps the fields it has and no addresses.
+            var shortConfigSet = Assert.IsType<FwTlvTypeDbgConfigSet>(Assert.Single(Parse(Tlv(FwTlvTypes.FwTlvTypeDbgConfigSet, Words(1, 0, 10)))));
+            Assert.Equal(10u, shortConfigSet.TimePoint);
+            Assert.Empty(shortConfigSet.Addresses);
         }
 
         [Fact]
@@ -120,6 +125,9 @@ namespace WtfBox.Net.Tests.EvdarenData
 
             var records = Parse(Tlv(0x12345678, Words(9)), swVersion, Tlv((int)FwTlvTypes.FwTlvTypeSwVersion, Words(4), -1), swVersion);
             Assert.Single(records);
+
+            // An undefined record is skipped whole, whatever its length.
+            Assert.IsType<FwTlvTypeSwVersion>(Assert.Single(Parse(Tlv(0x07000009, new byte[] { 1, 2, 3, 4, 5, 6 }), swVersion)));
 
             // A length past the end is clamped to the bytes left.
             var clamped = Assert.IsType<FwTlvTypeSwVersion>(Assert.Single(Parse(Tlv((int)FwTlvTypes.FwTlvTypeSwVersion, Words(1, 2), 12))));

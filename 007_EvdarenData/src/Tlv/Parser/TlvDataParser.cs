@@ -67,12 +67,6 @@ namespace Evdaren.Data.Tlv.Parser
                 var type = BitConverter.ToInt32(dataByteArray, pos);
                 pos += sizeof(int);
 
-                // Not a valid type. Skip it and go on with the next four bytes
-                if (!Enum.IsDefined(typeof(FwTlvTypes), type))
-                {
-                    continue;
-                }
-
                 if (dataByteArray.Length - pos < sizeof(int))
                 {
                     break;
@@ -91,6 +85,13 @@ namespace Evdaren.Data.Tlv.Parser
                 // A length that runs past the end is clamped. For example, with 10 bytes left and
                 // length 16, the record gets 10 bytes.
                 length = Math.Min(length, dataByteArray.Length - pos);
+
+                // Not a valid type. Skip its value and go on with the next record
+                if (!Enum.IsDefined(typeof(FwTlvTypes), type))
+                {
+                    pos += length;
+                    continue;
+                }
 
                 var valueBytes = dataByteArray.Skip(pos).Take(length).ToArray();
 

@@ -34,8 +34,8 @@ namespace Evdaren.Data.Tlv.Types
             localIndex += sizeof(UInt32);
 
             // The address count is the remaining whole words. 30 bytes give (30-20)/4 = 2
-            // addresses. A payload shorter than 20 bytes makes the count negative.
-            int addrLen = (byteArray.Length - localIndex )/4;
+            // addresses. A payload shorter than 20 bytes gives none.
+            int addrLen = Math.Max(byteArray.Length - localIndex, 0)/4;
             Addresses = new UInt32[addrLen];
             for (int i = 0; i < addrLen; ++i)
             {
