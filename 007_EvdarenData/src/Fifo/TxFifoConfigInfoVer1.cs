@@ -43,7 +43,7 @@ namespace Evdaren.Data.Fifo
 
                 var txFifoConfigParam = new TxFifoConfigParam
                 {
-                    FifoIndex = (uint)(fifoIndex * (lmacIndex + 1)),
+                    FifoIndex = (uint)(fifoIndex + lmacIndex * TxFifoRegisterNum),
                     FifoParams = fifoParams,
                     FifoRegisterDataEntry = fifoRegisterDataEntry,
                 };

@@ -148,7 +148,7 @@ namespace Evdaren.Data.Software
             {
                 int hashCode = (this.BuildTag != null ? this.BuildTag.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (int) this.DebugMonitorMode;
-                hashCode = (hashCode * 397) ^ (this.ExpectedRegionIDs != null ? this.ExpectedRegionIDs.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (this.ExpectedRegionIDs != null ? this.ExpectedRegionIDs.Aggregate(0, (hash, id) => (hash * 397) ^ id) : 0);
                 hashCode = (hashCode * 397) ^
                            (this.ExternalDebugConfigName != null ? this.ExternalDebugConfigName.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^
@@ -158,7 +158,7 @@ namespace Evdaren.Data.Software
                 hashCode = (hashCode * 397) ^ this.HwType;
                 hashCode = (hashCode * 397) ^ (this.ImageName != null ? this.ImageName.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^
-                           (this.ImageTypesToImageNamesMap != null ? this.ImageTypesToImageNamesMap.GetHashCode() : 0);
+                           (this.ImageTypesToImageNamesMap != null ? this.ImageTypesToImageNamesMap.Aggregate(0, (hash, tuple) => (hash * 397) ^ tuple.GetHashCode()) : 0);
                 hashCode = (hashCode * 397) ^
                            (this.InternalDebugConfigName != null ? this.InternalDebugConfigName.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ this.LowerMacMajorVersion;

@@ -36,7 +36,7 @@ namespace Evdaren.Data.ErrorTable.Provider
             var propertyInfos = typeof(TErrorTableType).GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).ToList();
 
             // Every dword read is also kept in order, so MemoryData holds the raw region as words
-            // starting at baseAddress.
+            // starting at baseAddress, up to the table's last field.
             var data = new List<uint>();
             var retval = new FwErrorTableRegionData
             {
@@ -45,10 +45,10 @@ namespace Evdaren.Data.ErrorTable.Provider
             };
 
             var propertyIndex = 0;
-            // The loop runs until the bytes are used up, not the properties, so a region longer
-            // than the type's fields indexes past the property list, and a length that is not a
-            // multiple of four fails in BitConverter.
-            for (var i = 0; i < regionData.Length;)
+            // The loop runs until the bytes or the properties are used up, so dwords past the
+            // type's fields are left out, and a length that is not a multiple of four fails in
+            // BitConverter.
+            for (var i = 0; i < regionData.Length && propertyIndex < propertyInfos.Count;)
             {
                 var propertyInfo = propertyInfos[propertyIndex];
 

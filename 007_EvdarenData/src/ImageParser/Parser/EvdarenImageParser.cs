@@ -514,7 +514,7 @@ namespace Evdaren.Data.ImageParser.Parser
 
             var evdarenInfo = new EvdarenDumpSwInfo()
             {
-                FwImageName = $"0x{hwType}-0x{rfIDType}",
+                FwImageName = $"0x{hwType:X}-0x{rfIDType:X}",
                 BuildTag = buildTag,
                 uCodeBuildType = (byte)uCodeBuildType,
                 uCodeBuildSubType = (byte)uCodeBuildSubType,

@@ -151,9 +151,9 @@ namespace Evdaren.Data.Formatter.File.Text
             foreach (var fifoDataEntry in rxFifoRegion.FiFoDataEntries)
             {
                 var builder = new StringBuilder();
-                // Every Rx FIFO entry gets the region name unchanged, and the FIFO's own name is
-                // written inside the listing instead.
-                concatenatedOutParams.Add(Tuple.Create(regionHeader.HeaderDescriptor.RegionName ?? "", builder));
+                // Every Rx FIFO entry gets the region name with its FIFO index added, e.g.
+                // "RxFifo_2", and the FIFO's own name is written inside the listing.
+                concatenatedOutParams.Add(Tuple.Create($"{regionHeader.HeaderDescriptor.RegionName}_{fifoDataEntry.FifoIndex}", builder));
                 var fifoName = FifoDefs.RxFifoNames.ContainsKey(fifoDataEntry.FifoIndex)
                     ? FifoDefs.RxFifoNames[fifoDataEntry.FifoIndex]
                     : FifoDefs.NoFifoNameFound;
