@@ -41,6 +41,18 @@ namespace WtfBox.Net.Tests.ApiPlugin
         }
 
         [Fact]
+        public async Task ConcurrentStartsOfOneSessionAllAnswerAndLeaveOneSessionToStop()
+        {
+            using var host = TestHost.StartShipped();
+
+            var started = await Task.WhenAll(Enumerable.Range(0, 4).Select(i => host.CallAsync("ApiEtwService", "StartETWSession",
+                $"{{\"SessionName\":\"s1\",\"FilePath\":\"{Path.Combine(host.UploadFolder, $"trace{i}.etl")}\",\"Providers\":[{{\"ProviderId\":\"{Provider}\",\"EventsToIgnore\":[]}}]}}")));
+            Assert.All(started, answer => Assert.True((bool)answer["Result"], (string)answer["Message"]));
+            Assert.True((bool)(await host.CallAsync("ApiEtwService", "StopETWSession", "{\"SessionName\":\"s1\"}"))["Result"]);
+            Assert.False((bool)(await host.CallAsync("ApiEtwService", "StopETWSession", "{\"SessionName\":\"s1\"}"))["Result"]);
+        }
+
+        [Fact]
         public async Task LiveCounterSessionsAreStartedSampledCountedAndStopped()
         {
             using var host = TestHost.StartShipped();

@@ -39,6 +39,10 @@ namespace Prinerel.API.Plugin.Net.API
 
         public void Dispose()
         {
+            foreach (var fileDataCollector in m_currentSessions.Values)
+            {
+                fileDataCollector.StopCollecting();
+            }
         }
 
         public void OnServiceBind(IServiceContext serviceContext)
@@ -58,7 +62,7 @@ namespace Prinerel.API.Plugin.Net.API
         internal OperationReturnDataGeneric<string> StartETWSession(ApiFileDataConf fileDataConf)
         {
             var result = new OperationReturnDataGeneric<string>();
-            if (string.IsNullOrEmpty(fileDataConf.SessionName))
+            if (string.IsNullOrEmpty(fileDataConf.SessionName) || fileDataConf.Providers == null)
             {
                 m_ServiceContext.Logger.Info("Error: Missing parameters - provider or Session name.");
                 result.Message = "Error: Missing parameters - provider or Session name.";
@@ -89,18 +93,23 @@ namespace Prinerel.API.Plugin.Net.API
             try
             {
                 //check for existing session
-                if (m_currentSessions.ContainsKey(fileDataConf.SessionName))
+                IFileDataCollector currentFileDataCollector;
+                if (m_currentSessions.TryRemove(fileDataConf.SessionName, out currentFileDataCollector))
                 {
-                    IFileDataCollector currentFileDataCollector;
-                    while (!m_currentSessions.TryRemove(fileDataConf.SessionName, out currentFileDataCollector)) ;
                     currentFileDataCollector.StopCollecting();
                 }
                 //setup file session. 
                 var fileDataCollector = m_dataCollectorFactory.Value.GetEtlFileCollector(fileDataConfiguration);
                 //start file session
                 fileDataCollector.StartCollecting();
-                //save collector for session
-                while (!m_currentSessions.TryAdd(fileDataConf.SessionName, fileDataCollector)) ;
+                //save collector for session, stopping the one a concurrent start saved meanwhile
+                while (!m_currentSessions.TryAdd(fileDataConf.SessionName, fileDataCollector))
+                {
+                    if (m_currentSessions.TryRemove(fileDataConf.SessionName, out currentFileDataCollector))
+                    {
+                        currentFileDataCollector.StopCollecting();
+                    }
+                }
 
                 //success
                 result.Result = true;
@@ -134,10 +143,9 @@ namespace Prinerel.API.Plugin.Net.API
             try
             {
                 //check for existing session
-                if (m_currentSessions.ContainsKey(session.SessionName))
+                IFileDataCollector fileDataCollector;
+                if (m_currentSessions.TryRemove(session.SessionName, out fileDataCollector))
                 {
-                    IFileDataCollector fileDataCollector;
-                    while (!m_currentSessions.TryRemove(session.SessionName, out fileDataCollector)) ;
                     var gatherResults = fileDataCollector.StopCollecting();
                     result.Result = true;
                     result.Message =
