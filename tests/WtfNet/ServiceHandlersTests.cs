@@ -32,6 +32,9 @@ namespace WtfBox.Net.Tests.WtfNet
             [ServiceEndPointUrl("echo")] internal string Echo(string text) => "<" + text + ">";
             [ServiceEndPointUrl("swap")] public Point Swap(Point point) => new Point { X = point.Y, Y = point.X };
             [ServiceEndPointUrl("later")] internal async Task<Point> Later(Point point) { await Task.Yield(); return point; }
+            [ServiceEndPointUrl("fail_later")] internal async Task FailLater(string text) { await Task.Yield(); throw new InvalidOperationException("broken later"); }
+            [ServiceEndPointUrl("twice")] internal int Twice(int number) => number * 2;
+            [ServiceEndPointUrl("flip")] internal bool Flip(bool on) => !on;
             [ServiceEndPointUrl("nothing")] internal Point Nothing() => null;
             [ServiceEndPointUrl("fail")] internal string Fail() => throw new InvalidOperationException("broken on purpose");
             [ServiceEndPointUrl("store")] internal void Store(string text) => LastText = text;
@@ -47,7 +50,7 @@ namespace WtfBox.Net.Tests.WtfNet
             NativeActorData data = WtfServiceHandlersProvider.CreateNew(null).GetNativeActorDataFromWtfService(new ShapesService());
 
             Assert.Equal("shapes", data.ActorName);
-            Assert.Equal(new[] { "echo", "later", "sum", "swap" }, data.InvokeCallBacks.Select(t => t.Item1).OrderBy(n => n));
+            Assert.Equal(new[] { "echo", "fail_later", "flip", "later", "sum", "swap", "twice" }, data.InvokeCallBacks.Select(t => t.Item1).OrderBy(n => n));
             Assert.Equal(new[] { "fail", "nothing" }, data.InvokeVoidParamCallBacks.Select(t => t.Item1).OrderBy(n => n));
             Assert.Equal(new[] { "store" }, data.InvokeVoidReturnCallBacks.Select(t => t.Item1));
             Assert.Equal(new[] { "reset" }, data.InvokeVoidReturnAndVoidParamCallBacks.Select(t => t.Item1));
@@ -69,6 +72,9 @@ namespace WtfBox.Net.Tests.WtfNet
         [InlineData("echo", "{\"X\":2}", "<{\"X\":2}>")]
         [InlineData("swap", "{\"X\":2,\"Y\":3}", "{\"X\":3,\"Y\":2}")]
         [InlineData("later", "{\"X\":7,\"Y\":1}", "{\"X\":7,\"Y\":1}")]
+        [InlineData("later", "null", "null")]
+        [InlineData("twice", "21", "42")]
+        [InlineData("flip", "true", "False")]
         public void InputIsParsedByParameterTypeAndResultsAreFormattedByReturnType(string endPoint, string input, string expected)
         {
             var (passed, text) = Invoke(new ShapesService(), endPoint, input);
@@ -100,6 +106,7 @@ namespace WtfBox.Net.Tests.WtfNet
         [InlineData("sum", "", "Invalid Data")]
         [InlineData("sum", "{not json", "JsonReaderException")]
         [InlineData("fail", null, "broken on purpose")]
+        [InlineData("fail_later", "now", "broken later")]
         public void FailuresAreReportedAsNotPassedWithTheErrorText(string endPoint, string input, string expected)
         {
             var (passed, text) = Invoke(new ShapesService(), endPoint, input);

@@ -415,15 +415,15 @@ namespace Wtf.Net.Imp.Handlers
                         dataObject = getResult.Invoke(taskAwaiter, flags, null, null, CultureInfo.InvariantCulture);
                         // The format is chosen from the runtime type of the awaited result, not
                         // from the declared Task<T>. For example, a Task<int> yielding 7 returns
-                        // "7".
-                        retValObjType = dataObject.GetType();
+                        // "7"; a null result keeps Task<T>, so it is serialized as "null".
+                        retValObjType = dataObject?.GetType() ?? retValObjType;
                         returnValue = ReturnValue();
                     }
                     else
                     {
-                        // A non-generic Task is not waited on. The reply is an empty string
-                        // whether or not the task has finished or failed.
-                        task.ConfigureAwait(false);
+                        // A non-generic Task is waited on and rethrows its exception, as above.
+                        // The reply is an empty string once it has finished.
+                        task.GetAwaiter().GetResult();
                         returnValue = string.Empty;
                     }
             }
@@ -443,10 +443,12 @@ namespace Wtf.Net.Imp.Handlers
                 return (false, null);
             }
             
-            // For primitive and string parameters the raw text is passed as is, without JSON
-            // parsing. Any other type is deserialized from JSON into the declared parameter type.
+            // For primitive and string parameters the raw text is converted as is, without JSON
+            // parsing, so "42" becomes 42. Any other type is deserialized from JSON into the
+            // declared parameter type.
             return (returnType.IsPrimitive || returnType == typeof(string))
-                ? (true, data) : (true, JsonConvert.DeserializeObject(data, returnType));
+                ? (true, Convert.ChangeType(data, returnType, CultureInfo.InvariantCulture))
+                : (true, JsonConvert.DeserializeObject(data, returnType));
         }
 
         /// <summary>
