@@ -98,13 +98,16 @@ namespace Wtf.Net.Api.Host
                         .ToList()
                         .ForEach(service => DeploySafe(wtfNativeHandle, service, m_NativeProxy.Logger));
 
-                    // Reached only if the runtime started; on an exception the flag stays false
-                    // and Stop does nothing.
+                    // Reached only if the runtime started and every plugin was loaded.
                     IsInitialized = true;
                 }
                 catch (Exception e)
                 {
                     Trace.WriteLine(e);
+                    // Whatever started before the exception is undone as Stop undoes a running
+                    // host, which needs the flag set.
+                    IsInitialized = true;
+                    Stop();
                     throw;
                 }
             }
@@ -134,13 +137,15 @@ namespace Wtf.Net.Api.Host
         }
 
         /// <summary>
-        /// Adds a proxy only after its deployment succeeds, so Stop disposes only deployed actors.
+        /// Adds a proxy only after its deployment succeeds, so Stop disposes only deployed actors;
+        /// a proxy whose deployment fails is disposed here.
         /// </summary>
         private void DeploySafe(IntPtr wtfNativeHandle, IWtfService wtfService, ILogger logger)
         {
+            INativeActorProxy nativeProxy = null;
             try
             {
-                var nativeProxy = NativeActorProxy.CreateNew(wtfNativeHandle, wtfService, logger);
+                nativeProxy = NativeActorProxy.CreateNew(wtfNativeHandle, wtfService, logger);
 
                 nativeProxy.DeployWtfService();
 
@@ -149,6 +154,7 @@ namespace Wtf.Net.Api.Host
             catch (Exception e)
             {
                 m_NativeProxy.Logger?.Error(e);
+                DisposeSafe(nativeProxy);
             }
         }
 

@@ -63,21 +63,27 @@ namespace Wtf.Net.Imp.Proxy
                 ErrorMessage = string.Empty
             };
 
-            // On success the reply is deserialized; on failure the raw text becomes the error
-            // message and Data keeps its default.
-            if (callBackData.Passed)
+            try
             {
-                returnData.Data = JsonConvert.DeserializeObject<TReturnType>(dataOrErrorValue);
+                // On success the reply is deserialized; on failure the raw text becomes the error
+                // message and Data keeps its default.
+                if (callBackData.Passed)
+                {
+                    returnData.Data = JsonConvert.DeserializeObject<TReturnType>(dataOrErrorValue);
+                }
+                else
+                {
+                    returnData.HasError = true;
+                    returnData.ErrorMessage = dataOrErrorValue;
+                }
             }
-            else
+            finally
             {
-                returnData.HasError = true;
-                returnData.ErrorMessage = dataOrErrorValue;
+                // The native buffer is released only after its text has been copied into a managed
+                // string above, and is released on the success and the error path, and when the
+                // reply does not deserialize.
+                FreeServiceProxyReturnData(callBackData.CallBackDataOrError);
             }
-
-            // The native buffer is released only after its text has been copied into a managed
-            // string above, and is released on both the success and the error path.
-            FreeServiceProxyReturnData(callBackData.CallBackDataOrError);
 
             return returnData;
         }
