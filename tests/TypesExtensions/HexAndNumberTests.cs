@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Types.Extensions.Arrays;
@@ -61,6 +62,20 @@ namespace WtfBox.Net.Tests.TypesExtensions
         {
             Assert.Equal(-1, "FFFFFFFF".HexToInt());
             Assert.Equal(0xA0000000u, "0xA0000000".HexToUint());
+        }
+
+        [Fact]
+        public void FromIntegerLeavesBitsPastItsWidthClear()
+        {
+            var bits = new BitArray(40);
+            var expected = "1" + new string('0', 39);
+
+            bits.FromByte(1);
+            Assert.Equal(expected, bits.ToBinaryString());
+            bits.FromUshort(1);
+            Assert.Equal(expected, bits.ToBinaryString());
+            bits.FromUint(1);
+            Assert.Equal(expected, bits.ToBinaryString());
         }
     }
 }

@@ -57,24 +57,24 @@ namespace Types.Extensions.Arrays
             for (var i = 0; i < array.Count; i++)
             {
                 // ConvertFrom clears every bit before this loop, so |= acts like a plain set; bits
-                // past the width of target follow the masking of 1 << ind.
+                // past the width of target stay clear.
                 array[i] |= andFunc.Invoke(i, target);
             }
         }
 
         public static void FromUint(this BitArray array, uint target)
         {
-            array.ConvertFrom(target, (ind, v) => ((v & (1u << ind))==(1u << ind)));
+            array.ConvertFrom(target, (ind, v) => (ind < 32 && (v & (1u << ind))==(1u << ind)));
         }
 
         public static void FromUshort(this BitArray array, ushort target)
         {
-            array.ConvertFrom(target, (ind, v) => ((v & (ushort)(1 << ind)) == (ushort)(1 << ind)));
+            array.ConvertFrom(target, (ind, v) => (ind < 16 && (v & (ushort)(1 << ind)) == (ushort)(1 << ind)));
         }
 
         public static void FromByte(this BitArray array, byte target)
         {
-            array.ConvertFrom(target, (ind, v) => ((v & (byte)(1 << ind)) == (byte)(1 << ind)));
+            array.ConvertFrom(target, (ind, v) => (ind < 8 && (v & (byte)(1 << ind)) == (byte)(1 << ind)));
         }
 
         public static string ToBinaryString(this BitArray array)
@@ -112,9 +112,8 @@ namespace Types.Extensions.Arrays
 
         public static void CopyFrom(this BitArray array, BitArray fromArray)
         {
-            // Copies min(count) bits; if fromArray is empty the size stays array.Count and
-            // indexing fromArray throws.
-            var size = fromArray.Count > 0 && array.Count > fromArray.Count ? fromArray.Count : array.Count;
+            // Copies min(count) bits.
+            var size = array.Count > fromArray.Count ? fromArray.Count : array.Count;
             array.SetAll(false);
             for (int i = 0; i < size; i++)
             {
@@ -123,9 +122,8 @@ namespace Types.Extensions.Arrays
         }
         public static void CopyFrom(this BitArray array, bool[] fromArray)
         {
-            // If fromArray is shorter than array, only its length is copied; if it is empty,
-            // indexing throws ArgumentOutOfRangeException.
-            var size = fromArray.Length > 0 && array.Count > fromArray.Length ? fromArray.Length : array.Count;
+            // If fromArray is shorter than array, only its length is copied.
+            var size = array.Count > fromArray.Length ? fromArray.Length : array.Count;
             array.SetAll(false);
             for (int i = 0; i < size; i++)
             {
