@@ -77,5 +77,15 @@ namespace WtfBox.Net.Tests.TypesExtensions
             bits.FromUint(1);
             Assert.Equal(expected, bits.ToBinaryString());
         }
+
+        [Fact]
+        public void FromCStyleFormatReadsLongFloatAndBracesAndIgnoresSurplusArguments()
+        {
+            Assert.Equal("n=5", "n=%ld".FromCStyleFormat(5L));
+            Assert.Equal(1.5.ToString("0.00"), "%.2f".FromCStyleFormat(1.5));
+            Assert.Equal("a 5 b", "a %d b".FromCStyleFormat(5, 6));
+            Assert.Equal("a 5 b", "a %d b".FromCStyleFormat(5, 6, 7));
+            Assert.Equal("{5}", "{%d}".FromCStyleFormat(5));
+        }
     }
 }

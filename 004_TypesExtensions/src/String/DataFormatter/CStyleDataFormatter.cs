@@ -21,8 +21,8 @@ namespace Types.Extensions.String.DataFormatter
             {"%u", "{"+DataIdentifier+","+PaddingIdentifier+":D"+PaddingZeroIdentifier+"}"},
             {"%X", "{"+DataIdentifier+":X"+PaddingZeroIdentifier+"}"},
             {"%x", "{"+DataIdentifier+":X"+PaddingZeroIdentifier+"}"},
-            {"%ld", "{"+DataIdentifier+","+PaddingIdentifier+":L"+PaddingZeroIdentifier+"}"},
-            {"%.f", "{"+DataIdentifier+","+PaddingIdentifier+":F"+ PaddingZeroIdentifier+FloatDataIdentifier},
+            {"%ld", "{"+DataIdentifier+","+PaddingIdentifier+":D"+PaddingZeroIdentifier+"}"},
+            {"%.f", "{"+DataIdentifier+","+PaddingIdentifier+":"+ PaddingZeroIdentifier+FloatDataIdentifier},
             {"%p", "{"+DataIdentifier+","+PaddingIdentifier+":X"+PaddingZeroIdentifier+"}"},
         };
         /// <summary>
@@ -38,6 +38,8 @@ namespace Types.Extensions.String.DataFormatter
                 return data;
             }
 
+            // Braces in the text are literal, so they are doubled for string.Format.
+            data = data.Replace("{", "{{").Replace("}", "}}");
             while (true)
             {
                 var formatIdentifierIndex = data.IndexOf(FormatIdentifier, StringComparison.InvariantCultureIgnoreCase);
@@ -64,9 +66,13 @@ namespace Types.Extensions.String.DataFormatter
                 // directly before the conversion letter.
                 formatIdentifierIndex = formatIdentifierIndex - paddingData.Length;
                 data = data.Remove(formatIdentifierIndex, paddingData.Length);
-                // The key is '%' plus the next character, for example "%d"; a width such as 08 is
-                // kept in padding and not in the key.
+                // The key is '%' plus the next character, for example "%d", or the next two after
+                // the long prefix, "%ld"; a width such as 08 is kept in padding and not in the key.
                 var key = $"{FormatIdentifier}{data[formatIdentifierIndex]}";
+                if (key == "%l")
+                {
+                    key += data[formatIdentifierIndex + 1];
+                }
 
                 // A '.' counts as a float specifier only if an 'f' appears somewhere later in the
                 // string.
@@ -151,7 +157,7 @@ namespace Types.Extensions.String.DataFormatter
                 if (isFloatFormat)
                 {
                     // Counts the characters between '.' and 'f'; for "%.2f" this is 1, and
-                    // int.Parse("2") adds two zeros after F.
+                    // int.Parse("2") adds two zeros after the point.
                     var precisionLength = data.IndexOf('f', formatIdentifierIndex) - formatIdentifierIndex - 1;
 
                     key = key + "f";
@@ -200,7 +206,8 @@ namespace Types.Extensions.String.DataFormatter
                 }
             }
 
-            for (var i = 0; i < arguments.Length; i++)
+            // Surplus arguments get no item, as in C.
+            for (int i = 0, count = dataArr.Count - 1; i < count; i++)
             {
                 // Puts index i before the i-th item body, so "{" + i + ",0:D0}" forms a valid
                 // composite item.
