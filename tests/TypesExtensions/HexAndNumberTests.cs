@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Types.Extensions.Arrays;
@@ -61,6 +62,30 @@ namespace WtfBox.Net.Tests.TypesExtensions
         {
             Assert.Equal(-1, "FFFFFFFF".HexToInt());
             Assert.Equal(0xA0000000u, "0xA0000000".HexToUint());
+        }
+
+        [Fact]
+        public void FromIntegerLeavesBitsPastItsWidthClear()
+        {
+            var bits = new BitArray(40);
+            var expected = "1" + new string('0', 39);
+
+            bits.FromByte(1);
+            Assert.Equal(expected, bits.ToBinaryString());
+            bits.FromUshort(1);
+            Assert.Equal(expected, bits.ToBinaryString());
+            bits.FromUint(1);
+            Assert.Equal(expected, bits.ToBinaryString());
+        }
+
+        [Fact]
+        public void FromCStyleFormatReadsLongFloatAndBracesAndIgnoresSurplusArguments()
+        {
+            Assert.Equal("n=5", "n=%ld".FromCStyleFormat(5L));
+            Assert.Equal(1.5.ToString("0.00"), "%.2f".FromCStyleFormat(1.5));
+            Assert.Equal("a 5 b", "a %d b".FromCStyleFormat(5, 6));
+            Assert.Equal("a 5 b", "a %d b".FromCStyleFormat(5, 6, 7));
+            Assert.Equal("{5}", "{%d}".FromCStyleFormat(5));
         }
     }
 }
