@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,10 @@ using Evdaren.Data.Tlv.Parser;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prinerel.Plugin.Net.Tlv.Data.EvdarenDb;
+using Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Commands;
+using Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.ConfigSets;
+using Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Extensions;
+using Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Info;
 using Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Regions;
 using Prinerel.Plugin.Net.Tlv.EvdarenDb.Formatter.Factory;
 using Prinerel.Plugin.Net.Tlv.EvdarenDb.TlvToDbConverter;
@@ -98,6 +103,45 @@ namespace WtfBox.Net.Tests.EvdarenDb
             Assert.Equal(9, tlvs.Count);
             Assert.Equal(new object[] { "0xA0000000", "0xA0001000" }, tlvs.Single(tlv => Equals(tlv.GetValueOrDefault("regionName"), "periphery"))["addresses"]);
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void LongAndNonAsciiNamesKeepTheFixedNameFieldsWhenWritten()
+        {
+            var db = new EvdarenDbData { InfoData = new InfoData { Name = "préréglage" } };
+            db.Regions.Add(new Region { RegionId = 60, Type = 1, Name = "a region name longer than thirty-two bytes", Configuration = JObject.Parse("{'tlvOutputBitMask':{'value':5}}") });
+
+            var tlvs = db.ToTlvData().ToArray();
+
+            // The info record: version, domain, image type and the 64-byte name.
+            Assert.Equal(76, BitConverter.ToInt32(tlvs, 4));
+            var read = Read(tlvs);
+            Assert.Equal(("préréglage", "a region name longer than thirty"), (read.InfoData.Name, read.Regions[0].Name));
+            Assert.Equal(5u, (uint)read.Regions[0].Configuration["tlvOutputBitMask"]["value"]);
+        }
+
+        [Fact]
+        public void EqualRecordsAreKeptOnceAndNullFieldsCompare()
+        {
+            var db = new EvdarenDbData
+            {
+                ConfigSets = Enumerable.Range(0, 2).Select(_ => JsonConvert.DeserializeObject<ConfigSet>("{'configsetId':1,'address':[{'address':'0xA0','value':null}]}")).ToList(),
+                Commands = new List<Command> { new Command(), new Command() }
+            }.Distinct();
+            var token = new Command { Id = "F6", GroupId = "1", Data = "2B01" };
+            var noData = new Command { Id = "F6", GroupId = "1" };
+
+            Assert.Single(db.ConfigSets);
+            Assert.Single(db.Commands);
+            Assert.False(token.Equals(noData) || noData.Equals(token));
+        }
+
+        [Fact]
+        public void EveryBufferOfALargeDataBaseGetsItsOwnId()
+        {
+            var db = Read(Concat(Enumerable.Repeat(Buffer(0, 2), 1000).ToArray()));
+
+            Assert.Equal(1000, db.Buffers.Select(buffer => buffer.BufferId).Distinct().Count());
         }
 
         /// <summary>Command, buffer, config set and trigger ids are made anew by every read.</summary>

@@ -31,6 +31,7 @@ namespace Prinerel.Plugin.Net.Tlv.Extensions
         internal static readonly int WifiFwDebugDbCommandId = -2;
         private static readonly System.Random IdRandom = new System.Random();
         private static readonly object IdRandomLock = new object();
+        private static int LastId = IdRandom.Next(0, 10064);
 
         /// <summary>
         /// The type must carry FwTlvTypeAttribute, or the header call gets null and throws. Types
@@ -534,14 +535,14 @@ namespace Prinerel.Plugin.Net.Tlv.Extensions
         }
 
         /// <summary>
-        /// Returns a value from 0 to 10063 inclusive. The lock is there because System.Random is
-        /// not thread-safe when shared.
+        /// Returns a value from 0 to 10063 inclusive: the one after the last, from a random start,
+        /// so no two of 10064 ids in a row are the same. The lock keeps concurrent callers apart.
         /// </summary>
         private static uint NextId()
         {
             lock (IdRandomLock)
             {
-                return (uint)IdRandom.Next(0, 10064);
+                return (uint)(LastId = (LastId + 1) % 10064);
             }
         }
     }

@@ -47,9 +47,8 @@ namespace Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Address
         {
             unchecked
             {
-                // This calls GetHashCode on Address and Value directly, so a null in either field
-                // throws here even though Equals accepts nulls.
-                return (Address.GetHashCode() * 397) ^ Value.GetHashCode();
+                // A null field hashes as 0, as Equals accepts nulls.
+                return ((Address?.GetHashCode() ?? 0) * 397) ^ (Value?.GetHashCode() ?? 0);
             }
         }
 

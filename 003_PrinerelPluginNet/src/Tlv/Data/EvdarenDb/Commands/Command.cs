@@ -81,9 +81,9 @@ namespace Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Commands
             if (!isIdEqual)
                 return isIdEqual;
 
-            // This branch reads Id and Data without a null check, so a command with a null Id or
-            // Data that gets this far throws.
-            if (Id.Equals(WifiFwDebugCommandId, StringComparison.InvariantCultureIgnoreCase) && Data.StartsWith(WifiFwDebugTokenId, StringComparison.InvariantCultureIgnoreCase))
+            // A null Id or Data, or another command's Data shorter than the token, takes the
+            // plain comparison below instead.
+            if (string.Equals(Id, WifiFwDebugCommandId, StringComparison.InvariantCultureIgnoreCase) && Data?.StartsWith(WifiFwDebugTokenId, StringComparison.InvariantCultureIgnoreCase) == true && command.Data?.Length >= 2)
             {
                 // Only the first two characters are compared, and those are the token itself, so
                 // any two such commands with equal ids and groups are equal. For example, data
@@ -113,8 +113,8 @@ namespace Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Commands
             {
                 // The hash uses only Id and GroupId, in the same case-insensitive form as Equals,
                 // so commands that differ only in Data hash alike.
-                var hashCode = StringComparer.InvariantCultureIgnoreCase.GetHashCode(Id);
-                hashCode = hashCode * 397 ^ StringComparer.InvariantCultureIgnoreCase.GetHashCode(GroupId);
+                var hashCode = StringComparer.InvariantCultureIgnoreCase.GetHashCode(Id ?? "");
+                hashCode = hashCode * 397 ^ StringComparer.InvariantCultureIgnoreCase.GetHashCode(GroupId ?? "");
                 return hashCode;
             }
         }

@@ -72,9 +72,8 @@ namespace Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.ConfigSets
                 hashCode = hashCode * 397 ^ (int) ConfigSetType;
                 hashCode = hashCode * 397 ^ ShowAddressOffset.GetHashCode();
                 hashCode = hashCode * 397 ^ (AddressOffset != null ? AddressOffset.GetHashCode() : 0);
-                // This hashes the list reference, not its contents, so equal sets with distinct
-                // list instances can hash differently.
-                hashCode = hashCode * 397 ^ Addresses.GetHashCode();
+                // The addresses are hashed in order, as Equals compares them.
+                hashCode = Addresses.Aggregate(hashCode, (hash, address) => hash * 397 ^ address.GetHashCode());
                 return hashCode;
             }
         }

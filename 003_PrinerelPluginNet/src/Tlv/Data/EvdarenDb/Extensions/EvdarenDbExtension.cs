@@ -190,10 +190,9 @@ namespace Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Extensions
                 dataLst.AddRange(BitConverter.GetBytes(region.Domain));
                 dataLst.AddRange(BitConverter.GetBytes(region.RegionId));
                 dataLst.AddRange(BitConverter.GetBytes(region.Type));
-                // The name field is padded to 32 chars with NULs, but UTF-8 is encoded after
-                // padding. So the field is 32 bytes only for ASCII names of at most 32 chars; a
-                // longer or non-ASCII name makes the record longer.
-                dataLst.AddRange(Encoding.UTF8.GetBytes(region.Name.PadRight(32,'\0')));
+                // The name field is the name's UTF-8 bytes cut or padded with NULs to 32 bytes, so
+                // a longer or non-ASCII name keeps the record's layout.
+                dataLst.AddRange(Encoding.UTF8.GetBytes(region.Name).Concat(new byte[32]).Take(32));
 
                 // Only the first matching configuration key is used, in the order these checks are
                 // listed, so a region that carries several keys is written with one union variant.
@@ -354,9 +353,8 @@ namespace Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Extensions
             dataLst.AddRange(BitConverter.GetBytes(TlvDataVersion));
             dataLst.AddRange(BitConverter.GetBytes(infoData.Domain));
             dataLst.AddRange(BitConverter.GetBytes(infoData.ImageType));
-            // As with region names, the 64-char NUL padding is applied before UTF-8 encoding, so
-            // the field is 64 bytes only for ASCII names of at most 64 chars.
-            dataLst.AddRange(Encoding.UTF8.GetBytes(infoData.Name.PadRight(nameMaxBytesSize,'\0')));
+            // As with region names, the name's UTF-8 bytes are cut or padded with NULs to 64 bytes.
+            dataLst.AddRange(Encoding.UTF8.GetBytes(infoData.Name).Concat(new byte[nameMaxBytesSize]).Take(nameMaxBytesSize));
 
             retLst.AddRange(BitConverter.GetBytes(dataLst.Count));
             retLst.AddRange(dataLst);
