@@ -185,8 +185,8 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenDb
 					   return JsonConvert.DeserializeObject<List<Region>>(regionJson);
 				   }
 			   }
+			   return GetAllDefaultRegionsInternal().ToList();
 		   }
-		   return GetAllDefaultRegionsInternal().ToList();
 	    }
 
 		// this method is called from REX-Service: OpenWindowsSpotHostCommand (Plugin name: Prinerel.EvdarenHostCommands.Commands)
