@@ -1,9 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Prinerel.EvdarenHostCommands.Data.Command;
+using Prinerel.EvdarenHostCommands.Data.EvdarenWizard.Channels;
 using Prinerel.EvdarenHostCommands.Data.Field;
 using Prinerel.EvdarenHostCommands.Data.Layouts.DropdownFieldLayout;
 using Prinerel.EvdarenHostCommands.Data.Layouts.SignalsFieldLayout;
 using Prinerel.EvdarenHostCommands.Data.Layouts.StructFieldLayout;
+using Prinerel.EvdarenHostCommands.Data.SignalAnalyzer;
+using Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider;
 using Xunit;
 
 namespace WtfBox.Net.Tests.EvdarenWizard
@@ -30,6 +37,25 @@ namespace WtfBox.Net.Tests.EvdarenWizard
 
             command.DataInternal.SetValue(CmdFieldEditingUtils.UIntToLittleEndianString(0x0302));
             Assert.Equal((0x0302u, string.Empty), (type.GetValue(), type.GetStringValue()));
+        }
+
+        [Fact]
+        public void ASignalWithoutAValueIsLeftUnchecked()
+        {
+            // Signals files of a hardware "novalue" beside the plug-in.
+            var folder = Path.Combine(AppContext.BaseDirectory, "HostCommands", "Signals", "novalue");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "signals.json"), "[{number: 1, signals: [{name: 'a', value: 1}, {name: 'b'}]}]");
+            var command = JsonConvert.DeserializeObject<HostCommand>(@"{cmdId: 246, data: {type: 'STRUCT', layout: {fields: [
+                {name: 'group', type: 'DROPDOWN', size: 1, layout: {source: 'G', data: []}},
+                {name: 'mask', type: 'SIGNAL_ANALYZER', size: 4, layout: {groupField: 'group'}}]}}}");
+            command.DataInternal.SetValue("0101000000");
+
+            var data = new SignalAnalyzerConfigurationDataProvider().GetAnalyzerConfigurationData(new EvdarenChannel { ScreenData = new Dictionary<string, string> { ["file"] = "signals" } },
+                "novalue", "", ((StructFieldLayout)command.DataInternal.LayoutInstance).FieldsInternal);
+            Directory.Delete(folder, true);
+
+            Assert.Equal(new[] { true, false }, ((SignalsGroup)data.SignalsGroups.Single()).SignalsInternal.Select(signal => signal.Checked));
         }
     }
 }

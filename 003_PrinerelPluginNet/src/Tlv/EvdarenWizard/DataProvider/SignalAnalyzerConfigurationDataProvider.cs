@@ -137,7 +137,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
             {
                 // A signal is checked when its value shares any bit with the mask, e.g. value 0x4
                 // with mask 0x6 gives true; a signal without a Value is left unchecked.
-                signal.Checked = ((signal.Value?.ToObject<uint>() & val) != 0);
+                signal.Checked = (((signal.Value?.ToObject<uint>() ?? 0) & val) != 0);
             }
         }
 
