@@ -114,6 +114,7 @@ namespace WtfBox.Net.Tests.TlvFiles
             var dir = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(dir, "Umac_strings.hex"), "");
             File.WriteAllText(Path.Combine(dir, "trace.lis"), "");
+            File.WriteAllText(Path.Combine(dir, "trace.list"), "");
             var manifest = new byte[81];
             manifest[80] = 4;
             File.WriteAllBytes(Path.Combine(dir, "vm.img"), manifest);
@@ -128,6 +129,7 @@ namespace WtfBox.Net.Tests.TlvFiles
 
             Assert.Equal((true, "umac_dbg_string.hex"), await Check("Umac_strings.hex"));
             Assert.Equal((true, "trm_dbg_string.list"), await Check("trace.lis"));
+            Assert.Equal((true, "trm_dbg_string.list"), await Check("trace.list"));
             Assert.Equal((true, "umac_out_d0_vm.bin"), await Check("vm.img"));
             Assert.True(File.Exists(Path.Combine(dir, "umac_out_d0_vm.bin")) && !File.Exists(Path.Combine(dir, "vm.img")));
             Assert.Equal((false, "External file does not exist"), await Check("vm.img"));

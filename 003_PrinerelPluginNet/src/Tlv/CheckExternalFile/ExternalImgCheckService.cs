@@ -284,7 +284,7 @@ namespace Prinerel.Plugin.Net.Tlv.CheckExternalFile
 
 
         /// <summary>
-        /// ".lis" maps to the trace list name, and other names map by case-insensitive prefix. For
+        /// ".lis" and ".list" map to the trace list name, other names by case-insensitive prefix. For
         /// example, "Umac_x.hex" becomes "umac_dbg_string.hex". The order matters, so MFU is tested
         /// before UMAC.
         /// </summary>
@@ -292,7 +292,7 @@ namespace Prinerel.Plugin.Net.Tlv.CheckExternalFile
         {
             var ext = "";
 
-            if (Path.GetExtension(exFileName).ToLower() == ".lis")
+            if (Path.GetExtension(exFileName).ToLower() is ".lis" or ".list")
             {
                 ext = TRM_STRING_FILE_NAME;
             }
