@@ -58,6 +58,21 @@ namespace WtfBox.Net.Tests.Unison
         }
 
         [Fact]
+        public async Task TelemetryStillCollectingIsWrittenWhenTheServiceStops()
+        {
+            var telemetryFolder = Directory.CreateTempSubdirectory().FullName;
+            using (var host = TestHost.StartShipped(standIn => File.WriteAllText(Path.Combine(standIn, "db.json"), new JObject { ["temp_output_path"] = telemetryFolder }.ToString())))
+            {
+                Assert.True((await CallAsync(host, "UnisonStartMonitor")).Result);
+                Assert.True((await CallAsync(host, "UnisonTelemetryStartCollect")).Result);
+                File.AppendAllLines(Path.Combine(host.StandInFolder, "live.events"), new[] { $"{TelemetryProvider} 7 0 2024-01-01T00:00:01Z 0102" });
+            }
+
+            Assert.Contains($"{TelemetryProvider} 7 0", File.ReadAllText(Assert.Single(Directory.GetFiles(telemetryFolder, "*.etl"))));
+            Directory.Delete(telemetryFolder, true);
+        }
+
+        [Fact]
         public async Task StartsAndStopsAreRefusedOutOfTurn()
         {
             using var host = TestHost.StartShipped();

@@ -195,14 +195,15 @@ namespace Prinerel.Plugin.Net.Unison
         }
 
         /// <summary>
-        /// Only the real-time monitor is stopped here; a running telemetry collector is not
-        /// stopped.
+        /// The real-time monitor and a running telemetry collector are stopped here.
         /// </summary>
         public void Dispose()
         {
             m_ServiceContext?.Logger.Info("called Unison service m_RealTimeDataCollector.StopCollecting()");
             m_RealTimeDataCollector?.StopCollecting();
             m_RealTimeDataCollector = null;
+            m_TelemetryCollector?.StopCollecting();
+            m_TelemetryCollector = null;
         }
 
         public void OnServiceBind(IServiceContext serviceContext)
