@@ -88,7 +88,7 @@ namespace Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.Commands
                 // Only the first two characters are compared, and those are the token itself, so
                 // any two such commands with equal ids and groups are equal. For example, data
                 // "2B01" equals "2bFF" when the case matches in both characters.
-                return isIdEqual && command.Data?.Length > 1 && Data[0] == command.Data[0] && Data[1] == command.Data[1];
+                return isIdEqual && Data[0] == command.Data[0] && Data[1] == command.Data[1];
             }
 
             return isIdEqual && string.Equals(Data, command.Data, StringComparison.InvariantCultureIgnoreCase);
