@@ -184,9 +184,11 @@ namespace Prinerel.Plugin.Net.Unison
             // it is null when no return data came back.
             if (dumpCallReturnData == null || dumpCallReturnData.HasError || dumpCallReturnData.Data?.Result == false)
             {
-                m_ServiceContext?.Logger.Error(dumpCallReturnData?.ErrorMessage ?? dumpCallReturnData?.Data?.Message);
+                // The proxy's error text is empty, not null, when the call itself passed.
+                var errorMessage = dumpCallReturnData?.HasError == false ? dumpCallReturnData.Data.Message : dumpCallReturnData?.ErrorMessage;
+                m_ServiceContext?.Logger.Error(errorMessage);
                 retMessage.Result = false;
-                retMessage.Message = dumpCallReturnData?.ErrorMessage ?? dumpCallReturnData?.Data?.Message;
+                retMessage.Message = errorMessage;
                 return retMessage;
             }
             retMessage.Result = true;
