@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native runtime wtf.net.adapter.dll: the product's actor system, broker and web
- * gateway, a host program that is not rebuilt here. 005_WtfNet/Wtf.Net.csproj compiles this file
+ * gateway, a host program that is not rebuilt here. Wtf.Net/Wtf.Net.csproj compiles this file
  * with gcc into wtf.net.adapter.dll.so next to Wtf.Net.dll, the first name .NET probes for the
  * import on Linux.
  *
