@@ -15,7 +15,7 @@ namespace Types.Extensions.String
         /// KeyNotFoundException for any pair not in that table, such as one with a non-hex
         /// character.
         /// </summary>
-        private static readonly IDictionary<string, byte> HexStringToByteArrayTable = ByteArrayExtensions.HexStringTable.ToDictionary(key => key, key => byte.Parse(key, NumberStyles.HexNumber, CultureInfo.InvariantCulture));
+        private static readonly IDictionary<string, byte> HexStringToByteTable = ByteArrayExtensions.HexStringTable.ToDictionary(key => key, key => byte.Parse(key, NumberStyles.HexNumber, CultureInfo.InvariantCulture));
         private static readonly IDataFormatter CStyleDataFormatter = new CStyleDataFormatter();
         /// <summary>
         /// Matches hex digits with no prefix; a digits-only string also matches, so IsHexString
@@ -38,7 +38,7 @@ namespace Types.Extensions.String
         /// The \\?\ prefix; paths that already start with it are left unchanged.
         /// </summary>
         internal static readonly string LongPathPrefix = "\\\\?\\";
-        internal static readonly string NetworkPathSuffix = "\\\\";
+        internal static readonly string NetworkPathPrefix = "\\\\";
 
         public static uint HexToUint(this string input)
         {
@@ -183,7 +183,7 @@ namespace Types.Extensions.String
             {
                 // Bytes are produced lazily, so a bad pair only throws when the sequence is
                 // enumerated.
-                yield return HexStringToByteArrayTable[hexStr.Substring(index, 2)];
+                yield return HexStringToByteTable[hexStr.Substring(index, 2)];
             }
         }
 
@@ -215,7 +215,7 @@ namespace Types.Extensions.String
                 return false;
             }
 
-            if (path.StartsWith(NetworkPathSuffix))
+            if (path.StartsWith(NetworkPathPrefix))
             {
                 return false;
             }
