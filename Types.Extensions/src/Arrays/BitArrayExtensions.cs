@@ -26,13 +26,13 @@ namespace Types.Extensions.Arrays
         public static ushort ToUshort(this BitArray array)
         {
             var size = array.Length <= 16 ? array.Length : 16;
-            return (ushort)array.ConvertTo<int>(size, (ind, state) => (ushort) (array[ind] ? 1 : 0) << ind, (v1, v2) => v1 | v2);
+            return (ushort)array.ConvertTo<int>(size, (ind, state) => (array[ind] ? 1 : 0) << ind, (v1, v2) => v1 | v2);
         }
 
         public static byte ToByte(this BitArray array)
         {
             var size = array.Length <= 8 ? array.Length : 8;
-            return (byte)array.ConvertTo<int>(size, (ind, state) => (byte)(array[ind] ? 1 : 0) << ind, (v1, v2) => v1 | v2);
+            return (byte)array.ConvertTo<int>(size, (ind, state) => (array[ind] ? 1 : 0) << ind, (v1, v2) => v1 | v2);
         }
 
         /// <summary>

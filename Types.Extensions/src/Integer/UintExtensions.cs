@@ -36,7 +36,7 @@ namespace Types.Extensions.Integer
             }
             // Masks first and shifts after, the reverse order of the int overload, so the same
             // arguments can give different results.
-            return ((number) & mask) << position;
+            return (number & mask) << position;
         }
     }
 }
