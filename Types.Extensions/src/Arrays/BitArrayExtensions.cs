@@ -82,8 +82,7 @@ namespace Types.Extensions.Arrays
             StringBuilder s = new StringBuilder();
             for(int i = 0; i < array.Count; i++)
             {
-                char c = array[i] ? '1' : '0';
-                s.Append(c);
+                s.Append(array[i] ? '1' : '0');
             }
             return s.ToString();
         }

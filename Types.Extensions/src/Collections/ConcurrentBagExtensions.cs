@@ -18,9 +18,8 @@ namespace Types.Extensions.Collections
         /// </summary>
         public static bool TryRemoveAt<T>(this ConcurrentBag<T> concurrentBag, int index, out T itemRemoved)
         {
-            var count = concurrentBag.Count;
             itemRemoved = default;
-            if (index <= count && !concurrentBag.TryTake(out itemRemoved))
+            if (index <= concurrentBag.Count && !concurrentBag.TryTake(out itemRemoved))
             {
                 return false;
             }

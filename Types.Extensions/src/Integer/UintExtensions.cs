@@ -8,8 +8,7 @@ namespace Types.Extensions.Integer
         public static string ToHexString(this uint number)
         {
             // Always 8 uppercase digits, for example 255 gives 0x000000FF.
-            var hex = number.ToString("X8");
-            return "0x" + hex;
+            return "0x" + number.ToString("X8");
         }
         
         public static string ToBinString(this uint number)
