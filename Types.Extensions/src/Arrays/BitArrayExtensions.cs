@@ -26,13 +26,13 @@ namespace Types.Extensions.Arrays
         public static ushort ToUshort(this BitArray array)
         {
             var size = array.Length <= 16 ? array.Length : 16;
-            return (ushort)array.ConvertTo<int>(size, (ind, state) => (ushort) (array[ind] ? 1 : 0) << ind, (v1, v2) => v1 | v2);
+            return (ushort)array.ConvertTo<int>(size, (ind, state) => (array[ind] ? 1 : 0) << ind, (v1, v2) => v1 | v2);
         }
 
         public static byte ToByte(this BitArray array)
         {
             var size = array.Length <= 8 ? array.Length : 8;
-            return (byte)array.ConvertTo<int>(size, (ind, state) => (byte)(array[ind] ? 1 : 0) << ind, (v1, v2) => v1 | v2);
+            return (byte)array.ConvertTo<int>(size, (ind, state) => (array[ind] ? 1 : 0) << ind, (v1, v2) => v1 | v2);
         }
 
         /// <summary>
@@ -82,8 +82,7 @@ namespace Types.Extensions.Arrays
             StringBuilder s = new StringBuilder();
             for(int i = 0; i < array.Count; i++)
             {
-                char c = array[i] ? '1' : '0';
-                s.Append(c);
+                s.Append(array[i] ? '1' : '0');
             }
             return s.ToString();
         }
