@@ -18,10 +18,10 @@ namespace StandIn.Services
 
         public void OnServiceBind(IServiceContext serviceContext)
         {
-            var initialValues = StandInFiles.GetPath("db.json");
-            if (File.Exists(initialValues))
+            var initialValuesFile = StandInFiles.GetPath("db.json");
+            if (File.Exists(initialValuesFile))
             {
-                foreach (var value in JObject.Parse(File.ReadAllText(initialValues)))
+                foreach (var value in JObject.Parse(File.ReadAllText(initialValuesFile)))
                 {
                     m_Values[value.Key] = value.Value;
                 }
