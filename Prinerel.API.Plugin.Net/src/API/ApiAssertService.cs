@@ -53,12 +53,12 @@ namespace Prinerel.API.Plugin.Net.API
             "5010",
         };
 
-        internal ApiAssertService(TimeSpan assertCompletedEvent)
+        internal ApiAssertService(TimeSpan assertWaitTime)
         {
             // Created signaled, so the first assert proceeds at once. Each successful WaitOne
             // resets it, and the next caller blocks until OnDebugDataDirectoryCollected calls Set.
             this.m_AssertCompletedEvent = new AutoResetEvent(true);
-            this.m_AssertWaitTime = assertCompletedEvent;
+            this.m_AssertWaitTime = assertWaitTime;
         }
 
         public void OnServiceBind(IServiceContext serviceContext) => this.m_ServiceContext = serviceContext;
