@@ -213,7 +213,7 @@ namespace Prinerel.API.Plugin.Net.API
                 //create a task per each file
                 etwFileParseDatas.ToList().ForEach(etwFileParseData => taskList.Add(ParseEtlFileDataInternal(etwFileParseData)));
                 //wait for all of them to finish
-                Task.WaitAll(taskList.Cast<Task>().ToArray());
+                Task.WaitAll(taskList.ToArray());
 
                 //gather all results to a single result
                 return taskList.SelectMany(task => task.Result);
