@@ -19,10 +19,10 @@ namespace Etw.Core.DataCollector.EtlFile.Dynamic
         private const string UnKnown = "unknown";
         private readonly string m_ManifestFilePath;
         private readonly List<string> m_Filters;
-        internal EtlDynamicFileCollector(EtlFileData etlFIleData)
+        internal EtlDynamicFileCollector(EtlFileData etlFileData)
         {
-            m_ManifestFilePath = etlFIleData.ManifestFilePath;
-            m_Filters = etlFIleData.Filters.ToList();
+            m_ManifestFilePath = etlFileData.ManifestFilePath;
+            m_Filters = etlFileData.Filters.ToList();
         }
         public IEnumerable<IEtwBuffer> GatherBuffer(string dataFilePath, System.Guid supportedId)
         {
@@ -43,10 +43,10 @@ namespace Etw.Core.DataCollector.EtlFile.Dynamic
             using (var etl = new ETWTraceEventSource(dataFilePath))
             {
                 var parser = new DynamicTraceEventParser(etl);
-                 var pm = new ProviderManifest(manifestFilePath);
-                pm.ValidateManifest();
-                parser.AddDynamicProvider(pm, false);
-                parser.AddCallbackForProviderEvents(EventsToObserve, (data) => { CallBackFunc(data, retBuffer); });
+                var providerManifest = new ProviderManifest(manifestFilePath);
+                providerManifest.ValidateManifest();
+                parser.AddDynamicProvider(providerManifest, false);
+                parser.AddCallbackForProviderEvents(EventsToObserve, (data) => { AddEtwBuffer(data, retBuffer); });
                 etl.Process();
                 return retBuffer;
             }
@@ -58,12 +58,12 @@ namespace Etw.Core.DataCollector.EtlFile.Dynamic
         /// </summary>
         private string FindManifestFilePath()
         {
-            var manFiles = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "*.man", SearchOption.AllDirectories);
+            var manifestFiles = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "*.man", SearchOption.AllDirectories);
             var manifestFileName = Path.GetFileName(m_ManifestFilePath);
-            return manFiles.FirstOrDefault((file) => Path.GetFileName(file) == manifestFileName);
+            return manifestFiles.FirstOrDefault((file) => Path.GetFileName(file) == manifestFileName);
         }
 
-        private void CallBackFunc(TraceEvent data, List<EtwBuffer> buffer)
+        private void AddEtwBuffer(TraceEvent data, List<EtwBuffer> buffer)
         {
             buffer.Add(new EtwBuffer
             {
@@ -76,14 +76,14 @@ namespace Etw.Core.DataCollector.EtlFile.Dynamic
 
         }
         
-        private EventFilterResponse EventsToObserve(string providerName, string s)
+        private EventFilterResponse EventsToObserve(string providerName, string eventName)
         {
-            if (s.ToLower() == UnKnown)
+            if (eventName.ToLower() == UnKnown)
             {
                 return EventFilterResponse.RejectEvent;
             }
             // Accepts the event when any filter is a case-insensitive substring of its name.
-            if (m_Filters.Any((filter) => s.IndexOf(filter,0,StringComparison.InvariantCultureIgnoreCase) > -1))
+            if (m_Filters.Any((filter) => eventName.IndexOf(filter,0,StringComparison.InvariantCultureIgnoreCase) > -1))
             {
                 return EventFilterResponse.AcceptEvent;
             }

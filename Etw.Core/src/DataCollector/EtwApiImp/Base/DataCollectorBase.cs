@@ -171,11 +171,11 @@ namespace Etw.Core.DataCollector.EtwApiImp.Base
 
         protected bool IsManifestBasedConfig(Guid providerId)
         {
-            var provider = GetProviderConfigurationFromProvideId(providerId);
+            var provider = GetProviderConfigurationFromProviderId(providerId);
             return IsManifestBasedConfig(provider);
         }
 
-        protected ProviderConfiguration GetProviderConfigurationFromProvideId(Guid providerId)
+        protected ProviderConfiguration GetProviderConfigurationFromProviderId(Guid providerId)
         {
             return GenericDataConfiguration.ProvidersConfiguration.FirstOrDefault(provider =>
                 provider.ProviderId == providerId);

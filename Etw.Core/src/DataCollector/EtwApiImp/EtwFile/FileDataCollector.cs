@@ -53,7 +53,7 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
             fileCollection = fileCollection
                 .Where((etlFile) => Path.GetFileName(etlFile) != Path.GetFileName(m_FileDataConfiguration.FilePath))
                 .Select(RenameCaptureFilesAndGet)
-                .Where((File) => !string.IsNullOrEmpty(File))
+                .Where((renamedFile) => !string.IsNullOrEmpty(renamedFile))
                 .ToArray();
             return fileCollection;
         }
@@ -105,9 +105,9 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
                 // does not shift the start index.
                 var indexStart = capturesFile.IndexOf(fileNameWithOutExt, capturesFile.Length - Path.GetFileName(capturesFile).Length, System.StringComparison.InvariantCultureIgnoreCase) + fileNameWithOutExt.Length;
                 var indexEnd = capturesFile.LastIndexOf(".etl", System.StringComparison.InvariantCultureIgnoreCase);
-                var renameVal = capturesFile.Substring(indexStart, indexEnd - indexStart);
+                var suffix = capturesFile.Substring(indexStart, indexEnd - indexStart);
                 var file = Path.Combine(Path.GetDirectoryName(m_FileDataConfiguration.FilePath),
-                    $"{fileNameWithOutExt}({renameVal}).etl");
+                    $"{fileNameWithOutExt}({suffix}).etl");
                 File.Move(capturesFile, file);
                 return file;
             }

@@ -131,7 +131,7 @@ namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Proxy.Collector
             // always queued.
             if (IsManifestBasedConfig(traceEvent.ProviderGuid))
             {
-                ProviderConfiguration providerConfiguration = GetProviderConfigurationFromProvideId(traceEvent.ProviderGuid);
+                ProviderConfiguration providerConfiguration = GetProviderConfigurationFromProviderId(traceEvent.ProviderGuid);
                 if (providerConfiguration?.EventsToIgnore?.Contains((int)traceEvent.ID) ?? false)
                     return;
             }
