@@ -79,7 +79,7 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
 
             int swInfoId = typeof(EvdarenDumpDeviceSwInfo).GetCustomAttribute<EventTypeAttribute>().Id;
 
-            int sharedMemConfig = typeof(Api.WiFi.Data.FwData.VersionSix.DeviceMemory.SharedMemVersionSixConfigurationInfo).GetCustomAttribute<EventTypeAttribute>().Id;
+            int sharedMemConfigId = typeof(Api.WiFi.Data.FwData.VersionSix.DeviceMemory.SharedMemVersionSixConfigurationInfo).GetCustomAttribute<EventTypeAttribute>().Id;
 
             int regionEntryId = typeof(RegionEntry).GetCustomAttribute<EventTypeAttribute>().Id;
 
@@ -142,7 +142,7 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                             { tlvDataId, new List<GenericInfo> { eventInfo } },
                             { regionEntryId, new List<GenericInfo>() },
                             { swInfoId, new List<GenericInfo>() },
-                            { sharedMemConfig, new List<GenericInfo>() }
+                            { sharedMemConfigId, new List<GenericInfo>() }
                         };
 
                         // The TLV that opens the event uses up one source slot of a fresh count.
@@ -171,7 +171,7 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                     // Only entries of the current debug event are searched; the first entry with
                     // matching trigger and region id wins.
                     RegionEntry entry = dictionary[lastGenericDebugEventInfo][regionEntryId].Cast<TRegionEntryType>()
-                        .FirstOrDefault(flow => flow.RegionHeader.TriggerId == chunkData.TriggerId && flow.RegionHeader.EvdarenHeader.RegionId == chunkData.RegionId);
+                        .FirstOrDefault(candidate => candidate.RegionHeader.TriggerId == chunkData.TriggerId && candidate.RegionHeader.EvdarenHeader.RegionId == chunkData.RegionId);
 
                     // Chunks with no matching region header are dropped.
                     if (entry == null)
@@ -189,9 +189,9 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
 
                     ((List<GenericInfo>)dictionary[lastGenericDebugEventInfo][swInfoId]).Add(eventInfo);
                 }
-                else if (etwBuffer.Id == sharedMemConfig)
+                else if (etwBuffer.Id == sharedMemConfigId)
                 {
-                    ((List<GenericInfo>)dictionary[lastGenericDebugEventInfo][sharedMemConfig]).Add(eventInfo);
+                    ((List<GenericInfo>)dictionary[lastGenericDebugEventInfo][sharedMemConfigId]).Add(eventInfo);
                 }
             }
 

@@ -5,7 +5,7 @@ using Etw.Core.Api.WiFi.Data.FwData.VersionSeven.Tlv;
 using Etw.Core.Api.WiFi.Data.FwData.VersionSix.Region;
 using Etw.Core.Api.WiFi.Data.FwData.VersionSix.Region.Chunk;
 using Etw.Core.Api.WiFi.Data.FwData.VersionSix.Region.Header;
-using EtwBuffer = Etw.Core.Api.Buffer.IEtwBuffer;
+using Etw.Core.Api.Buffer;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -92,12 +92,12 @@ namespace Etw.Core.Api.WiFi.DataProvider.Factory
             return results.All(b => b);
         }
 
-        public IEtwDataProvider GetEtwDataProviderVersionFour(IEnumerable<EtwBuffer> buffers)
+        public IEtwDataProvider GetEtwDataProviderVersionFour(IEnumerable<IEtwBuffer> buffers)
         {
             return new EtwDataProvider(buffers, new GenericTypeFinder());
         }
 
-        public IEtwDataProvider GetEtwDataProviderVersionFive(IEnumerable<EtwBuffer> buffers)
+        public IEtwDataProvider GetEtwDataProviderVersionFive(IEnumerable<IEtwBuffer> buffers)
         {
             return new EtwDataProvider(buffers, new VersionFiveTypeFinder());
         }
@@ -106,7 +106,7 @@ namespace Etw.Core.Api.WiFi.DataProvider.Factory
         /// Version 7 buffers take precedence: if any are present, version 6 buffers in the same
         /// sequence are ignored.
         /// </summary>
-        public IEtwDataProvider GetEtwDataProviderVersionSix(IEnumerable<EtwBuffer> buffers)
+        public IEtwDataProvider GetEtwDataProviderVersionSix(IEnumerable<IEtwBuffer> buffers)
         {
             // The Where queries are lazy, so the buffer sequence is enumerated again by Any and
             // later by the provider.

@@ -368,14 +368,12 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
             // removed.
             var dbgmData = chunks.SelectMany(c => c.ChunkData).ToArray();
 
-            var dbgmFwRegionData = new DbgmFwRegionData
+            return new DbgmFwRegionData
             {
                 HeaderData = new DbgmHeaderData(dbgmPartialPacketNum, dbgmPacketNum, dbgmTimestamp, dbgmData.Length),
                 DbgmDataBytes = dbgmData,
                 EventReason = firstChunkData.EventReason
             };
-
-            return dbgmFwRegionData;
         }
 
         private static IFwMapRegionData GetFwMapRegionPeriph(this IEnumerable<FwDataChunk> chunks)
@@ -493,8 +491,8 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
 
                 // Data chunks not preceded by an index-0 chunk are appended to the most recent
                 // block, or to a block with a default address when none exists yet.
-                var lastMemoryToken = GetLastMemoryData();
-                ((List<uint>)lastMemoryToken.Data).AddRange(parsedData);
+                var lastMemoryData = GetLastMemoryData();
+                ((List<uint>)lastMemoryData.Data).AddRange(parsedData);
             }
 
             MemoryDataEntry GetLastMemoryData()
