@@ -44,9 +44,9 @@ namespace Etw.Core.WiFi.Pcap
                 {
                     // Packet header (PcapDefs.TktHeaderSize bytes): seconds and microseconds since 1970 (UTC),
                     // captured length, original length.
-                    var microseconds = (buffer.SysDateTime.ToUniversalTime() - DateTime.UnixEpoch).Ticks / 10;
-                    writer.Write((uint)(microseconds / 1000000));
-                    writer.Write((uint)(microseconds % 1000000));
+                    var microseconds = (buffer.SysDateTime.ToUniversalTime() - DateTime.UnixEpoch).Ticks / TimeSpan.TicksPerMicrosecond;
+                    writer.Write((uint)(microseconds / TimeSpan.MicrosecondsPerSecond));
+                    writer.Write((uint)(microseconds % TimeSpan.MicrosecondsPerSecond));
                     writer.Write(buffer.Data.Length);
                     writer.Write(buffer.Data.Length);
                     writer.Write(buffer.Data);
