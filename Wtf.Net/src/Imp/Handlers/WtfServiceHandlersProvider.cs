@@ -74,28 +74,28 @@ namespace Wtf.Net.Imp.Handlers
             IWtfService wtfService)
         {
             var serviceMethods = GetAllServiceInvokeMethodMappedMethods<ServiceEndPointUrlAttribute>(wtfService);
-            var voidReturnAndVoidParamCallBacks = serviceMethods.Where(methodInfo =>
+            var voidParamCallBacks = serviceMethods.Where(methodInfo =>
                 methodInfo.GetParameters().Length == 0 && methodInfo.ReturnType != typeof(void));
 
             // The query is materialized once, so the reflection filtering does not run again for
             // Any() and then for the loop.
-            var methodInfos = voidReturnAndVoidParamCallBacks as MethodInfo[] ?? voidReturnAndVoidParamCallBacks.ToArray();
+            var methodInfos = voidParamCallBacks as MethodInfo[] ?? voidParamCallBacks.ToArray();
             if (!methodInfos.Any())
             {
                 return Enumerable.Empty<Tuple<string, InvokeVoidParamCallBack>>();
             }
 
-            var nativeActorData = new List<Tuple<string, InvokeVoidParamCallBack>>();
+            var callBackTuples = new List<Tuple<string, InvokeVoidParamCallBack>>();
             foreach (var methodInfo in methodInfos)
             {
                 var endPointUrlAttribute = methodInfo.GetCustomAttribute<ServiceEndPointUrlAttribute>();
                 // The foreach variable is fresh on each iteration, so every lambda invokes its own
                 // methodInfo.
-                nativeActorData.Add(Tuple.Create<string, InvokeVoidParamCallBack>(endPointUrlAttribute.EndPointUrl,
+                callBackTuples.Add(Tuple.Create<string, InvokeVoidParamCallBack>(endPointUrlAttribute.EndPointUrl,
                     (ref NativeCallBackData callBackData) => InvokeVoidParamCallBack(wtfService, methodInfo, ref callBackData, m_Logger)));
             }
 
-            return nativeActorData;
+            return callBackTuples;
         }
 
         internal IEnumerable<Tuple<string, InvokeVoidReturnAndVoidParamCallBack>>
@@ -111,15 +111,15 @@ namespace Wtf.Net.Imp.Handlers
                 return Enumerable.Empty<Tuple<string, InvokeVoidReturnAndVoidParamCallBack>>();
             }
 
-            var nativeActorData = new List<Tuple<string, InvokeVoidReturnAndVoidParamCallBack>>();
+            var callBackTuples = new List<Tuple<string, InvokeVoidReturnAndVoidParamCallBack>>();
             foreach (var methodInfo in methodInfos)
             {
                 var endPointUrlAttribute = methodInfo.GetCustomAttribute<ServiceEndPointUrlAttribute>();
-                nativeActorData.Add(Tuple.Create<string, InvokeVoidReturnAndVoidParamCallBack>(endPointUrlAttribute.EndPointUrl,
+                callBackTuples.Add(Tuple.Create<string, InvokeVoidReturnAndVoidParamCallBack>(endPointUrlAttribute.EndPointUrl,
                     (ref NativeCallBackData callBackData) => InvokeVoidReturnAndVoidParamCallBack(wtfService, methodInfo, ref callBackData, m_Logger)));
             }
 
-            return nativeActorData;
+            return callBackTuples;
         }
 
         internal IEnumerable<Tuple<string, InvokeVoidReturnCallBack>> GetVoidReturnCallBackTuplesFromService(
@@ -135,15 +135,15 @@ namespace Wtf.Net.Imp.Handlers
                 return Enumerable.Empty<Tuple<string, InvokeVoidReturnCallBack>>();
             }
 
-            var nativeActorData = new List<Tuple<string, InvokeVoidReturnCallBack>>();
+            var callBackTuples = new List<Tuple<string, InvokeVoidReturnCallBack>>();
             foreach (var methodInfo in methodInfos)
             {
                 var endPointUrlAttribute = methodInfo.GetCustomAttribute<ServiceEndPointUrlAttribute>();
-                nativeActorData.Add(Tuple.Create<string, InvokeVoidReturnCallBack>(endPointUrlAttribute.EndPointUrl,
+                callBackTuples.Add(Tuple.Create<string, InvokeVoidReturnCallBack>(endPointUrlAttribute.EndPointUrl,
                     (string data, ref NativeCallBackData callBackData) => InvokeVoidReturnCallBack(data, wtfService, methodInfo, ref callBackData, m_Logger)));
             }
 
-            return nativeActorData;
+            return callBackTuples;
         }
         
         internal IEnumerable<Tuple<string, InvokeVoidReturnCallBack>> GetEventsVoidReturnCallBackTuplesFromService(
@@ -159,17 +159,17 @@ namespace Wtf.Net.Imp.Handlers
                 return Enumerable.Empty<Tuple<string, InvokeVoidReturnCallBack>>();
             }
 
-            var nativeActorData = new List<Tuple<string, InvokeVoidReturnCallBack>>();
+            var callBackTuples = new List<Tuple<string, InvokeVoidReturnCallBack>>();
             foreach (var methodInfo in methodInfos)
             {
-                var endPointUrlAttribute = methodInfo.GetCustomAttribute<SubscribeChannelAttribute>();
+                var channelAttribute = methodInfo.GetCustomAttribute<SubscribeChannelAttribute>();
                 // Event callbacks are keyed by the channel name, where request callbacks use the
                 // endpoint URL.
-                nativeActorData.Add(Tuple.Create<string, InvokeVoidReturnCallBack>(endPointUrlAttribute.ChannelName,
+                callBackTuples.Add(Tuple.Create<string, InvokeVoidReturnCallBack>(channelAttribute.ChannelName,
                     (string data, ref NativeCallBackData callBackData) => InvokeVoidReturnCallBack(data, wtfService, methodInfo, ref callBackData, m_Logger)));
             }
 
-            return nativeActorData;
+            return callBackTuples;
         }
 
         
@@ -185,15 +185,15 @@ namespace Wtf.Net.Imp.Handlers
                 return Enumerable.Empty<Tuple<string, InvokeCallBack>>();
             }
 
-            var nativeActorData = new List<Tuple<string, InvokeCallBack>>();
+            var callBackTuples = new List<Tuple<string, InvokeCallBack>>();
             foreach (var methodInfo in methodInfos)
             {
                 var endPointUrlAttribute = methodInfo.GetCustomAttribute<ServiceEndPointUrlAttribute>();
-                nativeActorData.Add(Tuple.Create<string, InvokeCallBack>(endPointUrlAttribute.EndPointUrl,
+                callBackTuples.Add(Tuple.Create<string, InvokeCallBack>(endPointUrlAttribute.EndPointUrl,
                     (string data, ref NativeCallBackData callBackData) => InvokeReturnCallBack(data, wtfService, methodInfo, ref callBackData, m_Logger)));
             }
 
-            return nativeActorData;
+            return callBackTuples;
         }
 
         internal IEnumerable<Tuple<string, InvokeCallBack>> GetEventCallBackTuplesFromService(IWtfService wtfService)
@@ -208,15 +208,15 @@ namespace Wtf.Net.Imp.Handlers
                 return Enumerable.Empty<Tuple<string, InvokeCallBack>>();
             }
 
-            var nativeActorData = new List<Tuple<string, InvokeCallBack>>();
+            var callBackTuples = new List<Tuple<string, InvokeCallBack>>();
             foreach (var methodInfo in methodInfos)
             {
-                var endPointUrlAttribute = methodInfo.GetCustomAttribute<SubscribeChannelAttribute>();
-                nativeActorData.Add(Tuple.Create<string, InvokeCallBack>(endPointUrlAttribute.ChannelName,
+                var channelAttribute = methodInfo.GetCustomAttribute<SubscribeChannelAttribute>();
+                callBackTuples.Add(Tuple.Create<string, InvokeCallBack>(channelAttribute.ChannelName,
                     (string data, ref NativeCallBackData callBackData) => InvokeReturnCallBack(data, wtfService, methodInfo, ref callBackData, m_Logger)));
             }
 
-            return nativeActorData;
+            return callBackTuples;
         }
         
         internal string GetWtfServiceName(IWtfService wtfService)
@@ -319,18 +319,17 @@ namespace Wtf.Net.Imp.Handlers
             {
                 var flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public
                             | BindingFlags.InvokeMethod;
-                // The single parameter's type drives parsing, even though the variable is named
-                // returnValueType.
-                var returnValueType = methodInfo.GetParameters().First().ParameterType;
-                var (isSuccessful, deserializableObject) = ParseData(data, returnValueType);
+                // The single parameter's type drives parsing.
+                var parameterType = methodInfo.GetParameters().First().ParameterType;
+                var (isSuccessful, parsedObject) = ParseData(data, parameterType);
 
                 if (!isSuccessful)
                 {
-                    ErrorHandleImp.Throw<JsonException>($"Invalid Data {data} for type {returnValueType}.");
+                    ErrorHandleImp.Throw<JsonException>($"Invalid Data {data} for type {parameterType}.");
                 }
                 
                 logger?.Debug($"Invoking {methodInfo} on {wtfService}...");
-                    methodInfo.Invoke(wtfService, flags, binder: null, parameters: new[] {deserializableObject},
+                    methodInfo.Invoke(wtfService, flags, binder: null, parameters: new[] {parsedObject},
                         culture: CultureInfo.InvariantCulture);
                 nativeCallBackData.Passed = true;
                 // The success payload is an empty string, because a void method has nothing to
@@ -353,17 +352,17 @@ namespace Wtf.Net.Imp.Handlers
             {
                 var flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public
                             | BindingFlags.InvokeMethod;
-                var returnValueType = methodInfo.GetParameters().First().ParameterType;
-                var (isSuccessful, deserializableObject) = ParseData(data, returnValueType);
+                var parameterType = methodInfo.GetParameters().First().ParameterType;
+                var (isSuccessful, parsedObject) = ParseData(data, parameterType);
 
                 if (!isSuccessful)
                 {
-                    ErrorHandleImp.Throw<JsonException>($"Invalid Data {data} for type {returnValueType}.");
+                    ErrorHandleImp.Throw<JsonException>($"Invalid Data {data} for type {parameterType}.");
                 }
                 
                 logger?.Debug($"Invoking {methodInfo} on {wtfService}...");
                 var returnData = ReturnData(methodInfo.Invoke(wtfService, flags, binder: null,
-                    parameters: new[] {deserializableObject}, culture: CultureInfo.InvariantCulture), methodInfo);
+                    parameters: new[] {parsedObject}, culture: CultureInfo.InvariantCulture), methodInfo);
                 logger?.Debug($"Successfully Invoked {methodInfo} on {wtfService}.");
                 nativeCallBackData.Passed = true;
                 nativeCallBackData.CallBackDataOrError = returnData;
@@ -434,11 +433,11 @@ namespace Wtf.Net.Imp.Handlers
 
             return returnValue;
         }
-        private static (bool isSuccessful, object serializableObject) ParseData(string data, Type returnType)
+        private static (bool isSuccessful, object parsedObject) ParseData(string data, Type parameterType)
         {
             // Null or empty input is refused for every parameter type except string. The caller
             // turns the refusal into a JsonException.
-            if (string.IsNullOrEmpty(data) && returnType != typeof(string))
+            if (string.IsNullOrEmpty(data) && parameterType != typeof(string))
             {
                 return (false, null);
             }
@@ -446,9 +445,9 @@ namespace Wtf.Net.Imp.Handlers
             // For primitive and string parameters the raw text is converted as is, without JSON
             // parsing, so "42" becomes 42. Any other type is deserialized from JSON into the
             // declared parameter type.
-            return (returnType.IsPrimitive || returnType == typeof(string))
-                ? (true, Convert.ChangeType(data, returnType, CultureInfo.InvariantCulture))
-                : (true, JsonConvert.DeserializeObject(data, returnType));
+            return (parameterType.IsPrimitive || parameterType == typeof(string))
+                ? (true, Convert.ChangeType(data, parameterType, CultureInfo.InvariantCulture))
+                : (true, JsonConvert.DeserializeObject(data, parameterType));
         }
 
         /// <summary>
