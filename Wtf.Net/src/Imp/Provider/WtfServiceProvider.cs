@@ -6,12 +6,13 @@ namespace Wtf.Net.Imp.Provider
     using WtfPlugin.Net.Api.Service.Provider;
     using WtfPlugin.Net.Api.Service.Provider.Configuration;
     using Imp.Proxy;
+    using Native.Defs;
 
     internal class WtfServiceProvider : IWtfServiceProvider
     {
         private readonly IntPtr m_ActorHandle;
 
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr GetServiceProxy(IntPtr actorHandle, string serviceName, double serviceResolveTimeOut);
 
         internal WtfServiceProvider(IntPtr actorHandle)

@@ -17,13 +17,13 @@ namespace Wtf.Net.Imp.Proxy
     {
         private readonly IntPtr m_ServiceProxyHandle;
 
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
         private static extern void CallServiceProxyNoReturnData(IntPtr serviceProxyHandle, string uri, string message);
 
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
         private static extern void CallServiceProxyReturnData(IntPtr serviceProxyHandle, ref NativeCallBackDataIntPtr callBackDataIntPtr, string uri, string message);
 
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr FreeServiceProxyReturnData(IntPtr retDataHandle);
 
         internal WtfServiceProxy(IntPtr serviceProxyHandle)

@@ -1,5 +1,6 @@
 namespace Wtf.Net.Imp.Native.Logger.Native
 {
+    using Defs;
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.ExceptionServices;
@@ -13,13 +14,13 @@ namespace Wtf.Net.Imp.Native.Logger.Native
     {
         private readonly Provider.INativeLoggerProvider m_NativeLoggerProvider;
 
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
         private static extern void DebugMessage(IntPtr loggerHandle, string message);
 
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
         private static extern void InfoMessage(IntPtr loggerHandle, string message);
 
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
         private static extern void ErrorMessage(IntPtr loggerHandle, string message);
 
         internal NativeLogger(Provider.INativeLoggerProvider nativeLoggerProvider)

@@ -1,5 +1,6 @@
 namespace Wtf.Net.Imp.Native.Logger.Provider
 {
+    using Defs;
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.ExceptionServices;
@@ -11,7 +12,7 @@ namespace Wtf.Net.Imp.Native.Logger.Provider
     [SuppressMessage("ReSharper", "UnusedType.Global")]
     internal class NativeLoggerProviderFromWtf : NativeLoggerProviderBase
     {
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr GetNativeLoggerFromWtf(IntPtr nativeActorHandle);
 
         internal NativeLoggerProviderFromWtf(IntPtr wtfHandle) : base(wtfHandle)
