@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Reflection;
 
 namespace Wtf.Net.Imp.ErrorHandle
@@ -50,7 +49,7 @@ namespace Wtf.Net.Imp.ErrorHandle
                 BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
                 null,
                 new object[] { errorMessage },
-                (CultureInfo)null) as Exception;
+                null) as Exception;
         }
 
     }
