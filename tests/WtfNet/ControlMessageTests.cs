@@ -13,7 +13,7 @@ namespace WtfBox.Net.Tests.WtfNet
 
             internal Constructed()
             {
-                Line = new ControlMessage { Message = "made", MessageStackFrame = new StackTrace(true) }.GetControlMessageDataFormatted();
+                Line = new ControlMessage { Message = "made", MessageStackTrace = new StackTrace(true) }.GetControlMessageDataFormatted();
             }
         }
 
@@ -22,7 +22,7 @@ namespace WtfBox.Net.Tests.WtfNet
         {
             Assert.EndsWith("Constructed::.ctor] made", new Constructed().Line);
 
-            Func<string> lambda = () => new ControlMessage { Message = "inside", MessageStackFrame = new StackTrace(true) }.GetControlMessageDataFormatted();
+            Func<string> lambda = () => new ControlMessage { Message = "inside", MessageStackTrace = new StackTrace(true) }.GetControlMessageDataFormatted();
             Assert.EndsWith("ControlMessageTests::LinesAreTaggedWithTheCallingMethodIncludingConstructorsAndLambdas] inside", lambda());
         }
     }

@@ -142,19 +142,19 @@ namespace Wtf.Net.Api.Host
         /// </summary>
         private void DeploySafe(IntPtr wtfNativeHandle, IWtfService wtfService, ILogger logger)
         {
-            INativeActorProxy nativeProxy = null;
+            INativeActorProxy actorProxy = null;
             try
             {
-                nativeProxy = NativeActorProxy.CreateNew(wtfNativeHandle, wtfService, logger);
+                actorProxy = NativeActorProxy.CreateNew(wtfNativeHandle, wtfService, logger);
 
-                nativeProxy.DeployWtfService();
+                actorProxy.DeployWtfService();
 
-                m_NativeActorProxies.Add(nativeProxy);
+                m_NativeActorProxies.Add(actorProxy);
             }
             catch (Exception e)
             {
                 m_NativeProxy.Logger?.Error(e);
-                DisposeSafe(nativeProxy);
+                DisposeSafe(actorProxy);
             }
         }
 

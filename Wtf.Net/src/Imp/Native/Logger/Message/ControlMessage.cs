@@ -14,7 +14,7 @@ namespace Wtf.Net.Imp.Native.Logger.Message
     {
         #region Public properties
         public string Message { get; internal set; }
-        public StackTrace MessageStackFrame { get; internal set; }
+        public StackTrace MessageStackTrace { get; internal set; }
         #endregion
 
         /// <summary>
@@ -75,24 +75,24 @@ namespace Wtf.Net.Imp.Native.Logger.Message
 
         private StackFrame GetCallingFrame(int callStackDepth)
         {
-            if (MessageStackFrame.FrameCount == 0)
+            if (MessageStackTrace.FrameCount == 0)
             {
                 return null;
             }
 
-            StackFrame[] stackFrames = MessageStackFrame.GetFrames();
+            StackFrame[] stackFrames = MessageStackTrace.GetFrames();
 
-            int callerILoggerIndex = CalculateAppServiceEntriesLastIndex(stackFrames);
+            int callerILoggerIndex = IndexOfFirstILoggerFrame(stackFrames);
             // When no frame belongs to an ILogger type, the top frame is used; otherwise the frame
             // callStackDepth+1 past the first ILogger frame, which may be null if that exceeds the
             // trace.
             return callerILoggerIndex == stackFrames.Length ?
-                MessageStackFrame.GetFrame(0) :
-                MessageStackFrame.GetFrame(callerILoggerIndex + callStackDepth + 1);
+                MessageStackTrace.GetFrame(0) :
+                MessageStackTrace.GetFrame(callerILoggerIndex + callStackDepth + 1);
         }
 
         #region Private methods
-        private static int CalculateAppServiceEntriesLastIndex(StackFrame[] stackFrames)
+        private static int IndexOfFirstILoggerFrame(StackFrame[] stackFrames)
         {
             int i;
             // Stops at the first frame whose declaring type implements ILogger; returns the array

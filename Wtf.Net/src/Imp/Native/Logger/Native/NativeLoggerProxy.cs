@@ -28,7 +28,7 @@ namespace Wtf.Net.Imp.Native.Logger.Native
             ControlMessage cm = new ControlMessage
             {
                 Message = message,
-                MessageStackFrame = new StackTrace(true)
+                MessageStackTrace = new StackTrace(true)
             };
             m_NativeLogger.Debug(cm.GetControlMessageDataFormatted(callStackDepth));
         }
@@ -39,7 +39,7 @@ namespace Wtf.Net.Imp.Native.Logger.Native
             ControlMessage cm = new ControlMessage
             {
                 Message = message,
-                MessageStackFrame = new StackTrace(true)
+                MessageStackTrace = new StackTrace(true)
             };
             m_NativeLogger.Info(cm.GetControlMessageDataFormatted(callStackDepth));
         }
@@ -50,7 +50,7 @@ namespace Wtf.Net.Imp.Native.Logger.Native
             ControlMessage cm = new ControlMessage
             {
                 Message = message,
-                MessageStackFrame = new StackTrace(true)
+                MessageStackTrace = new StackTrace(true)
             };
             m_NativeLogger.Error(cm.GetControlMessageDataFormatted(callStackDepth));
         }
@@ -60,7 +60,7 @@ namespace Wtf.Net.Imp.Native.Logger.Native
             ControlMessage cm = new ControlMessage
             {
                 Message = exception.Message,
-                MessageStackFrame = new StackTrace(exception, true)
+                MessageStackTrace = new StackTrace(exception, true)
             };
 
             // Uses depth zero, the frame just past the first ILogger frame of the exception trace.

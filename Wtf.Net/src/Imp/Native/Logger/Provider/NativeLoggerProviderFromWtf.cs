@@ -13,7 +13,7 @@ namespace Wtf.Net.Imp.Native.Logger.Provider
     internal class NativeLoggerProviderFromWtf : NativeLoggerProviderBase
     {
         [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr GetNativeLoggerFromWtf(IntPtr nativeActorHandle);
+        private static extern IntPtr GetNativeLoggerFromWtf(IntPtr wtfHandle);
 
         internal NativeLoggerProviderFromWtf(IntPtr wtfHandle) : base(wtfHandle)
         {
