@@ -552,7 +552,7 @@ static void *accept_loop(void *arg) {
 
 /* Actors and proxies are retired, not freed: threads of a stopped host's services may still hold
  * their handles (a dump task that logs, publishes or calls a proxy). */
-static void free_all(void) {
+static void retire_all(void) {
     for (actor **list = &R.actors; list; list = list == &R.actors ? &R.disposed : NULL)
         for (; *list; *list = (*list)->next) (*list)->retired = 1, (*list)->deployed = 0;
     for (; R.proxies; R.proxies = R.proxies->next) R.proxies->retired = 1;
@@ -602,7 +602,7 @@ EXPORT void *StartNativeWtf(const char *configPath) {
         free(port);
         free(root);
         pthread_mutex_lock(&R.mu);
-        free_all();
+        retire_all();
         R.running = 0;
         pthread_mutex_unlock(&R.mu);
         return NULL;
@@ -619,7 +619,7 @@ EXPORT void *StartNativeWtf(const char *configPath) {
     return &R;
 }
 
-/* Closes the gateway, waits for its requests to end, then frees every actor and proxy. */
+/* Closes the gateway, waits for its requests to end, then retires every actor and proxy. */
 EXPORT void StopNativeWtf(void *wtf) {
     if (wtf != &R || !R.running) return;
     shutdown(R.listen_fd, SHUT_RDWR);
@@ -628,7 +628,7 @@ EXPORT void StopNativeWtf(void *wtf) {
     R.listen_fd = -1;
     pthread_mutex_lock(&R.mu);
     while (R.requests) pthread_cond_wait(&R.cv, &R.mu);
-    free_all();
+    retire_all();
     R.running = 0;
     pthread_mutex_unlock(&R.mu);
     wlog(L_INFO, R.log.name, "Runtime stopped.");
