@@ -25,46 +25,46 @@ namespace Wtf.Net.Imp.Native.Logger.Native
         public void Debug(string message, 
             int callStackDepth = CallStackDepth)
         {
-            ControlMessage cm = new ControlMessage
+            ControlMessage controlMessage = new ControlMessage
             {
                 Message = message,
                 MessageStackTrace = new StackTrace(true)
             };
-            m_NativeLogger.Debug(cm.GetControlMessageDataFormatted(callStackDepth));
+            m_NativeLogger.Debug(controlMessage.GetControlMessageDataFormatted(callStackDepth));
         }
 
         public void Info(string message, 
             int callStackDepth = CallStackDepth)
         {
-            ControlMessage cm = new ControlMessage
+            ControlMessage controlMessage = new ControlMessage
             {
                 Message = message,
                 MessageStackTrace = new StackTrace(true)
             };
-            m_NativeLogger.Info(cm.GetControlMessageDataFormatted(callStackDepth));
+            m_NativeLogger.Info(controlMessage.GetControlMessageDataFormatted(callStackDepth));
         }
 
         public void Error(string message, 
             int callStackDepth = CallStackDepth)
         {
-            ControlMessage cm = new ControlMessage
+            ControlMessage controlMessage = new ControlMessage
             {
                 Message = message,
                 MessageStackTrace = new StackTrace(true)
             };
-            m_NativeLogger.Error(cm.GetControlMessageDataFormatted(callStackDepth));
+            m_NativeLogger.Error(controlMessage.GetControlMessageDataFormatted(callStackDepth));
         }
 
         public void Error(System.Exception exception)
         {
-            ControlMessage cm = new ControlMessage
+            ControlMessage controlMessage = new ControlMessage
             {
                 Message = exception.Message,
                 MessageStackTrace = new StackTrace(exception, true)
             };
 
             // Uses depth zero, the frame just past the first ILogger frame of the exception trace.
-            string message = cm.GetControlMessageDataFormatted();
+            string message = controlMessage.GetControlMessageDataFormatted();
             // A null result means the trace had no frames, so nothing is logged.
             if (string.IsNullOrEmpty(message))
             {
