@@ -1,5 +1,6 @@
 namespace Wtf.Net.Imp.Native.Logger.Provider
 {
+    using Defs;
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.ExceptionServices;
@@ -11,8 +12,8 @@ namespace Wtf.Net.Imp.Native.Logger.Provider
     [SuppressMessage("ReSharper", "UnusedType.Global")]
     internal class NativeLoggerProviderFromWtf : NativeLoggerProviderBase
     {
-        [DllImport("wtf.net.adapter.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr GetNativeLoggerFromWtf(IntPtr nativeActorHandle);
+        [DllImport(NativeInfoDefs.WtfNativeAdapterDllPath, CallingConvention = CallingConvention.Cdecl)]
+        private static extern IntPtr GetNativeLoggerFromWtf(IntPtr wtfHandle);
 
         internal NativeLoggerProviderFromWtf(IntPtr wtfHandle) : base(wtfHandle)
         {
