@@ -18,6 +18,6 @@ namespace Evdaren.Data.Fifo.Container
         void AddFifoMemoryData(IFwMemoryRegionData data);
         void AddFwTxFifoConfigRegionData(EvdarenRegionHeader evdarenRegionHeader, IFwTxFifoConfigRegion fifoConfigRegion);
 
-        IEnumerable<EvdarenDumpData<IFwRegionData>> GeTxFifoRegionData();
+        IEnumerable<EvdarenDumpData<IFwRegionData>> GetTxFifoRegionData();
     }
 }

@@ -50,7 +50,7 @@ namespace Evdaren.Data.Fifo.Container
 
 
 
-        public IEnumerable<EvdarenDumpData<IFwRegionData>> GeTxFifoRegionData()
+        public IEnumerable<EvdarenDumpData<IFwRegionData>> GetTxFifoRegionData()
         {
             // With no memory or no config regions there is nothing to rebuild, so an empty
             // sequence is returned.

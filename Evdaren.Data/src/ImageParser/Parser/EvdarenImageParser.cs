@@ -80,7 +80,7 @@ namespace Evdaren.Data.ImageParser.Parser
             // region was seen; otherwise the plain transmit fifo regions stay as parsed.
             if (regionData.FirstOrDefault(data => data.Data is IFwTxFifoConfigRegion) != null)
             {
-                var txFiFoOutOfBand = txFiFoFromSpecialRegionContainer.GeTxFifoRegionData();
+                var txFiFoOutOfBand = txFiFoFromSpecialRegionContainer.GetTxFifoRegionData();
                 if (txFiFoOutOfBand.Any())
                 {
                     // All plain transmit fifo regions are dropped together so they are never

@@ -121,7 +121,7 @@ namespace Etw.Core.Api.WiFi.DataConverter
             }
 
 
-            var txFiFoMetaData = txFifoFromSpecialRegionContainer.GeTxFifoRegionData().Select(txFifo =>
+            var txFiFoMetaData = txFifoFromSpecialRegionContainer.GetTxFifoRegionData().Select(txFifo =>
             {
                 return new EvdarenFileFormatterContext()
                 {
