@@ -108,7 +108,7 @@ namespace Evdaren.Data.ImageParser.Parser
 
             if (fwRegionType == FwEvdarenDbgRegionTypes.FwTlvDebugRegionTypeImageInfo)
             {
-                imageData = CreateSwInfoImageData(version, length, startIndex + lengthBytes, dumpData); ;
+                imageData = CreateSwInfoImageData(version, length, startIndex + lengthBytes, dumpData);
             }
             else
             {
@@ -124,7 +124,7 @@ namespace Evdaren.Data.ImageParser.Parser
 
                 lengthBytes += 4;
 
-                var regionName = Encoding.ASCII.GetString(dumpData, startIndex + lengthBytes, regionNameLength).TrimEnd('\0'); ;
+                var regionName = Encoding.ASCII.GetString(dumpData, startIndex + lengthBytes, regionNameLength).TrimEnd('\0');
 
                 lengthBytes += regionNameLength;
 
@@ -243,7 +243,7 @@ namespace Evdaren.Data.ImageParser.Parser
         }
 
         /// <summary>
-        /// The 16 bit device address is widened to a 4 byte field in front of the remaining bytes
+        /// The 16 bit struct version is widened to a 4 byte field in front of the remaining bytes
         /// so the error table and config parsers can read the same layout as ordinary regions,
         /// where the first dword comes before the length field.
         /// </summary>
@@ -254,12 +254,12 @@ namespace Evdaren.Data.ImageParser.Parser
 
             index = 2;
 
-            var deviceAddr = BitConverter.ToUInt16(regionData, index);
+            var specialStructVersion = BitConverter.ToUInt16(regionData, index);
 
             index += 2;
 
             var valueInList = regionData.Skip(index).ToList();
-            valueInList.InsertRange(0, BitConverter.GetBytes((int)deviceAddr));
+            valueInList.InsertRange(0, BitConverter.GetBytes((int)specialStructVersion));
 
             var actualValueInArray = valueInList.ToArray();
 
@@ -291,7 +291,7 @@ namespace Evdaren.Data.ImageParser.Parser
         {
             var index = 0;
 
-            var val1 = BitConverter.ToInt32(regionData, index);
+            var specialStructVersion = BitConverter.ToInt32(regionData, index);
             index += 4;
 
             var txFiFoConfigInfoSize = BitConverter.ToInt32(regionData, index);
@@ -324,15 +324,13 @@ namespace Evdaren.Data.ImageParser.Parser
 
             var txFifoConfigInfo = new TxFifoConfigInfoVer1(txFifoConfigParams, lmac);
 
-            var region = new FwTxFifoConfigRegion()
+            return new FwTxFifoConfigRegion()
             {
                 SpecialMemoryType = (ushort)specialDeviceAddrType,
                 BaseAddress = txFifoConfigInfoBaseAddress,
                 Size = (uint)txFiFoConfigInfoSize,
                 TxFifoConfigParams = txFifoConfigInfo.FifoConfigInfo
             };
-
-            return region;
         }
 
         private IPciIOsfRegionData GetPciIOsfData(byte[] regionData)
@@ -419,7 +417,7 @@ namespace Evdaren.Data.ImageParser.Parser
 
             startIndex += 4;
 
-            var triggerTimePoint = BitConverter.ToInt32(regionData, startIndex);
+            var triggerReason = BitConverter.ToInt32(regionData, startIndex);
 
             startIndex += 4;
 
@@ -479,7 +477,7 @@ namespace Evdaren.Data.ImageParser.Parser
             startIndex += 4;
 
             //Getting Active regions
-            var ranges = BitConverter.ToInt64(regionData, startIndex);
+            var activeRegionsMask = BitConverter.ToInt64(regionData, startIndex);
             startIndex += 8;
 
             var expectedRegionIDs = new List<byte>();
@@ -488,7 +486,7 @@ namespace Evdaren.Data.ImageParser.Parser
             // gives ids 0 and 2.
             for (int index = 0; index < 64; index++)
             {
-                var val = (1L << index) & ranges;
+                var val = (1L << index) & activeRegionsMask;
 
                 if (((ulong)val >> index) == 1)
                 {
@@ -529,7 +527,7 @@ namespace Evdaren.Data.ImageParser.Parser
                 UpperMacMajorVersion = upperMacMajorVersion,
                 UpperMacMinorVersion = upperMacMinorversion,
                 TriggerTimePoint = numberOfSecondsSinceEpoch,
-                TriggerReason = triggerTimePoint,
+                TriggerReason = triggerReason,
                 ExpectedRegionIDs = expectedRegionIDs.ToArray(),
                 ExternalEvdarenFile = externalFileStatus.ToString(),
                 DebugMonitorMode = debugBuf,
@@ -600,7 +598,7 @@ namespace Evdaren.Data.ImageParser.Parser
         private IFwRegionData GetErrorTable(FwEvdarenDbgRegionTypes fwRegionType, byte[] regionData)
         {
             var index = 0;
-            var lengthFieldRelatedToRegionData = BitConverter.ToInt32(regionData, index);
+            var errorTableVersion = BitConverter.ToInt32(regionData, index);
 
             index += 4;
 
@@ -624,14 +622,14 @@ namespace Evdaren.Data.ImageParser.Parser
             {
                 case FwEvdarenDbgRegionTypes.FwTlvDebugRegionTypeLmacErrorTable:
 
-                    if (lengthFieldRelatedToRegionData == 4)
+                    if (errorTableVersion == 4)
                     {
                         fwRegionData = provider.GetErrorTable<LmacErrorTableVersion4>(baseAddress, validatedRegionData);
                     }
                     break;
                 case FwEvdarenDbgRegionTypes.FwTlvDebugRegionTypeUmacErrorTable:
 
-                    if (lengthFieldRelatedToRegionData == 2)
+                    if (errorTableVersion == 2)
                     {
                         fwRegionData = provider.GetErrorTable<UmacErrorTableVersion2>(baseAddress, validatedRegionData);
                     }
@@ -702,7 +700,7 @@ namespace Evdaren.Data.ImageParser.Parser
 
         private IFwFifoRegionData GetFifoData<TFiFoType>(int numberOfRanges, byte[] regionData) where TFiFoType : FwFiFoRegionData
         {
-            var fifoRegionData = Activator.CreateInstance(typeof(TFiFoType)) as FwFiFoRegionData;
+            var fifoRegionData = Activator.CreateInstance<TFiFoType>();
 
             var fifoDataEntries = new List<FiFoDataEntry>();
             fifoRegionData.FiFoDataEntries = fifoDataEntries;
@@ -762,18 +760,18 @@ namespace Evdaren.Data.ImageParser.Parser
 
                 fifoDataEntry.FifoData = fiFoData;
 
-                int dataCovered = 0;
-                int regData = 0;
+                int registerIndex = 0;
+                int pointerOffset = 0;
                 //Parsing fifo pointers.
-                for (; dataCovered < lengthOfRegisters; dataCovered++)
+                for (; registerIndex < lengthOfRegisters; registerIndex++)
                 {
-                    var fifoPointerAddress = BitConverter.ToUInt32(fifoPointerDataArray, regData);
+                    var fifoPointerAddress = BitConverter.ToUInt32(fifoPointerDataArray, pointerOffset);
 
-                    regData += 4;
+                    pointerOffset += 4;
 
-                    var fifoPointerValue = BitConverter.ToUInt32(fifoPointerDataArray, regData);
+                    var fifoPointerValue = BitConverter.ToUInt32(fifoPointerDataArray, pointerOffset);
 
-                    regData += 4;
+                    pointerOffset += 4;
 
                     fifoPointer.Add(new FifoRegisterDataEntry()
                     {
