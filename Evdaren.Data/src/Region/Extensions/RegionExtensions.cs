@@ -49,21 +49,21 @@ namespace Evdaren.Data.Region.Extensions
                 // In a special struct the address slot holds a running byte offset into the packed
                 // data instead of the device address. With two ranges of 3 and 5 uints the offsets
                 // written are 0 and 12.
-                var tlvAggregatedData = 0;
+                var dataOffset = 0;
                 foreach (MemoryDataEntry fwTlvMemoryData in memoryEvdarenDumpData.Data)
                 {
                     // Each range writes its size in bytes, its address or offset, and a zero word,
                     // followed by the raw uints. A range of 3 uints gives a size of 12.
                     var tlvDataSize = fwTlvMemoryData.Data.Count() * sizeof(uint);
                     regionData.AddRange(BitConverter.GetBytes(tlvDataSize));
-                    regionData.AddRange(BitConverter.GetBytes(tlvAggregatedData));
+                    regionData.AddRange(BitConverter.GetBytes(dataOffset));
                     regionData.AddRange(BitConverter.GetBytes(0));
                     foreach (uint dataUint in fwTlvMemoryData.Data)
                     {
                         regionData.AddRange(BitConverter.GetBytes(dataUint));
                     }
 
-                    tlvAggregatedData += tlvDataSize;
+                    dataOffset += tlvDataSize;
                 }
             }
             else

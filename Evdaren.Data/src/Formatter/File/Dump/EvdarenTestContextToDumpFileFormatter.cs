@@ -64,7 +64,7 @@ namespace Evdaren.Data.Formatter.File.Dump
         {
             // Evaluated lazily, so this filter re-enumerates the contexts each time Any() is
             // called inside the loop.
-            var fwTxFiFoRegionDatum = fileFormatterContexts.Where(fileContext => fileContext.DumpData.Data is IFwTxFifoConfigRegion);
+            var txFifoConfigContexts = fileFormatterContexts.Where(fileContext => fileContext.DumpData.Data is IFwTxFifoConfigRegion);
 
             // The if/else chain tests types in order and the first match wins, so a region that
             // implements more than one interface goes only to the earliest branch.
@@ -100,7 +100,7 @@ namespace Evdaren.Data.Formatter.File.Dump
                     // When any Tx FIFO config region is present, raw Tx FIFO regions are skipped,
                     // leaving the FIFO config data as the Tx FIFO source; Rx FIFO regions always
                     // pass through.
-                    if (fifoRegion is IFwTxFifoRegionData && fwTxFiFoRegionDatum.Any())
+                    if (fifoRegion is IFwTxFifoRegionData && txFifoConfigContexts.Any())
                         continue;
                     m_DataToDumpFileFormatter.AddFifoData(new EvdarenDumpData<IFwFifoRegionData>
                     {
@@ -124,12 +124,12 @@ namespace Evdaren.Data.Formatter.File.Dump
                         Data = pciIOsfRegionData
                     });
                 }
-                else if (fileContext.DumpData.Data is IDbgmFwRegionData fwDbgmPoller)
+                else if (fileContext.DumpData.Data is IDbgmFwRegionData dbgmRegionData)
                 {
                     m_DataToDumpFileFormatter.AddDebugMonitorData(new EvdarenDumpData<IDbgmFwRegionData>
                     {
                         RegionHeader = regionHeader,
-                        Data = fwDbgmPoller
+                        Data = dbgmRegionData
                     });
                 }
                 else if (fileContext.DumpData.Data is IFwErrorTableRegionData errorTableData)

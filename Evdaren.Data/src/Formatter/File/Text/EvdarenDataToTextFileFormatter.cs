@@ -147,26 +147,26 @@ namespace Evdaren.Data.Formatter.File.Text
         private IEnumerable<Tuple<string, StringBuilder>> SaveFwRxFifoData(IFwRxFifoRegionData rxFifoRegion,
             EvdarenRegionHeader regionHeader)
         {
-            var concatenatedOutParams = new List<Tuple<string, StringBuilder>>();
+            var filesToWrite = new List<Tuple<string, StringBuilder>>();
             foreach (var fifoDataEntry in rxFifoRegion.FiFoDataEntries)
             {
                 var builder = new StringBuilder();
                 // Every Rx FIFO entry gets the region name with its FIFO index added, e.g.
                 // "RxFifo_2", and the FIFO's own name is written inside the listing.
-                concatenatedOutParams.Add(Tuple.Create($"{regionHeader.HeaderDescriptor.RegionName}_{fifoDataEntry.FifoIndex}", builder));
+                filesToWrite.Add(Tuple.Create($"{regionHeader.HeaderDescriptor.RegionName}_{fifoDataEntry.FifoIndex}", builder));
                 var fifoName = FifoDefs.RxFifoNames.ContainsKey(fifoDataEntry.FifoIndex)
                     ? FifoDefs.RxFifoNames[fifoDataEntry.FifoIndex]
                     : FifoDefs.NoFifoNameFound;
                 SaveFifoData(regionHeader, builder, fifoName, fifoDataEntry);
             }
 
-            return concatenatedOutParams;
+            return filesToWrite;
         }
 
         private IEnumerable<Tuple<string, StringBuilder>> SaveFwTxFifoData(IFwTxFifoRegionData txFifoRegion,
             EvdarenRegionHeader regionHeader)
         {
-            var concatenatedOutParams = new List<Tuple<string, StringBuilder>>();
+            var filesToWrite = new List<Tuple<string, StringBuilder>>();
 
             foreach (var fifoDataEntry in txFifoRegion.FiFoDataEntries)
             {
@@ -178,12 +178,12 @@ namespace Evdaren.Data.Formatter.File.Text
                     ? regionHeader.HeaderDescriptor.RegionName.Replace("$", fifoDataEntry.FifoIndex.ToString())
                     : $"{regionHeader.HeaderDescriptor.RegionName}_{fifoDataEntry.FifoIndex}";
 
-                concatenatedOutParams.Add(Tuple.Create(regionName, builder));
+                filesToWrite.Add(Tuple.Create(regionName, builder));
 
                 SaveFifoData(regionHeader, builder, $"TxFifo={fifoDataEntry.FifoIndex}", fifoDataEntry);
             }
 
-            return concatenatedOutParams;
+            return filesToWrite;
         }
 
         private void SaveFifoData(EvdarenRegionHeader header, StringBuilder builder, string fifoName,
