@@ -15,15 +15,15 @@ namespace Evdaren.Data.Tlv.Types
 
         private uint GetTlvType()
         {
-            var customAttributes = GetType().GetCustomAttribute<FwTlvTypeAttribute>();
+            var typeAttribute = GetType().GetCustomAttribute<FwTlvTypeAttribute>();
             // A class without the type attribute reports type 0.
-            return customAttributes == null ? 0 : (uint)customAttributes.TlvType;
+            return typeAttribute == null ? 0 : (uint)typeAttribute.TlvType;
         }
         private string GetStructName()
         {
-            var customAttributes = GetType().GetCustomAttribute<FwTlvStructNameAttribute>();
+            var nameAttribute = GetType().GetCustomAttribute<FwTlvStructNameAttribute>();
             // A class without the struct name attribute reports "UnKnown".
-            return customAttributes == null ? "UnKnown" : customAttributes.TlvStructName;
+            return nameAttribute == null ? "UnKnown" : nameAttribute.TlvStructName;
         }
     }
 }
