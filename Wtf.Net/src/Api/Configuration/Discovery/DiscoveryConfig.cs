@@ -19,7 +19,7 @@ namespace Wtf.Net.Api.Configuration.Discovery
         public int DiscoveryDeadLine { get; set; }
 
         [JsonProperty("discovery_interval")]
-        public int DiscoveryInternal { get; set; }
+        public int DiscoveryInterval { get; set; }
 
         [JsonProperty("resolve_address")]
         public string ResolveAddress { get; set; }
