@@ -165,7 +165,7 @@ namespace Prinerel.Plugin.Net.Unison
             if (serviceProxy == null)
             {
                 m_ServiceContext?.Logger.Error($"Error resolving service " + serviceProviderConfiguration.ServiceName);
-                (retMessage).Message = "PRINEREL service is offline";
+                retMessage.Message = "PRINEREL service is offline";
                 return retMessage;
             }
 

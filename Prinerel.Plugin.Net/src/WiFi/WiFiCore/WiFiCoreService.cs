@@ -707,7 +707,7 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
                             // the error, and m_Presets stays empty because no preset has been
                             // added yet.
                             d.Add(item.Key, (id, item.Value));
-                            if (idx_master == (int)id) wifiFwMaster = item.Key;
+                            if (idx_master == id) wifiFwMaster = item.Key;
                             m_ServiceContext?.Logger.Debug($"  int prst: {id}, {item.Key}");
                             id++;
                         }

@@ -111,7 +111,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                 }
                 var group =
                     signalsList.FirstOrDefault(
-                        g => ((int?) g.Number?.ToObject<int>()) == ((long?) grpNum));
+                        g => g.Number?.ToObject<int>() == grpNum);
 
                 if (group == null)
                 {

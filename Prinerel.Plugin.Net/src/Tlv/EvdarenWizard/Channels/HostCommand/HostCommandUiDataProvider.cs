@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Prinerel.EvdarenHostCommands.Data.Command;
 
 namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
@@ -64,7 +63,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
             var grpIds = new List<uint>();
             // Ids are stored as untyped JSON tokens, so they are converted to uint here. A null id
             // is skipped, and a non-numeric id throws.
-            this.GetGroups(hwName).ToList().ForEach(grp => { if (grp.GroupId != null) grpIds.Add(((JToken)grp.GroupId).ToObject<uint>()); });
+            this.GetGroups(hwName).ToList().ForEach(grp => { if (grp.GroupId != null) grpIds.Add(grp.GroupId.ToObject<uint>()); });
 
             return grpIds;
         }
@@ -72,13 +71,13 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
         public IEnumerable<uint> GetCommandIds(string hwName, uint grpId)
         {
             var cmdIds = new List<uint>();
-            var group = this.GetGroups(hwName).FirstOrDefault(grp => grp.GroupId != null && ((JToken)grp.GroupId).ToObject<uint>() == grpId);
+            var group = this.GetGroups(hwName).FirstOrDefault(grp => grp.GroupId != null && grp.GroupId.ToObject<uint>() == grpId);
 
             if (group == null)
             {
                 return cmdIds;
             }
-            group.Commands.ToList().ForEach(cdm => { if (cdm.CmdId != null) cmdIds.Add(((JToken)cdm.CmdId).ToObject<uint>()); });
+            group.Commands.ToList().ForEach(cdm => { if (cdm.CmdId != null) cmdIds.Add(cdm.CmdId.ToObject<uint>()); });
 
             return cmdIds;
         }
@@ -88,8 +87,8 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
         /// </summary>
         public Prinerel.EvdarenHostCommands.Data.Command.HostCommand GetHostCommand(string hwName, uint grpId, uint cmdId)
         {
-            var group = this.GetGroups(hwName).FirstOrDefault(grp => grp.GroupId != null && ((JToken)grp.GroupId).ToObject<uint>() == grpId);
-            var cmd = group?.CommandsInternal.FirstOrDefault(cmd => cmd.CmdId != null && ((JToken)cmd.CmdId).ToObject<uint>() == cmdId);
+            var group = this.GetGroups(hwName).FirstOrDefault(grp => grp.GroupId != null && grp.GroupId.ToObject<uint>() == grpId);
+            var cmd = group?.CommandsInternal.FirstOrDefault(cmd => cmd.CmdId != null && cmd.CmdId.ToObject<uint>() == cmdId);
 
             return cmd;
         }
