@@ -43,10 +43,8 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenDb
 	    /// </summary>
 	    private IEnumerable<Region> GetAllDefaultRegionsInternal()
 	    {
-		    IEnumerable<Region> defaultRegions = m_LastTlvDataUsedMap.Values.SelectMany(db => db.Regions)
+		    return m_LastTlvDataUsedMap.Values.SelectMany(db => db.Regions)
 			    .Distinct();
-
-		    return defaultRegions;
 	    }
         #endregion
 
@@ -152,8 +150,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenDb
         // this method is called by UI, gwt, and needs to read current evdaren default names
 	    public IEnumerable<Region> GetAllRegions()
 	    {
-		    IEnumerable<Region> allDefaultRegions = GetAllDefaultRegions();
-		    return allDefaultRegions;
+		    return GetAllDefaultRegions();
 	    }
 
         // this needs to be call by tool to get all default regions
@@ -306,9 +303,8 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenDb
 
 		private IDictionary<string, EvdarenDbData> GetEvdarenDbData(IEnumerable<byte> tlvData)
 	    {
-		    var result = m_TlvInfoDataToEvdarenDataBaseConverter.ConvertTlvDataToEvdarenDb(
+		    return m_TlvInfoDataToEvdarenDataBaseConverter.ConvertTlvDataToEvdarenDb(
 			    m_TlvDataParser, tlvData);
-		    return result;
 	    }
 
 	    private OperationMessage FillEvdarenDbDataFromDriver()

@@ -167,8 +167,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenDb
 				    };
 			    }
 
-			    EvdarenDataBaseReturnData result = BuildEvdarenDataBaseFromFileInternal(filePath);
-			    return result;
+			    return BuildEvdarenDataBaseFromFileInternal(filePath);
 		    }
 		    catch (Exception ex)
 		    {

@@ -88,9 +88,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
         public Prinerel.EvdarenHostCommands.Data.Command.HostCommand GetHostCommand(string hwName, uint grpId, uint cmdId)
         {
             var group = this.GetGroups(hwName).FirstOrDefault(grp => grp.GroupId != null && grp.GroupId.ToObject<uint>() == grpId);
-            var cmd = group?.CommandsInternal.FirstOrDefault(cmd => cmd.CmdId != null && cmd.CmdId.ToObject<uint>() == cmdId);
-
-            return cmd;
+            return group?.CommandsInternal.FirstOrDefault(cmd => cmd.CmdId != null && cmd.CmdId.ToObject<uint>() == cmdId);
         }
     }
 }

@@ -35,9 +35,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
             {
                 using var reader = new StreamReader(filePath);
                 var json = reader.ReadToEnd();
-                IEnumerable<SignalsGroup> signalsGroups =
-                    JsonConvert.DeserializeObject<IEnumerable<SignalsGroup>>(json);
-                return signalsGroups;
+                return JsonConvert.DeserializeObject<IEnumerable<SignalsGroup>>(json);
             }
             catch (Exception e)
             {
