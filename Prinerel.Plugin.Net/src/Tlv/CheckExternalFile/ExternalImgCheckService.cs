@@ -290,23 +290,23 @@ namespace Prinerel.Plugin.Net.Tlv.CheckExternalFile
         /// </summary>
         private static string GetValidFileName(string exFileName)
         {
-            var ext = "";
+            var validFileName = "";
 
             if (Path.GetExtension(exFileName).ToLower() is ".lis" or ".list")
             {
-                ext = TRM_STRING_FILE_NAME;
+                validFileName = TRM_STRING_FILE_NAME;
             }
             else
             {
                 if (exFileName.ToUpper().StartsWith("MFU"))
-                    ext = MFU_STRING_FILE_NAME;
+                    validFileName = MFU_STRING_FILE_NAME;
                 else if (exFileName.ToUpper().StartsWith("UMAC"))
-                    ext = UMAC_STRING_FILE_NAME;
+                    validFileName = UMAC_STRING_FILE_NAME;
                 else if (exFileName.ToUpper().StartsWith("UCODE"))
-                    ext = LMAC_STRING_FILE_NAME;
+                    validFileName = LMAC_STRING_FILE_NAME;
             }
 
-            return ext;
+            return validFileName;
         }
 
         /// <summary>

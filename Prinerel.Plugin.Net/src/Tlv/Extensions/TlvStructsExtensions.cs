@@ -338,11 +338,11 @@ namespace Prinerel.Plugin.Net.Tlv.Extensions
         {
             foreach (var trigger in evdarenDbData.Triggers)
             {
-                foreach (var regionTlvId in evdarenDbData.Regions.Where(region => trigger.RegionIds.Contains(region.TlvId)))
+                foreach (var triggeredRegion in evdarenDbData.Regions.Where(region => trigger.RegionIds.Contains(region.TlvId)))
                 {
                     // TriggerId is the trigger's time point, so triggers sharing a time point add
                     // the same id.
-                    regionTlvId.Triggers.Add(trigger.TriggerId);
+                    triggeredRegion.Triggers.Add(trigger.TriggerId);
                 }
             }
 

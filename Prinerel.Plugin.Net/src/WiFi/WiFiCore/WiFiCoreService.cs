@@ -67,7 +67,7 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
 
         private PresetData m_PresetData = null;
 
-        private TimeSpan m_DumptWaitTime;
+        private TimeSpan m_DumpWaitTime;
 
         internal WiFiCoreService() : this(new LinuxWiFiDriverService(), TimeSpan.FromSeconds(DUMP_TIMEOUT))
         {
@@ -83,7 +83,7 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
             // Starts signaled so the first Dump call passes WaitOne at once; each WaitOne then
             // resets it until the dump task calls Set.
             m_DumpFinishedEvent = new AutoResetEvent(true);
-            m_DumptWaitTime = dumpTimeout;
+            m_DumpWaitTime = dumpTimeout;
         }
 
         public void OnServiceBind(IServiceContext serviceContext)
@@ -532,9 +532,9 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
             try
             {
                 // AutoResetEvent lets one caller through and resets, so at most one dump task runs
-                // at a time. A second caller waits up to m_DumptWaitTime (5 s by default) and then
+                // at a time. A second caller waits up to m_DumpWaitTime (5 s by default) and then
                 // gets an error result.
-                if ( !m_DumpFinishedEvent.WaitOne(m_DumptWaitTime))
+                if ( !m_DumpFinishedEvent.WaitOne(m_DumpWaitTime))
                 {
                     om.Result = false;
                     om.Message = "Error: Another Dump is already in progress.";
@@ -690,9 +690,9 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
 
                 // The first 88 bytes of the driver TLV blob are skipped before parsing. The
                 // converter receives only the data after that offset.
-                var out1 = tlvToDbConverter.ConvertTlvDataToEvdarenDb(reader, tlvs.Skip(88).ToArray());
+                var evdarenDbsByPreset = tlvToDbConverter.ConvertTlvDataToEvdarenDb(reader, tlvs.Skip(88).ToArray());
 
-                Dictionary<string, (int id, Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.EvdarenDbData item)> d = new Dictionary<string, (int id, Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.EvdarenDbData item)>();
+                Dictionary<string, (int id, Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.EvdarenDbData item)> indexedEvdarenDbs = new Dictionary<string, (int id, Prinerel.Plugin.Net.Tlv.Data.EvdarenDb.EvdarenDbData item)>();
 
                 // Entry index 10 in the converted TLV list names the Wi-Fi firmware used by "bt"
                 // presets whose Internal value is "-1". With fewer than 11 entries, the name stays
@@ -701,12 +701,12 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
                 string wifiFwMaster = "System";
 
                 int id = 0;
-                foreach (var item in out1)
+                foreach (var item in evdarenDbsByPreset)
                         {
                             // Dictionary.Add throws on a duplicate key. The outer catch then logs
                             // the error, and m_Presets stays empty because no preset has been
                             // added yet.
-                            d.Add(item.Key, (id, item.Value));
+                            indexedEvdarenDbs.Add(item.Key, (id, item.Value));
                             if (idx_master == id) wifiFwMaster = item.Key;
                             m_ServiceContext?.Logger.Debug($"  int prst: {id}, {item.Key}");
                             id++;

@@ -77,7 +77,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.Channels.HostCommand
             {
                 return cmdIds;
             }
-            group.Commands.ToList().ForEach(cdm => { if (cdm.CmdId != null) cmdIds.Add(cdm.CmdId.ToObject<uint>()); });
+            group.Commands.ToList().ForEach(command => { if (command.CmdId != null) cmdIds.Add(command.CmdId.ToObject<uint>()); });
 
             return cmdIds;
         }
