@@ -82,31 +82,31 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                         // the layouts read below describe that command. This mutates the shared
                         // HostCommand, and later calls see the last value set.
                         hwHostCommand.DataInternal.SetValue(command);
-                        var lt1 = (StructFieldLayout?)hwHostCommand.DataInternal.LayoutInstance;
-                        var dfl = (DropdownFieldLayout?)lt1?
+                        var commandLayout = (StructFieldLayout?)hwHostCommand.DataInternal.LayoutInstance;
+                        var dropdownLayout = (DropdownFieldLayout?)commandLayout?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is DropdownFieldLayout)?.LayoutInstance;
                         // Both checks must pass before a command is taken: the dropdown's source
                         // has to equal the channel's TypeEnum, and its current text has to be one
                         // of the channel's CommandTypes. A null dropdown also fails the first
                         // check, so the dereference below only runs on a non-null one.
-                        if (dfl?.SourceName != channel.TypeEnum)
+                        if (dropdownLayout?.SourceName != channel.TypeEnum)
                         {
                             continue;
                         }
 
-                        if (channel.CommandTypes == null || !channel.CommandTypes.Contains(dfl.GetStringValue()))
+                        if (channel.CommandTypes == null || !channel.CommandTypes.Contains(dropdownLayout.GetStringValue()))
                         {
                             continue;
                         }
-                        var lt2 = (StructFieldLayout?)lt1?
+                        var fieldsLayout = (StructFieldLayout?)commandLayout?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is StructFieldLayout)?.LayoutInstance;
-                        if (lt2 == null)
+                        if (fieldsLayout == null)
                         {
                             continue;
                         }
-                        return lt2.FieldsInternal;
+                        return fieldsLayout.FieldsInternal;
                     }
 
                     // The radio command is tried only when the hardware command has no data. Once
@@ -115,31 +115,31 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                     if (rfHostCommand?.DataInternal != null)
                     {
                         rfHostCommand.DataInternal.SetValue(command);
-                        var lt1 = (StructFieldLayout?)rfHostCommand.DataInternal.LayoutInstance;
-                        var dfl = (DropdownFieldLayout?)lt1?
+                        var commandLayout = (StructFieldLayout?)rfHostCommand.DataInternal.LayoutInstance;
+                        var dropdownLayout = (DropdownFieldLayout?)commandLayout?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is DropdownFieldLayout)?.LayoutInstance;
-                        if (dfl == null)
+                        if (dropdownLayout == null)
                         {
                             continue;
                         }
-                        if (dfl.SourceName != channel.TypeEnum)
+                        if (dropdownLayout.SourceName != channel.TypeEnum)
                         {
                             continue;
                         }
 
-                        if (channel.CommandTypes == null || !channel.CommandTypes.Contains(dfl.GetStringValue()))
+                        if (channel.CommandTypes == null || !channel.CommandTypes.Contains(dropdownLayout.GetStringValue()))
                         {
                             continue;
                         }
-                        var lt2 = (StructFieldLayout?)lt1?
+                        var fieldsLayout = (StructFieldLayout?)commandLayout?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is StructFieldLayout)?.LayoutInstance;
-                        if (lt2 == null)
+                        if (fieldsLayout == null)
                         {
                             continue;
                         }
-                        return lt2.FieldsInternal;
+                        return fieldsLayout.FieldsInternal;
                     }
                 }
                 catch
@@ -174,29 +174,29 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                     if (hwHostCommand?.DataInternal != null)
                     {
                         hwHostCommand.DataInternal.SetValue(command);
-                        var lt1 = (StructFieldLayout?)hwHostCommand.DataInternal.LayoutInstance;
-                        var dfl = (DropdownFieldLayout?)lt1?
+                        var commandLayout = (StructFieldLayout?)hwHostCommand.DataInternal.LayoutInstance;
+                        var dropdownLayout = (DropdownFieldLayout?)commandLayout?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is DropdownFieldLayout)?.LayoutInstance;
-                        if (dfl?.SourceName != channel.TypeEnum)
+                        if (dropdownLayout?.SourceName != channel.TypeEnum)
                         {
                             continue;
                         }
 
-                        if (channel.CommandTypes == null || !channel.CommandTypes.Contains(dfl.GetStringValue()))
+                        if (channel.CommandTypes == null || !channel.CommandTypes.Contains(dropdownLayout.GetStringValue()))
                         {
                             continue;
                         }
-                        var lt2 = (StructFieldLayout?)lt1?
+                        var fieldsLayout = (StructFieldLayout?)commandLayout?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is StructFieldLayout)?.LayoutInstance;
-                        if (lt2 == null)
+                        if (fieldsLayout == null)
                         {
                             continue;
                         }
                         return new DefaultChannelConfigurationData
                         {
-                            Fields = lt2.FieldsInternal,
+                            Fields = fieldsLayout.FieldsInternal,
                             Command = command
                         };
                     }
@@ -204,33 +204,33 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                     if (rfHostCommand?.DataInternal != null)
                     {
                         rfHostCommand.DataInternal.SetValue(command);
-                        var lt1 = (StructFieldLayout?)rfHostCommand.DataInternal.LayoutInstance;
-                        var dfl = (DropdownFieldLayout?)lt1?
+                        var commandLayout = (StructFieldLayout?)rfHostCommand.DataInternal.LayoutInstance;
+                        var dropdownLayout = (DropdownFieldLayout?)commandLayout?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is DropdownFieldLayout)?.LayoutInstance;
-                        if (dfl == null)
+                        if (dropdownLayout == null)
                         {
                             continue;
                         }
-                        if (dfl.SourceName != channel.TypeEnum)
+                        if (dropdownLayout.SourceName != channel.TypeEnum)
                         {
                             continue;
                         }
 
-                        if (channel.CommandTypes == null || !channel.CommandTypes.Contains(dfl.GetStringValue()))
+                        if (channel.CommandTypes == null || !channel.CommandTypes.Contains(dropdownLayout.GetStringValue()))
                         {
                             continue;
                         }
-                        var lt2 = (StructFieldLayout?)lt1?
+                        var fieldsLayout = (StructFieldLayout?)commandLayout?
                             .FieldsInternal
                             .FirstOrDefault(f => f.LayoutInstance is StructFieldLayout)?.LayoutInstance;
-                        if (lt2 == null)
+                        if (fieldsLayout == null)
                         {
                             continue;
                         }
                         return new DefaultChannelConfigurationData
                         {
-                            Fields = lt2.FieldsInternal,
+                            Fields = fieldsLayout.FieldsInternal,
                             Command = command
                         };
                     }
@@ -253,11 +253,11 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
         {
             if (hwHostCommand?.DataInternal != null)
             {
-                var lt1 = (StructFieldLayout?)hwHostCommand.DataInternal.LayoutInstance;
-                var dfl = (DropdownFieldLayout?)lt1?
+                var commandLayout = (StructFieldLayout?)hwHostCommand.DataInternal.LayoutInstance;
+                var dropdownLayout = (DropdownFieldLayout?)commandLayout?
                     .FieldsInternal
                     .FirstOrDefault(f => f.LayoutInstance is DropdownFieldLayout)?.LayoutInstance;
-                var channelValueHex = dfl?.DataInternal
+                var channelValueHex = dropdownLayout?.DataInternal
                     .FirstOrDefault(i => i.Text == channel.CommandTypes?.FirstOrDefault())?.Value?.ToObject<uint>();
                 // When no entry matches on the hardware side, the radio command is still tried. On
                 // the radio side a missing match returns null at once.
@@ -267,8 +267,8 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                     // radio command below takes eight upper-case hex digits. For example, 0x12 is
                     // written as "00000012".
                     hwHostCommand.DataInternal?.SetValue(CmdFieldEditingUtils.UIntToLittleEndianString((uint)channelValueHex));
-                    var lt2 = (StructFieldLayout?)hwHostCommand.DataInternal?.LayoutInstance;
-                    var container = (StructFieldLayout?)lt2?.FieldsInternal
+                    var updatedCommandLayout = (StructFieldLayout?)hwHostCommand.DataInternal?.LayoutInstance;
+                    var container = (StructFieldLayout?)updatedCommandLayout?.FieldsInternal
                         .FirstOrDefault(f => f.LayoutInstance is StructFieldLayout)?.LayoutInstance;
                     return new DefaultChannelConfigurationData
                     {
@@ -279,11 +279,11 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
 
             if (rfHostCommand?.DataInternal != null)
             {
-                var lt1 = (StructFieldLayout?)rfHostCommand.DataInternal.LayoutInstance;
-                var dfl = (DropdownFieldLayout?)lt1?
+                var commandLayout = (StructFieldLayout?)rfHostCommand.DataInternal.LayoutInstance;
+                var dropdownLayout = (DropdownFieldLayout?)commandLayout?
                     .FieldsInternal
                     .FirstOrDefault(f => f.LayoutInstance is DropdownFieldLayout)?.LayoutInstance;
-                var channelValueHex = dfl?.DataInternal
+                var channelValueHex = dropdownLayout?.DataInternal
                     .FirstOrDefault(i => i.Text == channel.CommandTypes?.FirstOrDefault())?.Value?.ToObject<uint>();
                 if (channelValueHex == null)
                 {
@@ -293,7 +293,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
                 rfHostCommand.DataInternal?.SetValue(string.Format("{0:X8}", channelValueHex));
                 // The nested struct is read from the layout taken before SetValue, whereas the
                 // hardware path reads the layout again after setting the value.
-                var container = (StructFieldLayout?)lt1?.FieldsInternal
+                var container = (StructFieldLayout?)commandLayout?.FieldsInternal
                     .FirstOrDefault(f => f.LayoutInstance is StructFieldLayout)?.LayoutInstance;
                 return new DefaultChannelConfigurationData
                 {
