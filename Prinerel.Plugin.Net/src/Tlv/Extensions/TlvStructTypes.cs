@@ -1,8 +1,8 @@
 namespace Prinerel.Plugin.Net.Tlv.Extensions
 {
     /// <summary>
-    /// Type codes of the debug TLV records the evdaren data base is written as; they equal 007's
-    /// FwTlvTypes.FwTlvTypeDbg* so that written records parse back.
+    /// Type codes of the debug TLV records the evdaren data base is written as; they equal
+    /// Evdaren.Data's FwTlvTypes.FwTlvTypeDbg* so that written records parse back.
     /// </summary>
     internal enum TlvStructTypes : uint
     {

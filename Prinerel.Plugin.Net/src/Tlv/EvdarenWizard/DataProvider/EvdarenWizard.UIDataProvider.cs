@@ -33,7 +33,7 @@ namespace Prinerel.Plugin.Net.Tlv.EvdarenWizard.DataProvider
         public EvdarenWizardDataProvider(string workspaceDir)
         {
             var hostCommandsPath = Channels.HostCommand.PathDefs.GetHostCommandsDir(workspaceDir);
-            var channelsDataPath = Path.Combine(hostCommandsPath, "EvdarenWizard", "EvdarenWizardChannels.json");
+            var channelsDataPath = Path.Combine(hostCommandsPath, PathDefs.EvdarenWizardDir, PathDefs.EvdarenWizardChannelsFile);
 
             if (!File.Exists(channelsDataPath))
             {
