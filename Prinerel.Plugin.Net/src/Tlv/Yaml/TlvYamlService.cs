@@ -52,7 +52,7 @@ namespace Prinerel.Plugin.Net.Tlv.Yaml
             if (!tlvData.Any())
             {
                 var tlvEmpty = new OperationMessage { Result = false, Message = tlvToYamlReceiveData.TlvFilePath + " does not contain any tlv data." };
-                return new TlvToYamlReturnData { CallResult = tlvEmpty, YamlFilePath = string.Empty }; ;
+                return new TlvToYamlReturnData { CallResult = tlvEmpty, YamlFilePath = string.Empty };
             }
 
             var yaml = new SerializerBuilder().WithTypeConverter(new TlvYamlConverter(new TlvToYamlWriter())).

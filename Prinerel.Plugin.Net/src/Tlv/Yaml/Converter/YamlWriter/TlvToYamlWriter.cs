@@ -128,7 +128,7 @@ namespace Prinerel.Plugin.Net.Tlv.Yaml.Converter.YamlWriter
             HandleClassStart(emitter);
 
 
-            if ((obj as Array) is Array objAsArray)
+            if (obj is Array objAsArray)
             {
                 for (int i = 0; i < objAsArray.Length; i++)
                 {
