@@ -236,7 +236,7 @@ namespace Types.Extensions.String
                 isValidPath = IsPathCompatibleFilePath(fullPath);
                 if (isValidPath)
                 {
-                    validatedPath = fullPath != filePath ? fullPath : filePath;
+                    validatedPath = fullPath;
                 }
             }
 
