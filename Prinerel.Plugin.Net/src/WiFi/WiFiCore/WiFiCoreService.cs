@@ -484,18 +484,15 @@ namespace Prinerel.Plugin.Net.WiFi.WiFiCore
 
                 om.Result = (wifi & bt);
 
-                // The choice is saved only when Bluetooth configuration also succeeded. Otherwise
-                // the stored state keeps the previous preset.
+                // The choice is saved, and the success notice sent, only when Bluetooth
+                // configuration also succeeded. Otherwise the stored state keeps the previous
+                // preset and the user gets the error notice.
                 if (om.Result == true) {
                     PutStatePreset(presetData);
-                }
-
-                // The success notice is sent only when om.Result is true; a failed Bluetooth step
-                // gets the error notice.
-                if (om.Result == true)
                     NotifyUser("Preset " + presetData.name + " applied.", "SUCCESS");
-                else
+                } else {
                     NotifyUser("Error apply preset " + presetData.name + ". ", "ERROR");
+                }
 
             }
             catch (Exception ex)
