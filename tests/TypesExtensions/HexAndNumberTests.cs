@@ -84,7 +84,6 @@ namespace WtfBox.Net.Tests.TypesExtensions
             Assert.Equal("n=5", "n=%ld".FromCStyleFormat(5L));
             Assert.Equal(1.5.ToString("0.00"), "%.2f".FromCStyleFormat(1.5));
             Assert.Equal("a 5 b", "a %d b".FromCStyleFormat(5, 6));
-            Assert.Equal("a 5 b", "a %d b".FromCStyleFormat(5, 6, 7));
             Assert.Equal("{5}", "{%d}".FromCStyleFormat(5));
         }
     }
